@@ -1,0 +1,163 @@
+using System;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+
+using FGLOBAL;
+using Footprints;
+
+namespace FENGINE
+{
+	[Serializable]
+	public class CFEngineFootprintPCB : CFEngineFootprint
+	{
+
+		override public bool IsFootprintPCB => true;
+		override public bool IsFootprint => true;
+		/// <summary>
+		/// Exportable only when at least one pad exists.
+		/// </summary>
+		override public bool IsFootprintExport => this.GetPads.Length > 0;
+
+		/// <summary>
+		/// Each read calls the delegate again and returns a fresh array, so callers should keep the
+		/// result rather than reread it.
+		/// </summary>
+		public CFEngineObject[] GetPads => this.m_GetPads(this.nthis, this.m_GetPadsFunc);
+		public bool IsOnTop => this.m_IsOnTop(this.nthis, this.m_IsOnTopFunc);
+		public CFEngineObject[] GetSilkObjects => this.m_GetObjects(this.nthis, this.m_GetObjectsFunc, true);
+		public CFEngineObject[] GetObjects => this.m_GetObjects(this.nthis, this.m_GetObjectsFunc, false);
+		public Tuple<double, double> GetRefPoint { get { FGLOBAL.FPOINTD point = new FGLOBAL.FPOINTD(); this.m_GetRefPoint(this.nthis, this.m_GetRefPointFunc, point); return new Tuple<double, double>(point.x, point.y); } }
+
+		internal System.IntPtr m_GetPadsFunc;
+		internal EngineFootprint_GetPadsDelegate m_GetPads;
+
+		internal System.IntPtr m_IsOnTopFunc;
+		internal EngineFootprint_IsOnTopDelegate m_IsOnTop;
+
+		internal System.IntPtr m_GetObjectsFunc;
+		internal EngineFootprint_GetObjectsDelegate m_GetObjects;
+
+		internal System.IntPtr m_GetRefPointFunc;
+		internal EngineFootprint_GetRefPointDelegate m_GetRefPoint;
+
+		internal FSharpFunc<FSharpList<FSharpList<CFEngineObject>>, bool> IsSimmetricRows = null;
+		internal FSharpFunc<FSharpList<FSharpList<CFEngineObject>>, bool> IsSimmetricCols = null;
+
+		internal Tuple<int, int> GetNumPads(CFEngineObject[] pads)
+		{
+			var init = new Tuple<int, int>(0, 0);
+			return ArrayModule.Fold<CFEngineObject, Tuple<int, int>>(new PadLayoutUtils.PadTypeCounterFactory(), init, pads);
+		}
+
+		internal bool IsSMD(CFEngineObject[] pads)
+		{
+			var num_pads = this.GetNumPads(pads);
+			// A tie between the two counts yields false, so it is not classed as SMD.
+			return num_pads.Item1 > num_pads.Item2;
+		}
+
+		internal Tuple<FSharpList<FSharpList<CFEngineObject>>, FSharpList<FSharpList<CFEngineObject>>> BuildPadRowsAndCols(CFEngineObject[] pads)
+		{
+			var western = SeqModule.ToList<Tuple<double, double, CFEngineObject>>(new PadLayoutUtils.PadCoordinateSequence(pads, null, null, 0.0, 0.0, null, 0, null));
+			var north = ListModule.SortWith<Tuple<double, double, CFEngineObject>>(PadLayoutUtils.CreateCoordinateComparer<CFEngineObject, CFEngineObject>(), western);
+
+			var rows = PadLayoutUtils.GroupIntoRows<double, CFEngineObject>(north);
+
+			// Swapping each pad's coordinates before the same sort and grouping turns the row
+			// grouping into a column grouping, so one comparer and one grouper serve both.
+			var sorted = ListModule.SortWith<Tuple<double, double, CFEngineObject>>(PadLayoutUtils.CreateCoordinateComparer<CFEngineObject, CFEngineObject>(), ListModule.Map<Tuple<double, double, CFEngineObject>, Tuple<double, double, CFEngineObject>>(new PadLayoutUtils.CoordinateSwapper(), western));
+			return new Tuple<FSharpList<FSharpList<CFEngineObject>>, FSharpList<FSharpList<CFEngineObject>>>(rows, PadLayoutUtils.GroupIntoRows<double, CFEngineObject>(sorted));
+		}
+
+		internal bool IsSimmetric(bool is_cols, FSharpList<FSharpList<CFEngineObject>> rows)
+		{
+			// An empty list of rows, or an empty first row, counts as not symmetric rather than
+			// throwing on the index.
+			if (rows.Equals(FSharpList<FSharpList<CFEngineObject>>.Empty, LanguagePrimitives.GenericEqualityComparer))
+				return false;
+			var row0 = rows[0];
+			if (row0.Equals(FSharpList<CFEngineObject>.Empty, LanguagePrimitives.GenericEqualityComparer))
+				return false;
+			int row0_len = (row0.Length - 1);
+			var v0 = PadLayoutUtils.GetCoordinatePair(is_cols, row0[0]);
+			var v0_1 = v0.Item1;
+			var v1 = PadLayoutUtils.GetCoordinatePair(is_cols, row0[row0_len]);
+			var v1_1 = v1.Item1;
+			// The axis is the midpoint of the first and last pads of the first row. For example,
+			// pads at 0 and 10 give an axis at 5, and every row is then tested against it.
+			var mid_0_1 = (v0_1 + v1_1) / 2.0;
+			return PadLayoutUtils.AreRowsSymmetric(is_cols, mid_0_1, rows);
+		}
+
+		public Tuple<FootprintType, FSharpOption<double>> GuessPolarFootprintTypeAndOrientation
+		{
+			get
+			{
+				CFEngineFootprintPCB fp = this;
+
+				var is_top = fp.IsOnTop;
+				var pads = fp.GetPads;
+				var rowsNCols = fp.BuildPadRowsAndCols(pads);
+				var rows = rowsNCols.Item1;
+				var cols = rowsNCols.Item2;
+
+				var p1 = rows.Length;
+				var p2 = cols.Length;
+				// Orders the counts so min_dim <= max_dim whichever axis they came from. For
+				// example, 2 rows and 8 columns give (2, 8), the same as 8 rows and 2 columns.
+				var p12 = p1 > p2 ? new Tuple<int, int>(p2, p1) : new Tuple<int, int>(p1, p2);
+				var min_dim = p12.Item1;
+				var max_dim = p12.Item2;
+
+				// Both delegates default to null, so IsSimmetricRows and IsSimmetricCols must be
+				// assigned before this property is read. Both layouts must pass, or the result is
+				// NONE with no orientation.
+				if (this.IsSimmetricRows.Invoke(rows) && this.IsSimmetricCols.Invoke(cols))
+				{
+					var smd = fp.IsSMD(pads);
+					if (min_dim > 1)
+					{
+						var pin1 = PadLayoutUtils.FindRotationFromFirstRow(is_top, "1", rows);
+						if (min_dim == max_dim)
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewIC(min_dim / 20, is_top, smd), pin1);
+						return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewDIP(min_dim, is_top, smd), pin1);
+					}
+					else if (min_dim == 1)
+					{
+						var pinA = PadLayoutUtils.GetRotationFromEnds("A", rows);
+						var pinE = PadLayoutUtils.GetRotationFromEnds("E", rows);
+						var pinP = PadLayoutUtils.GetRotationFromEnds("+", rows);
+
+						// The cast truncates the distance toward zero, so 2.54 becomes 2.
+						var padN = (int)PadLayoutUtils.GetPadDistance(pads);
+
+						// The checks run in order A, E, then +. A footprint with both an "A" and
+						// an "E" pad is classed as a diode.
+						if (pinA != null)
+						{
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewDIODE(padN, is_top, smd), pinA);
+						}
+						else if (pinE != null)
+						{
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewTRANSISTOR(padN, is_top, smd), pinE);
+						}
+						else if (pinP != null)
+						{
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewECAP(padN, is_top, smd), pinP);
+						}
+						else
+						{
+							var pin1 = PadLayoutUtils.GetRotationFromEnds("1", rows);
+							return new Tuple<FootprintType, FSharpOption<double>>(PadLayoutUtils.GetFootprintType(this, is_top, pads), pin1);
+						}
+					}
+					// Reached only when min_dim is 0, which happens when there are no rows or
+					// columns.
+					return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NONE, null);
+				}
+
+				return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NONE, null);
+			}
+		}
+	}
+}

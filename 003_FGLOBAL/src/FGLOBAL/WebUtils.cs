@@ -1,0 +1,58 @@
+namespace FGLOBAL
+{
+    using Microsoft.FSharp.Core;
+    using System;
+    using System.Collections.Specialized;
+    using System.Net;
+    using System.Runtime.CompilerServices;
+    using System.Text;
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static class WebUtils
+    {
+        public static int AddContactToCRM(string email, string firstname, string lastname)
+        {
+            WebClient client = new WebClient();
+            NameValueCollection values = new NameValueCollection();
+            // These fields are sent as a form-encoded POST, and the email and names go through as
+            // given, with no checks.
+            values.Add("busdiv", "p2p");
+            values.Add("action", "order");
+            values.Add("email", email);
+            values.Add("firstname", firstname);
+            values.Add("lastname", lastname);
+            values.Add("code", "YOUR_CRM_FORM_CODE");
+            values.Add("submitted", "1");
+            string str = null;
+            try
+            {
+                byte[] bytes = client.UploadValues("http://www.crm-vendor.example/_prog/contacts/add.php", "POST", values);
+                // The response bytes are decoded as UTF-8 no matter what charset the server
+                // declares.
+                str = Encoding.UTF8.GetString(bytes);
+            }
+            catch (Exception exception)
+            {
+                object obj2;
+                if (exception is RuntimeWrappedException)
+                {
+                    obj2 = ((RuntimeWrappedException)exception).WrappedException;
+                }
+                else
+                {
+                    obj2 = exception;
+                }
+                Exception exception2 = (Exception)obj2;
+                str = "ERROR";
+            }
+
+            // Only an exact, case-sensitive "OK" reply counts as accepted. Any other body,
+            // including the "ERROR" that stands in for a transport failure, returns 0.
+            if (string.Equals(str, "OK"))
+            {
+                return 1;
+            }
+            return 0;
+        }
+    }
+}

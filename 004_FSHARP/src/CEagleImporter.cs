@@ -1,0 +1,679 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Core.CompilerServices;
+using NativeBridge;
+using System.Windows.Forms;
+
+namespace FSHARP
+{
+  [Serializable]
+  [CompilationMapping(SourceConstructFlags.ObjectType)]
+  public partial class CEagleImporter
+  {
+    public string m_InputDir { get { return InputDir; } }
+
+    public string m_OutDir { get { return OutDir; } }
+
+    public string m_ItemDescriptionPattern { get { return ItemDescriptionPattern; } }
+
+    public CMWnd m_staticStatus { get { return staticStatus; } }
+
+    internal CMWnd staticStatus;
+
+    internal string OutDir;
+
+    internal string ItemDescriptionPattern;
+
+    internal string InputDir;
+
+    internal Point NoPoint;
+
+    internal int MAX_ITEM_DESCRIPTION_LEN;
+
+    internal double MIN_SILK_WIDTH;
+
+    internal double MAX_COPPER_RING_WIDTH;
+
+    internal double MIN_COPPER_RING_WIDTH;
+
+    internal double ATTR_WIDTH;
+
+    internal double OD_2_HOLE_RATIO;
+
+    internal double DesignatoTextLen;
+
+    internal double DesignatorVerticalShift;
+
+    internal string P2P_ATTRIBUTE_LAYER;
+
+    internal FSharpList<string> LAYER_MAP;
+
+    internal FSharpFunc<string, FSharpFunc<string, string>> ReplaceDevsetNameMarker;
+
+    internal FSharpFunc<string, FSharpFunc<string, string>> ReplaceDevsetDescrMarker;
+
+    internal FSharpFunc<string, FSharpFunc<string, string>> ReplaceDeviceNameMarker;
+
+    internal FSharpFunc<string, FSharpFunc<string, string>> ReplacePackageNameMarker;
+
+    internal FSharpFunc<string, FSharpFunc<string, string>> ReplacePackageDescrMarker;
+
+    public DialogResult Go()
+    {
+      CEagleImporter cEagleImporter = this;
+      // Forcing en-US makes the "%.2f" output and every double.Parse/TryParse use a dot as the
+      // decimal separator, so the XML reads and writes the same way on any machine locale.
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+      string path = cEagleImporter.OutDir + "\\devices-p2p.xml";
+      string path2 = cEagleImporter.OutDir + "\\packages-p2p.xml";
+      string file_merged = cEagleImporter.OutDir + "\\out.plb";
+      StreamWriter dev_file = new StreamWriter(path, append: true);
+      StreamWriter pack_file = new StreamWriter(path2, append: true);
+      FSharpFunc<Tuple<int, int, int>, FSharpFunc<string, Tuple<int, int, int>>> fold_files = FuncConvert.FromFunc<Tuple<int, int, int>, string, Tuple<int, int, int>>((Tuple<int, int, int> n, string file) => cEagleImporter.ConvertEagle(file, dev_file, pack_file, n));
+      string message;
+      try
+      {
+        ((TextWriter)dev_file).Write("<lib>\n<devices>\n");
+        ((TextWriter)pack_file).Write("<packages>\n");
+        // The fold tuple is (files, footprints, devices). The message below prints Item1 as files,
+        // Item3 as devices and Item2 as footprints, so ConvertEagle must keep that order in what
+        // it returns.
+        Tuple<int, int, int> tuple = SeqModule.Fold<string, Tuple<int, int, int>>(fold_files, new Tuple<int, int, int>(0, 0, 0), (IEnumerable<string>)Directory.GetFiles(cEagleImporter.m_InputDir, "*.lbr"));
+        int item = tuple.Item2;
+        int item2 = tuple.Item3;
+        int item3 = tuple.Item1;
+        ((TextWriter)dev_file).Write("</devices>\n");
+        ((TextWriter)pack_file).Write("</packages>\n</lib>\n");
+        ((TextWriter)dev_file).Close();
+        ((TextWriter)pack_file).Close();
+        // The merge copies devices first and packages second, then deletes both parts, so only
+        // out.plb remains afterwards.
+        cEagleImporter.MegreTwoFilesIntoOne(path, path2, file_merged);
+        // A count of zero files means the fold never produced a conversion, whether no *.lbr was
+        // found or each file yielded nothing.
+        message = ((item3 > 0) ? ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, string>>>, Unit, string, string, Tuple<int, int, int>>("Converted: %d files, %d devices, %d footprints. Please use the check footprints presense feature to collect missing footprints.")).Invoke(item3).Invoke(item2).Invoke(item) : (("No files converted. There might have been an error. Please check there is at least one eagle *.lbr file in " + cEagleImporter.m_InputDir)));
+      }
+      catch (System.Exception ex)
+      {
+        object obj2;
+        // A thrown object that does not derive from Exception arrives as RuntimeWrappedException.
+        // The inner object is unwrapped so its own Message, Source and StackTrace are reported.
+        if (!(((object)ex) is RuntimeWrappedException))
+        {
+          obj2 = ((object)ex);
+        }
+        else
+        {
+          object obj = ((RuntimeWrappedException)ex).WrappedException;
+          obj2 = obj;
+        }
+        System.Exception ex3 = (System.Exception)obj2;
+        message = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, string>>>, Unit, string, string, Tuple<string, string, string>>("Exception occurred.\nMessage: %s\n\nSource: %s\n\nStack: %s")).Invoke(ex3.Message).Invoke(ex3.Source).Invoke(ex3.StackTrace);
+      }
+      // Success and failure both end here, and the caller gets the button the user pressed.
+      return MessageBox.Show(message);
+    }
+
+    [SpecialName]
+    internal string MakeUpper(string str)
+    {
+      return str.ToUpper();
+    }
+
+    internal XName xns(string str)
+    {
+      return XNamespace.Get("").GetName(str);
+    }
+
+    internal Point POINT(double x, double y)
+    {
+      return new Point(x, y, true);
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal string MakeID(string prefix, string str)
+    {
+      // Every character outside A-Z, a-z, 0-9 and '_' becomes '_'. For example, "SO-8 (wide)" with
+      // prefix "pack" gives "packSO_8__wide_". Different names can therefore map to the same ID.
+      return prefix + Regex.Replace(str, "[^A-Za-z_0-9]", "_");
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal string MakeFootprintID(string str, int num)
+    {
+      CEagleImporter cEagleImporter = this;
+      // num 0 keeps the plain "pack" prefix. Any other value gives "packf" plus the number, so num
+      // 2 and "DIP8" produce "packf2DIP8".
+      string text = ((num == 0) ? "pack" : ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("packf%d")).Invoke(num));
+      string prefix = text;
+      return cEagleImporter.MakeID(prefix, str);
+    }
+
+    internal string TrimStr(string str)
+    {
+      // The lazy group with \s* on both sides strips leading and trailing whitespace. An empty
+      // string cannot match ".+" and is returned unchanged.
+      Match match = Regex.Match(str, "^\\s*(.+?)\\s*$");
+      if (((Group)match).Success)
+      {
+        return ((object)match.Groups[1]).ToString();
+      }
+      return str;
+    }
+
+    internal string MakeDeviceID(string str)
+    {
+      CEagleImporter cEagleImporter = this;
+      return cEagleImporter.MakeID("dev", str);
+    }
+
+    internal string MakeName(string str)
+    {
+      return Regex.Replace(str, "_", " ");
+    }
+
+    internal string MakeContinuousName(string str)
+    {
+      CEagleImporter cEagleImporter = this;
+      // Spaces, commas, semicolons and all other whitespace become '_', so the trimmed text turns
+      // into a single token.
+      return Regex.Replace(cEagleImporter.TrimStr(str), "[ \\,\\;\\r\\n\\s]", "_");
+    }
+
+    internal string RemoveSpecialChars(string str)
+    {
+      // Quotes, tabs and line breaks become spaces here. This must run before RemoveHTML, whose
+      // ".+?" does not cross line breaks and would otherwise miss tags that span lines.
+      return Regex.Replace(str, "(?s)[\\\"\\n\\r\\t]", " ");
+    }
+
+    internal string RemoveJunkThings(string str)
+    {
+      FSharpFunc<string, FSharpFunc<string, string>> func = RemovePattern;
+      string arg = str;
+      // Each pattern is applied to the output of the previous one, so earlier removals can change
+      // what later patterns match.
+      string arg2 = func.Invoke("(?i)(Source|Course|Drawing|Spurce:)(\\:|\\s).+(\\.pdf|\\.aspx|Data\\s+sheet|\\.html?|\\.txt|\\d)").Invoke(arg);
+      string arg3 = func.Invoke("(?i)Source\\:\\s+\\S+").Invoke(arg2);
+      string arg4 = func.Invoke("(?i)(Drawing\\s+Rev|Rev)\\.\\s+\\d+").Invoke(arg3);
+      string arg5 = func.Invoke("(?i)Auto\\s+generated\\s+by.+?\\.ulp").Invoke(arg4);
+      string arg6 = func.Invoke("(?i)Auto\\s+generated\\s+by.+?\\.ulp").Invoke(arg5);
+      string arg7 = func.Invoke("(?i)Reference\\s+designs?").Invoke(arg6);
+      return arg7;
+    }
+
+    internal string HTMLCodeSpecialChars(string str)
+    {
+      // '&' is escaped first. Escaping it after '<' and '>' would turn the '&' of "&lt;" and
+      // "&gt;" into "&amp;lt;" and "&amp;gt;".
+      string input = Regex.Replace(str, "[\\&]", "&amp;");
+      string input2 = Regex.Replace(input, "[\\<]", "&lt;");
+      return Regex.Replace(input2, "[\\>]", "&gt;");
+    }
+
+    internal string CleanupPadName(string str)
+    {
+      return Regex.Replace(str, "[\\<\\>]", "");
+    }
+
+    internal string RemoveHTML(string str)
+    {
+      return Regex.Replace(str, "\\<.+?\\>", " ");
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+    internal string Replace(string marker, string replacer, string str)
+    {
+      // The marker is escaped so it matches literally. The replacer is not escaped, so a '$' in it
+      // is still read as a substitution token.
+      return Regex.Replace(str, Regex.Escape(marker), replacer);
+    }
+
+    internal double INCH2NATIVE(double x)
+    {
+      // One native unit is 0.01 mm, so 1 inch (25.4 mm) becomes 2540 and 0.8 mm becomes 80 (see
+      // MM2NATIVE).
+      return x * 2540.0;
+    }
+
+    internal double MM2NATIVE(double x)
+    {
+      return x * 100.0;
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal int Str2Int(string str, int def)
+    {
+      int @int;
+      try
+      {
+        // Any parse failure, including null, empty or overflowing input, falls back to def.
+        @int = int.Parse(str);
+      }
+      catch (System.Exception)
+      {
+        @int = def;
+      }
+      return @int;
+    }
+
+    internal Tuple<string, string> GetFileDirAndName(string file_name)
+    {
+      // The greedy ".+" splits at the last backslash, so "C:\a\b.lbr" gives ("C:\a\", "b.lbr"). A
+      // name without a backslash returns two empty strings.
+      Match match = Regex.Match(file_name, "(.+\\\\)([^\\\\]+)");
+      if (((Group)match).Success)
+      {
+        return new Tuple<string, string>(((object)match.Groups[1]).ToString(), ((object)match.Groups[2]).ToString());
+      }
+      return new Tuple<string, string>("", "");
+    }
+
+    internal Tuple<string, string> GetFileNameAndExtension(string file_name)
+    {
+      // The split is at the last dot, so "x.tar.gz" gives ("x.tar", "gz"). A name without a dot
+      // returns two empty strings.
+      Match match = Regex.Match(file_name, "(.+)\\.([^\\.]+)");
+      if (((Group)match).Success)
+      {
+        return new Tuple<string, string>(((object)match.Groups[1]).ToString(), ((object)match.Groups[2]).ToString());
+      }
+      return new Tuple<string, string>("", "");
+    }
+
+    internal void SaveToFile(string file_name, string text)
+    {
+      StreamWriter val = new StreamWriter(file_name, append: false);
+      ((TextWriter)val).Write(text);
+      ((TextWriter)val).Close();
+    }
+
+    internal void AppendToFile(string file_name, string text)
+    {
+      StreamWriter val = new StreamWriter(file_name, append: true);
+      ((TextWriter)val).Write(text);
+      ((TextWriter)val).Close();
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+    internal void MegreTwoFilesIntoOne(string file_a, string file_b, string file_merged)
+    {
+      FileStream fileStream = File.Create(file_merged);
+      FileStream fileStream2 = File.OpenRead(file_a);
+      FileStream fileStream3 = File.OpenRead(file_b);
+      ((Stream)fileStream2).CopyTo((Stream)fileStream);
+      ((Stream)fileStream3).CopyTo((Stream)fileStream);
+      ((Stream)fileStream).Close();
+      ((Stream)fileStream2).Close();
+      ((Stream)fileStream3).Close();
+      File.Delete(file_a);
+      File.Delete(file_b);
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal Rect MergeBoundRects(Rect rect_a, Rect rect_b)
+    {
+      // A rect that is not valid is treated as empty, so merging it returns the other rect
+      // unchanged.
+      if (!rect_a.valid)
+      {
+        return rect_b;
+      }
+      if (!rect_b.valid)
+      {
+        return rect_a;
+      }
+      double num = ((!(rect_a.left < rect_b.left)) ? rect_b.left : rect_a.left);
+      double num2 = ((!(rect_a.right > rect_b.right)) ? rect_b.right : rect_a.right);
+      double num3 = ((!(rect_a.top < rect_b.top)) ? rect_b.top : rect_a.top);
+      double num4 = ((!(rect_a.bottom > rect_b.bottom)) ? rect_b.bottom : rect_a.bottom);
+      return new Rect(num, num2, num3, num4, true);
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal double AdjustLineWidth(double width, string p2p_layer)
+    {
+      // Lines on the attribute layer always get ATTR_WIDTH, whatever their drawn width. Lines on
+      // other layers are only raised to MIN_SILK_WIDTH and never narrowed.
+      if (string.Equals(p2p_layer, P2P_ATTRIBUTE_LAYER))
+      {
+        return ATTR_WIDTH;
+      }
+      if (width < MIN_SILK_WIDTH)
+      {
+        return MIN_SILK_WIDTH;
+      }
+      return width;
+    }
+
+    internal double GetOD(double hole)
+    {
+      // The outer diameter comes from the ratio, and the copper ring width is then clamped into
+      // [MIN, MAX]. For example, with a ratio of 1.6 and a hole of 100, the OD is 160 and the ring
+      // is 30. If 30 is above the maximum, the OD becomes hole + 2 * MAX.
+      double num = hole * OD_2_HOLE_RATIO;
+      double num2 = (num - hole) / 2.0;
+      if (num2 > MAX_COPPER_RING_WIDTH)
+      {
+        return hole + MAX_COPPER_RING_WIDTH * 2.0;
+      }
+      if (num2 < MIN_COPPER_RING_WIDTH)
+      {
+        return hole + MIN_COPPER_RING_WIDTH * 2.0;
+      }
+      return num;
+    }
+
+    internal string PrepareDescriptionItem(string item)
+    {
+      string str = item;
+      CEagleImporter cEagleImporter = this;
+      string str2 = str;
+      // The order matters. Special characters go first so tag removal works across lines. Tags
+      // become spaces, which MakeContinuousName then turns into '_'. XML escaping comes last so
+      // nothing strips the entities it adds.
+      string str3 = cEagleImporter.RemoveSpecialChars(str2);
+      CEagleImporter cEagleImporter2 = this;
+      string str4 = str3;
+      string str5 = cEagleImporter2.RemoveHTML(str4);
+      CEagleImporter cEagleImporter3 = this;
+      string str6 = str5;
+      string str7 = cEagleImporter3.RemoveJunkThings(str6);
+      CEagleImporter cEagleImporter4 = this;
+      string str8 = str7;
+      string str9 = cEagleImporter4.MakeContinuousName(str8);
+      CEagleImporter cEagleImporter5 = this;
+      string str10 = str9;
+      return cEagleImporter5.HTMLCodeSpecialChars(str10);
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal XElement GetChldNode(string name, XElement element)
+    {
+      IEnumerable<XElement> elements = ((XContainer)element).Elements();
+      // Seq.find throws KeyNotFoundException when no child has this local name, so callers get no
+      // null back.
+      return SeqModule.Find<XElement>(FuncConvert.FromFunc<XElement, bool>((XElement e) => string.Equals(e.Name.LocalName, name)), elements);
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+    internal XElement GetChldNodeByAttr(string attr_name, string attr_value, XElement element)
+    {
+      IEnumerable<XElement> elements = ((XContainer)element).Elements();
+      return SeqModule.Find<XElement>(FuncConvert.FromFunc<XElement, bool>((XElement e) => string.Equals(GetAttr(attr_name, e), attr_value)), elements);
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal double GetAttrDouble(string attr, XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      Tuple<bool, double> tuple;
+      double num = 0.0;
+      // A missing attribute throws NullReferenceException here. A present but non-numeric value
+      // fails through failwithf with the attribute and element named.
+      tuple = new Tuple<bool, double>(double.TryParse(((object)elem.Attribute(cEagleImporter.xns(attr) ).Value).ToString(), out num), num);
+      double item = tuple.Item2;
+      bool item2 = tuple.Item1;
+      if (!item2)
+      {
+        FSharpFunc<string, FSharpFunc<string, Unit>> func = ExtraTopLevelOperators.PrintFormatToStringThenFail<FSharpFunc<string, FSharpFunc<string, Unit>>, Unit>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, Unit>>, Unit, string, Unit, Tuple<string, string>>("Invalid numeric format of attribute '%s' of '%s' item"));
+        FSharpFunc<string, string>.InvokeFast<Unit>(func, ((object)elem.Attribute(cEagleImporter.xns(attr) )).ToString(), ((object)elem.Name).ToString());
+      }
+      return item;
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal string GetAttr(string name, XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      if ((object)elem.Attribute(cEagleImporter.xns(name) ) == null)
+      {
+        // A missing attribute reads as an empty string, so callers cannot tell it apart from an
+        // attribute that is present but empty.
+        return "";
+      }
+      return ((object)elem.Attribute(cEagleImporter.xns(name) ).Value).ToString();
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+    internal double GetAttrDoubleDef(string attr, double def, XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      string text = cEagleImporter.GetAttr(attr, elem);
+      Tuple<bool, double> tuple;
+      double num = 0.0;
+      tuple = new Tuple<bool, double>(double.TryParse(text, out num), num);
+      double item = tuple.Item2;
+      bool item2 = tuple.Item1;
+      // A missing or unparsable attribute gives def, never an exception.
+      if (item2)
+      {
+        return item;
+      }
+      return def;
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    internal double GetAttrDoubleNative(string attr, XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      double attrDouble = cEagleImporter.GetAttrDouble(attr, elem);
+      CEagleImporter cEagleImporter2 = this;
+      double x = attrDouble;
+      return cEagleImporter2.MM2NATIVE(x);
+    }
+
+    [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+    internal int GetAttrInt(string name, int def, XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      // Like GetAttr, a missing attribute becomes "". int.Parse then fails on it, and the result
+      // falls back to def.
+      string text = ((((object)elem.Attribute(cEagleImporter.xns(name) ) != null) ? ((object)elem.Attribute(cEagleImporter.xns(name) ).Value).ToString() : ""));
+      int result;
+      try
+      {
+        result = int.Parse(text);
+      }
+      catch (System.Exception)
+      {
+        result = def;
+      }
+      return result;
+    }
+
+    internal Tuple<string, Point> ConvertSmd(XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      string str = cEagleImporter.CleanupPadName(((object)elem.Attribute(cEagleImporter.xns("name") ).Value).ToString());
+      ListCollector<double> listCollector = new ListCollector<double>();
+      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("dx", (FSharpList<string>.Cons("dy", FSharpList<string>.Empty)))))));
+      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      {
+        string headOrDefault = fSharpList.HeadOrDefault;
+        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+      }
+      FSharpList<double> val = listCollector.Close();
+      // y is negated because the target's y axis points the opposite way.
+      Tuple<double, double, double, double> tuple = new Tuple<double, double, double, double>(val[0], -val[1], val[2], val[3]);
+      double item = tuple.Item4;
+      double item2 = tuple.Item3;
+      double item3 = tuple.Item2;
+      double item4 = tuple.Item1;
+      string str2 = cEagleImporter.GetAttr("rot", elem);
+      double num;
+      // Only the digits after 'R' count, so mirror or other prefixes such as "MR90" still read 90.
+      // No "R<digits>" means 0 degrees.
+      Match match = Regex.Match(str2, "R(\\d+)");
+      if (((Group)match).Success)
+      {
+        num = double.Parse(((object)match.Groups[1]).ToString());
+      }
+      else
+      {
+        num = 0.0;
+      }
+      double num2 = num;
+      Tuple<int, int> tuple2 = new Tuple<int, int>(1, 3);
+      int item5 = tuple2.Item1;
+      int item6 = tuple2.Item2;
+      int num5;
+      // Shape 3 is used only for a square footprint (dx == dy) whose roundness is above 90. Every
+      // other SMD pad gets shape 1.
+      if (item2 == item)
+      {
+        double attrDoubleDef = cEagleImporter.GetAttrDoubleDef("roundness", 0.0, elem);
+        int num3;
+        if (attrDoubleDef > 90.0)
+        {
+          num3 = item6;
+        }
+        else
+        {
+          num3 = item5;
+        }
+        num5 = num3;
+      }
+      else
+      {
+        num5 = item5;
+      }
+      int num4 = num5;
+      double value = num2 / 90.0;
+      // At rotations of 0, 180, 360 and so on, dx and dy keep their order. Any other value,
+      // including 90 or 270, swaps them, so an R90 pad of 2 x 1 is written as 1 x 2.
+      bool num7 = value % 2.0 < 0.001;
+      Tuple<double, double> tuple3;
+      if (num7)
+      {
+        tuple3 = new Tuple<double, double>(item2, item);
+      }
+      else
+      {
+        tuple3 = new Tuple<double, double>(item, item2);
+      }
+      Tuple<double, double> tuple4 = tuple3;
+      double item10 = tuple4.Item2;
+      double item11 = tuple4.Item1;
+      FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>> val2 = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, double, double, int, double, double>>("<pad type=\"1\" name=\"%s\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" dx=\"%.2f\" dy=\"%.2f\"/>"));
+      string s = str;
+      double item12 = item4;
+      double item13 = item3;
+      int item14 = num4;
+      double item15 = item11;
+      double item16 = item10;
+      return new Tuple<string, Point>(FSharpFunc<string, double>.InvokeFast<double, int, double, FSharpFunc<double, string>>(val2, s, item12, item13, item14, item15).Invoke(item16), NoPoint);
+    }
+
+    internal Tuple<string, Point> ConvertPad(XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      string str = cEagleImporter.CleanupPadName(((object)elem.Attribute(cEagleImporter.xns("name") ).Value).ToString());
+      ListCollector<double> listCollector = new ListCollector<double>();
+      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("drill", FSharpList<string>.Empty)))));
+      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      {
+        string headOrDefault = fSharpList.HeadOrDefault;
+        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+      }
+      FSharpList<double> val = listCollector.Close();
+      Tuple<double, double, double> tuple = new Tuple<double, double, double>(val[0], -val[1], val[2]);
+      double item = tuple.Item3;
+      double item2 = tuple.Item2;
+      double item3 = tuple.Item1;
+      // The diameter is derived from the drill through GetOD, so the ring width always stays
+      // within the configured limits.
+      double oD = cEagleImporter.GetOD(item);
+      string text;
+      try
+      {
+        // A missing shape attribute throws inside the try and is treated as "". Only "square"
+        // gives shape 1, and every other shape gives 3.
+        text = ((object)elem.Attribute(cEagleImporter.xns("shape")).Value).ToString();
+      }
+      catch (System.Exception)
+      {
+        text = "";
+      }
+      string val2 = text;
+      int num = (string.Equals(val2, "square") ? 1 : 3);
+      FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>> val3 = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, double, double, int, double, double>>("<pad type=\"2\" name=\"%s\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" hole=\"%.2f\" diameter=\"%.2f\"/>"));
+      string s = str;
+      double item4 = item3;
+      double item5 = item2;
+      int item6 = num;
+      double item7 = item;
+      double item8 = oD;
+      return new Tuple<string, Point>(FSharpFunc<string, double>.InvokeFast<double, int, double, FSharpFunc<double, string>>(val3, s, item4, item5, item6, item7).Invoke(item8), NoPoint);
+    }
+
+    internal Tuple<string, Point> ConvertHole(XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      ListCollector<double> listCollector = new ListCollector<double>();
+      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("drill", FSharpList<string>.Empty)))));
+      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      {
+        string headOrDefault = fSharpList.HeadOrDefault;
+        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+      }
+      FSharpList<double> val = listCollector.Close();
+      Tuple<double, double, double> tuple = new Tuple<double, double, double>(val[0], -val[1], val[2]);
+      double item = tuple.Item3;
+      double item2 = tuple.Item2;
+      double item3 = tuple.Item1;
+      double oD = cEagleImporter.GetOD(item);
+      string text;
+      try
+      {
+        text = ((object)elem.Attribute(cEagleImporter.xns("shape")).Value).ToString();
+      }
+      catch (System.Exception)
+      {
+        text = "";
+      }
+      string val2 = text;
+      int num = (string.Equals(val2, "square") ? 1 : 3);
+      // Mounting holes carry the fixed pad name "M", and like pads their diameter comes from
+      // GetOD.
+      FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>> val3 = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>, Unit, string, string, Tuple<double, double, int, double, double>>("<pad type=\"2\" name=\"M\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" hole=\"%.2f\" diameter=\"%.2f\"/>"));
+      return new Tuple<string, Point>(FSharpFunc<double, double>.InvokeFast<int, double, double, string>(val3, item3, item2, num, item, oD), NoPoint);
+    }
+
+    internal Tuple<string, Point> ConvertText(XElement elem)
+    {
+      CEagleImporter cEagleImporter = this;
+      Tuple<string, Point> tuple = new Tuple<string, Point>("", NoPoint);
+      ListCollector<double> listCollector = new ListCollector<double>();
+      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", FSharpList<string>.Empty)));
+      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      {
+        string headOrDefault = fSharpList.HeadOrDefault;
+        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+      }
+      FSharpList<double> val = listCollector.Close();
+      string value = ((object)elem.Value).ToString();
+      // Only texts containing NAME or AREF, matched case-insensitively, return an anchor point
+      // with an empty string. All other texts return ("", NoPoint) and add nothing.
+      Match match = Regex.Match(value, "(?i)(NAME|AREF)");
+      if (((Group)match).Success)
+      {
+        string item = "";
+        CEagleImporter cEagleImporter2 = this;
+        double x = val[0];
+        // The sign is flipped to match the pad conversion's y axis.
+        double y = -val[1];
+        return new Tuple<string, Point>(item, cEagleImporter2.POINT(x, y));
+      }
+      return tuple;
+    }
+  }
+}
