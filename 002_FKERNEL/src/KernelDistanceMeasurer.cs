@@ -14,6 +14,23 @@ namespace FKERNEL
         /// </summary>
         internal KernelDistanceMeasurer_GetDistanceDelegate m_GetDistance;
         internal IntPtr m_GetDistanceFunctor;
+        internal KernelDistanceMeasurer_SetProcessTextsDelegate m_SetProcessTexts;
+
+        public CFKernelDistanceMeasurer(IntPtr nthis, KernelDistanceMeasurer_GetDistanceDelegate get_distance, IntPtr get_distance_functor, KernelDistanceMeasurer_SetProcessTextsDelegate set_process_texts)
+        {
+            m_nthis = nthis;
+            m_GetDistance = get_distance;
+            m_GetDistanceFunctor = get_distance_functor;
+            m_SetProcessTexts = set_process_texts;
+        }
+
+        /// <summary>
+        /// 1 makes the host's distances take texts by their outlines, 0 switches that off again.
+        /// </summary>
+        public void SetProcessTexts(int process_texts)
+        {
+            m_SetProcessTexts(m_nthis, process_texts);
+        }
 
         public double GetDistance(CFKernelObject objA, CFKernelObject objB)
         {

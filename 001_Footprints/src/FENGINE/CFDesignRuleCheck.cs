@@ -36,6 +36,18 @@ namespace FENGINE
 
         #endregion Fields
 
+        public CFDesignRuleCheck(IntPtr nthis, IntPtr add_error_funcptr, DesignRuleCheckAddErrorDelegate add_error, CFEngine engine, double MIN_HOLE, int DivideX, int DivideY, CFKernelDistanceMeasurer distance_measurer)
+        {
+            this.nthis = nthis;
+            this.add_error_funcptr = add_error_funcptr;
+            this.add_error = add_error;
+            Engine = engine;
+            this.MIN_HOLE = MIN_HOLE;
+            this.DivideX = DivideX;
+            this.DivideY = DivideY;
+            DistanceMeasurer = distance_measurer;
+        }
+
         #region Properties
         public CFEngine m_Engine { get { return Engine; } }
         public IntPtr m_nthis { get { return nthis; } }
@@ -50,8 +62,8 @@ namespace FENGINE
             CFEngineObject[] items = outline_objects;
             // The fold starts from an undefined rectangle so the first object sets the initial
             // bounds.
-            FRECTD all_bound_rect = ArrayModule.Fold(new DrcChecks.UnionRectFunction(this), new FRECTD(NumUtils.UndefValue), items);
-            CFEngineObject[] objects_array = SeqModule.ToArray(new DrcChecks.VisibleOutlineObjects(items, null, null, 0, null));
+            FRECTD all_bound_rect = ArrayModule.Fold(new DrcChecks.RectUnionFolder(this), new FRECTD(NumUtils.UndefValue), items);
+            CFEngineObject[] objects_array = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(items, null));
 
             // divide
             m_BoardCells = DivideScreen(DivideX, DivideY, objects_array, all_bound_rect);
@@ -188,7 +200,7 @@ namespace FENGINE
 
         public void CheckSilkBoxOnAttrLayer(int nDRCCheckID)
         {
-            var report_added_error = FSharpFunc<int, string>.InvokeFast(new DrcChecks.CheckIdBinder(this), nDRCCheckID, "The component footprint outline is on the attribute lyaer. The attribute layer lines will not be seen or used in the manufacture of your board. Please use the silk layer instead.");
+            var report_added_error = FSharpFunc<int, string>.InvokeFast(new DrcChecks.DrcErrorReporterFactory(this), nDRCCheckID, "The component footprint outline is on the attribute lyaer. The attribute layer lines will not be seen or used in the manufacture of your board. Please use the silk layer instead.");
             
             var CFS__rectOWpads_on_attr_lay = Engine.GetObjects(Engine.ContextHandle, 18);
 
@@ -239,15 +251,29 @@ namespace FENGINE
         /// </summary>
         public void PrepareForOverlapChecks(CFEngineObject[] silk_objects, CFEngineObject[] copper_objects)
         {
-            CFEngineObject[] attr_objects = SeqModule.ToArray(new DrcChecks.KernelSilkObjectSequence(silk_objects, null, null, 0, null));
+            CFEngineObject[] attr_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(silk_objects, null));
             m_SilkObjects = attr_objects;
-            CFEngineObject[] pad_objects = SeqModule.ToArray(new DrcChecks.NonViaPadSequence(copper_objects, null, null, 0, null));
+            CFEngineObject[] pad_objects = SeqModule.ToArray(DrcChecks.FilterViaPads(copper_objects, null));
             DivideScreenForSilkPadOverlapCheks(attr_objects, pad_objects);
 
-            var text_objects = SeqModule.ToArray(new DrcChecks.KernelTextObjectSequence(copper_objects, null, null, 0, null));
-            var copper_objects_prims = SeqModule.ToArray(new DrcChecks.KernelTextOrTraceSequence(copper_objects, null, null, 0, null));
+            var text_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsText(copper_objects, null));
+            var copper_objects_prims = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsTextTrace(copper_objects, null));
             m_TextObjects = text_objects;
             DivideScreenForTextTraceOverlapCheks(copper_objects_prims);
+        }
+
+        /// <summary>
+        /// Silk and pads are split over one grid, the union of both, so the cells a silk object
+        /// lists index m_PadCells as well.
+        /// </summary>
+        public void DivideScreenForSilkPadOverlapCheks(CFEngineObject[] silk_objects, CFEngineObject[] pad_objects)
+        {
+            for (int i = 0; i < silk_objects.Length; i++) silk_objects[i].CalcBoundRect();
+            for (int i = 0; i < pad_objects.Length; i++) pad_objects[i].CalcBoundRect();
+            var f = new DrcChecks.RectUnionFolder(this);
+            FRECTD all_bound_rect = ArrayModule.Fold(f, ArrayModule.Fold(f, new FRECTD(NumUtils.UndefValue), silk_objects), pad_objects);
+            m_SilkCells = DivideScreen(DivideX, DivideY, silk_objects, all_bound_rect);
+            m_PadCells = DivideScreen(DivideX, DivideY, pad_objects, all_bound_rect);
         }
 
         public void DivideScreenForTextTraceOverlapCheks(CFEngineObject[] copper_objects)
@@ -256,7 +282,7 @@ namespace FENGINE
             // current.
             if (copper_objects == null) throw new ArgumentNullException("array"); for (int i = 0; i < copper_objects.Length; i++) copper_objects[i].CalcBoundRect();
             CFEngineObject[] attr_objects = copper_objects;
-            var f = new DrcChecks.TempBoundRectMerge();
+            var f = new DrcChecks.RectUnionFolder(this);
             FRECTD all_bound_rect = ArrayModule.Fold(f, new FRECTD(NumUtils.UndefValue), attr_objects);
             m_CopperCells = DivideScreen(DivideX, DivideY, attr_objects, all_bound_rect);
         }

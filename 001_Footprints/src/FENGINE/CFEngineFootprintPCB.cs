@@ -11,6 +11,21 @@ namespace FENGINE
 	public class CFEngineFootprintPCB : CFEngineFootprint
 	{
 
+		public CFEngineFootprintPCB(IntPtr nthis, IntPtr pnthis, IntPtr nstub, FKERNEL.CFKernelObject kernel_object, int member_count, int object_count, IntPtr get_pads_func, EngineFootprint_GetPadsDelegate get_pads, IntPtr is_on_top_func, EngineFootprint_IsOnTopDelegate is_on_top, IntPtr get_objects_func, EngineFootprint_GetObjectsDelegate get_objects, IntPtr get_ref_point_func, EngineFootprint_GetRefPointDelegate get_ref_point)
+			: base(nthis, pnthis, nstub, kernel_object, member_count, object_count)
+		{
+			m_GetPadsFunc = get_pads_func;
+			m_GetPads = get_pads;
+			m_IsOnTopFunc = is_on_top_func;
+			m_IsOnTop = is_on_top;
+			m_GetObjectsFunc = get_objects_func;
+			m_GetObjects = get_objects;
+			m_GetRefPointFunc = get_ref_point_func;
+			m_GetRefPoint = get_ref_point;
+			IsSimmetricRows = new PadLayoutUtils.RowSymmetryCheck { @this = this };
+			IsSimmetricCols = new PadLayoutUtils.ColumnSymmetryCheck { @this = this };
+		}
+
 		override public bool IsFootprintPCB => true;
 		override public bool IsFootprint => true;
 		/// <summary>

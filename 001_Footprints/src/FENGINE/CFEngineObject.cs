@@ -21,6 +21,14 @@ namespace FENGINE
 		
 		internal nint pnthis;
 		internal nint nstub;
+
+		public CFEngineObject(nint nthis, nint pnthis, nint nstub) : base(nthis)
+		{
+			this.pnthis = pnthis;
+			this.nstub = nstub;
+			// Every member fails until this is raised.
+			Thread.VolatileWrite(ref this.InitState, 1);
+		}
 		internal FSharpOption<nint> m_ntype;
 		public void SetType(nint ntype)
 		{

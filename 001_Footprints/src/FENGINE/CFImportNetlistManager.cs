@@ -15,6 +15,12 @@ namespace FENGINE
         #endregion Engine
         #endregion Properties
 
+        public CFImportNetlistManager(IntPtr nthis, CFEngine engine)
+        {
+            this.nthis = nthis;
+            Engine = engine;
+        }
+
         #region Methods
         #region Helper Methods for NPL
         public void SetNetForVias()

@@ -22,6 +22,33 @@ namespace FENGINE {
         internal Tuple<double, double> NullPoint;
         internal IntPtr nullptr = IntPtr.Zero;
 
+        public CFLayoutImprover(IntPtr nstub, UndoChangesDelegate undo_changes, IsLineCloseToBoardContourDelegate is_line_close_to_board_contour, IsKeyPointOrPadConnectedDelegate is_key_point_or_pad_connected, IsIllegalToSimplifyDelegate is_illegal_to_simplify, IsGapOrIntersecViolationDelegate is_gapintersect_violation, IsAddedByRouterDelegate is_added_by_router, GetUndoPosDelegate get_undo_pos, DeleteTraceDelegate delete_trace, AddToInvolvedTracesDelegate add_to_involved_traces, double EPSILON_DIST, double BOARD_CONTOUR_CLOSENESS, Tuple<double, double> NullPoint) {
+            this.nstub = nstub;
+            this.undo_changes = undo_changes;
+            this.is_line_close_to_board_contour = is_line_close_to_board_contour;
+            this.is_key_point_or_pad_connected = is_key_point_or_pad_connected;
+            this.is_illegal_to_simplify = is_illegal_to_simplify;
+            this.is_gapintersect_violation = is_gapintersect_violation;
+            this.is_added_by_router = is_added_by_router;
+            this.get_undo_pos = get_undo_pos;
+            this.delete_trace = delete_trace;
+            this.add_to_involved_traces = add_to_involved_traces;
+            this.EPSILON_DIST = EPSILON_DIST;
+            this.BOARD_CONTOUR_CLOSENESS = BOARD_CONTOUR_CLOSENESS;
+            this.NullPoint = NullPoint;
+        }
+
+        // The host's callbacks, each given this improver's stub and the native handles.
+        internal bool IsIllegalToSimplify(CFKernel1DLine line) => is_illegal_to_simplify(nstub, line.nthis);
+        internal bool IsLineCloseToBoardContour(CFKernel1DLine line) => is_line_close_to_board_contour(nstub, line.nthis, BOARD_CONTOUR_CLOSENESS);
+        internal bool IsAddedByRouter(CFKernel1DLine line) => is_added_by_router(nstub, line.nthis);
+        internal bool IsKeyPointOrPadConnected(CFConnectPoint conn_point, bool flag) => is_key_point_or_pad_connected(nstub, conn_point.nthis, flag);
+        internal void AddToInvolvedTraces(CFEngineTrace trace) => add_to_involved_traces(nstub, trace.nthis);
+        internal void DeleteTrace(CFEngineTrace trace) => delete_trace(nstub, trace.nthis);
+        internal IntPtr GetUndoPos() => get_undo_pos(nstub);
+        internal bool IsGapOrIntersectViolation(CFKernel1DLine line, IntPtr intersection_group) => is_gapintersect_violation(nstub, line.nthis, intersection_group);
+        internal void UndoChanges(IntPtr undo_pos) => undo_changes(nstub, undo_pos);
+
         public bool TryToRemoveHangingTraces(CFConnectPoint conn_point, CFKernel1DLine line) {
             return Footprints.LineSimplifier.ChainLoopsBack(this, conn_point, line);
         }

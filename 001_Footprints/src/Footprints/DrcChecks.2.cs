@@ -11,8 +11,18 @@ namespace Footprints
 {
   internal static partial class DrcChecks
   {
+    [Serializable]
     internal partial class ObjectClassifier : FSharpFunc<E.CFEngineObject, Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double,  double>, Tuple<double,  double>>>, FSharpList<E.CFEngineObject>>>
     {
+      public double SMALL_CIRCLE_LIMIT;
+      public FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>> boards;
+      public FSharpList<E.CFEngineObject> others;
+      internal ObjectClassifier(double SMALL_CIRCLE_LIMIT, FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>> boards, FSharpList<E.CFEngineObject> others)
+      {
+        this.SMALL_CIRCLE_LIMIT = SMALL_CIRCLE_LIMIT;
+        this.boards = boards;
+        this.others = others;
+      }
       /// <summary>
       /// Fold step that sorts one object into board outline segments (object, start, end) or other
       /// objects, and returns the updated pair of lists.
@@ -507,6 +517,140 @@ namespace Footprints
       {
         FSharpList<c> list = tupledArg.Item2;
         return -list.Length;
+      }
+    }
+
+
+    [Serializable]
+    internal class ProcessLineFunction : FSharpFunc<E.CFEngineObject, Unit>
+    {
+      public E.CFDesignRuleCheck x;
+      internal ProcessLineFunction(E.CFDesignRuleCheck x)
+      {
+        this.x = x;
+      }
+      /// <summary>
+      /// Deletes the far-out object through the host.
+      /// </summary>
+      public override Unit Invoke(E.CFEngineObject obj)
+      {
+        DrcChecks.NotifyObjectChanged(this.x, obj);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal class OrientationErrorReporter : FSharpFunc<E.CFEngineFootprintPCB, Unit>
+    {
+      public FSharpFunc<Tuple<E.CFEngineFootprintPCB, E.CFEngineFootprintPCB>, Unit> report_added_error;
+      internal OrientationErrorReporter(FSharpFunc<Tuple<E.CFEngineFootprintPCB, E.CFEngineFootprintPCB>, Unit> report_added_error)
+      {
+        this.report_added_error = report_added_error;
+      }
+      /// <summary>
+      /// One error a footprint, which stands as both objects of the pair.
+      /// </summary>
+      public override Unit Invoke(E.CFEngineFootprintPCB fp)
+      {
+        return this.report_added_error.Invoke(new Tuple<E.CFEngineFootprintPCB, E.CFEngineFootprintPCB>(fp, fp));
+      }
+    }
+
+    [Serializable]
+    internal class FootprintTypeSelector : FSharpFunc<Tuple<E.FootprintType, FSharpOption<double>, E.CFEngineFootprintPCB>, E.FootprintType>
+    {
+      internal FootprintTypeSelector()
+      {
+      }
+      public override E.FootprintType Invoke(Tuple<E.FootprintType, FSharpOption<double>, E.CFEngineFootprintPCB> tupledArg)
+      {
+        return tupledArg.Item1;
+      }
+    }
+
+    [Serializable]
+    internal class FirstOptionSelector<c, e> : FSharpFunc<Tuple<FSharpOption<e>, c>, FSharpOption<e>>
+    {
+      internal FirstOptionSelector()
+      {
+      }
+      public override FSharpOption<e> Invoke(Tuple<FSharpOption<e>, c> tupledArg)
+      {
+        return tupledArg.Item1;
+      }
+    }
+
+    [Serializable]
+    internal class PairAccumulator<T> : OptimizedClosures.FSharpFunc<FSharpList<Tuple<T, T>>, Tuple<T, T>, FSharpList<Tuple<T, T>>>
+    {
+      internal PairAccumulator()
+      {
+      }
+      /// <summary>
+      /// Prepends the pair unless it, or the same two items the other way round, is listed
+      /// already.
+      /// </summary>
+      public override FSharpList<Tuple<T, T>> Invoke(FSharpList<Tuple<T, T>> pairs, Tuple<T, T> pair)
+      {
+        Tuple<T, T> reverse = new Tuple<T, T>(pair.Item2, pair.Item1);
+        if (ListModule.Contains<Tuple<T, T>>(pair, pairs) || ListModule.Contains<Tuple<T, T>>(reverse, pairs))
+          return pairs;
+        return FSharpList<Tuple<T, T>>.Cons(pair, pairs);
+      }
+    }
+
+    [Serializable]
+    internal class OverlapErrorReporter : FSharpFunc<Tuple<E.CFEngineObject, E.CFEngineObject>, Unit>
+    {
+      public E.CFDesignRuleCheck x;
+      public int nDRCCheckID;
+      internal OverlapErrorReporter(E.CFDesignRuleCheck x, int nDRCCheckID)
+      {
+        this.x = x;
+        this.nDRCCheckID = nDRCCheckID;
+      }
+      public override Unit Invoke(Tuple<E.CFEngineObject, E.CFEngineObject> tupledArg)
+      {
+        this.x.AddError(this.nDRCCheckID, "The outlines of the highlighted footprints overlap. It is recommended to move the footprints apart.", tupledArg.Item1, tupledArg.Item2);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal class ThickSilkOverlapReporter : FSharpFunc<Tuple<E.CFEngineObject, E.CFEngineObject>, Unit>
+    {
+      public E.CFDesignRuleCheck x;
+      public int nDRCCheckID;
+      internal ThickSilkOverlapReporter(E.CFDesignRuleCheck x, int nDRCCheckID)
+      {
+        this.x = x;
+        this.nDRCCheckID = nDRCCheckID;
+      }
+      public override Unit Invoke(Tuple<E.CFEngineObject, E.CFEngineObject> tupledArg)
+      {
+        this.x.AddError(this.nDRCCheckID, "The silk line overlaps a pad. Silk is not printed on pads, so the line will be cut. It is recommended to move the line off the pad.", tupledArg.Item1, tupledArg.Item2);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal class CountTupleCurrier : OptimizedClosures.FSharpFunc<Tuple<int, int>, E.CFEngineObject, Tuple<int, int>>
+    {
+      internal CountTupleCurrier()
+      {
+      }
+      /// <summary>
+      /// Fold step over a footprint's objects giving (silk, attribute) counts of its significant
+      /// graphics; an object without a layer leaves the counts as they are.
+      /// </summary>
+      public override Tuple<int, int> Invoke(Tuple<int, int> counts, E.CFEngineObject obj)
+      {
+        if (!DrcChecks.IsSignificantGraphic(obj))
+          return counts;
+        FSharpOption<E.CFEngineLayer> layer = obj.GetLayer;
+        if (layer == null)
+          return counts;
+        return DrcChecks.CountSilkAndAttributes(counts.Item1, counts.Item2, counts, layer.Value);
       }
     }
 

@@ -98,6 +98,39 @@ rect.UnionWith(obj.GetTempBoundRect))
       );
         }
 
+        /// <summary>
+        /// Splits rect into num_x by num_y cells, cell index y * num_x + x. Each object joins every
+        /// cell its temp bound rect overlaps, and its Cells lists those indexes.
+        /// </summary>
+        internal static FSharpList<CFEngineObject>[] SplitIntoCells(CFEngineObject[] objects, int num_x, int num_y, FRECTD rect, Unit unitVar)
+        {
+            FSharpList<CFEngineObject>[] cells = seq_split(num_x, num_y).ToArray();
+            foreach (var obj in objects)
+            {
+                FRECTD b = obj.GetTempBoundRect;
+                FSharpList<int> obj_cells = FSharpList<int>.Empty;
+                for (int y = CellOf(b.bottom, rect.top, rect.bottom, num_y); y >= CellOf(b.top, rect.top, rect.bottom, num_y); y--)
+                    for (int x = CellOf(b.right, rect.left, rect.right, num_x); x >= CellOf(b.left, rect.left, rect.right, num_x); x--)
+                    {
+                        int idx = y * num_x + x;
+                        cells[idx] = FSharpList<CFEngineObject>.Cons(obj, cells[idx]);
+                        obj_cells = FSharpList<int>.Cons(idx, obj_cells);
+                    }
+                obj.Cells = obj_cells;
+            }
+            return cells;
+        }
+
+        /// <summary>
+        /// The cell, 0 to num - 1, that the coordinate falls in along one side from low to high.
+        /// </summary>
+        static int CellOf(double v, double low, double high, int num)
+        {
+            if (!(high > low))
+                return 0;
+            return Math.Max(0, Math.Min(num - 1, (int)Math.Floor((v - low) / (high - low) * num)));
+        }
+
         static IEnumerable<FSharpList<CFEngineObject>> seq_split(int num_x, int num_y)
         {
             // RangeInt32(1, 1, n) is inclusive, so this yields exactly num_x * num_y empty lists,

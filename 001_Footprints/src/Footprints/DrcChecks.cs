@@ -254,7 +254,7 @@ internal static partial class DrcChecks
 
   internal static FSharpFunc<string,FSharpFunc<Tuple<CFEngineObject,CFEngineObject>,Unit>> CreateTextErrorReporter(CFDesignRuleCheck x, int drc_check_id)
   {
-    return new ErrorReporter(x, drc_check_id);
+    return new DrcErrorReporter(x, drc_check_id);
   }
 
   /// <summary>

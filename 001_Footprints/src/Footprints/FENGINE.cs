@@ -3,6 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using IntrinsicFunctions = Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions;
 
 namespace Footprints
 {
@@ -471,6 +473,74 @@ public class CFEngine
     /// Optional: None until a verificator is attached, so readers must handle the missing case.
     /// </summary>
     internal FSharpOption<CFDesignVerificator> m_DesignVerificator;
+
+    public CFEngine(IntPtr engine_handle, IntPtr context_handle, Engine_GetObjectsDelegate get_objects, Engine_GetNetsDelegate get_nets, Engine_EndOpGeneralDelegate end_op_general, Engine_DeleteObjectDelegate delete_object)
+    {
+        EngineHandle = engine_handle;
+        ContextHandle = context_handle;
+        GetObjects = get_objects;
+        GetNets = get_nets;
+        EndOpGeneral = end_op_general;
+        DeleteObject = delete_object;
+    }
+}
+
+/// <summary>
+/// The kind of a polar footprint, as an F# union: DIODE, ECAP, DIP, IC and TRANSISTOR carry (pad
+/// count or spacing, top side, SMD); NONE carries nothing. Equality, hashing and ordering (tag
+/// first, then the fields) come from FootprintComparer.
+/// </summary>
+[Serializable, CompilationMapping(SourceConstructFlags.SumType)]
+public class FootprintType : IEquatable<FootprintType>, System.Collections.IStructuralEquatable, IComparable<FootprintType>, IComparable, System.Collections.IStructuralComparable
+{
+    internal readonly int _tag;
+    internal FootprintType(int tag) { _tag = tag; }
+    public int Tag => _tag;
+
+    [Serializable]
+    public abstract class Case : FootprintType
+    {
+        internal readonly int item1;
+        internal readonly bool item2;
+        internal readonly bool item3;
+        internal Case(int tag, int item1, bool item2, bool item3) : base(tag)
+        {
+            this.item1 = item1;
+            this.item2 = item2;
+            this.item3 = item3;
+        }
+        public int Item1 => item1;
+        public bool Item2 => item2;
+        public bool Item3 => item3;
+    }
+    [Serializable] public class DIODE : Case { internal DIODE(int item1, bool item2, bool item3) : base(0, item1, item2, item3) { } }
+    [Serializable] public class ECAP : Case { internal ECAP(int item1, bool item2, bool item3) : base(1, item1, item2, item3) { } }
+    [Serializable] public class DIP : Case { internal DIP(int item1, bool item2, bool item3) : base(2, item1, item2, item3) { } }
+    [Serializable] public class IC : Case { internal IC(int item1, bool item2, bool item3) : base(3, item1, item2, item3) { } }
+    [Serializable] public class TRANSISTOR : Case { internal TRANSISTOR(int item1, bool item2, bool item3) : base(4, item1, item2, item3) { } }
+
+    public static FootprintType NewDIODE(int item1, bool item2, bool item3) => new DIODE(item1, item2, item3);
+    public static FootprintType NewECAP(int item1, bool item2, bool item3) => new ECAP(item1, item2, item3);
+    public static FootprintType NewDIP(int item1, bool item2, bool item3) => new DIP(item1, item2, item3);
+    public static FootprintType NewIC(int item1, bool item2, bool item3) => new IC(item1, item2, item3);
+    public static FootprintType NewTRANSISTOR(int item1, bool item2, bool item3) => new TRANSISTOR(item1, item2, item3);
+    internal static readonly FootprintType _unique_NONE = new FootprintType(5);
+    public static FootprintType NONE => _unique_NONE;
+
+    // The comparer's functions expect both values of the same case, so the tags are checked
+    // first.
+    public bool Equals(FootprintType obj) => obj != null && _tag == obj._tag && Footprints.FootprintComparer.IsSameFootprint(this, obj, null);
+    public override bool Equals(object obj) => Equals(obj as FootprintType);
+    public bool Equals(object obj, System.Collections.IEqualityComparer comp) => obj is FootprintType that && _tag == that._tag && Footprints.FootprintComparer.FootprintEquals(this, that, null);
+    public override int GetHashCode() => Footprints.FootprintComparer.HashFootprint(this, null);
+    public int GetHashCode(System.Collections.IEqualityComparer comp) => Footprints.FootprintComparer.HashFootprint(this, null);
+    public int CompareTo(FootprintType obj) => _tag != obj._tag ? _tag.CompareTo(obj._tag) : Footprints.FootprintComparer.CompareFootprints(this, obj, null);
+    public int CompareTo(object obj) => CompareTo((FootprintType)obj);
+    public int CompareTo(object obj, System.Collections.IComparer comp)
+    {
+        FootprintType that = (FootprintType)obj;
+        return _tag != that._tag ? _tag.CompareTo(that._tag) : Footprints.FootprintComparer.CompareFootprintsOrdered(this, that, null);
+    }
 }
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
@@ -481,18 +551,134 @@ public class CFEngineCircle : CFEngineObject
     /// </summary>
     internal FSharpOption<FKERNEL.CFKernel1DCircle> m_circle;
     internal int Segments;
+
+    public CFEngineCircle(IntPtr nthis, IntPtr pnthis, IntPtr nstub, FKERNEL.CFKernel1DCircle circle, int segments) : base(nthis, pnthis, nstub)
+    {
+        m_circle = FSharpOption<FKERNEL.CFKernel1DCircle>.Some(circle);
+        Segments = segments;
+    }
+
+    public FKERNEL.CFKernel1DCircle circle { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return m_circle.Value;
+    } }
+
+    public override FKERNEL.CFKernelObject GetKernelObject => circle;
+
+    public override bool IsCircle { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return true;
+    } }
 }
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
 public class CFEngineFootprint : CFEngineGroup
 {
     internal int ObjectCount;
+
+    public CFEngineFootprint(IntPtr nthis, IntPtr pnthis, IntPtr nstub, FKERNEL.CFKernelObject kernel_object, int member_count, int object_count) : base(nthis, pnthis, nstub, kernel_object, member_count)
+    {
+        ObjectCount = object_count;
+    }
 }
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
 public class CFEngineGroup : CFEngineObject
 {
     internal int MemberCount;
+    internal FKERNEL.CFKernelObject m_KernelObject;
+
+    public CFEngineGroup(IntPtr nthis, IntPtr pnthis, IntPtr nstub, FKERNEL.CFKernelObject kernel_object, int member_count) : base(nthis, pnthis, nstub)
+    {
+        m_KernelObject = kernel_object;
+        MemberCount = member_count;
+    }
+
+    public override FKERNEL.CFKernelObject GetKernelObject { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return m_KernelObject;
+    } }
+
+    public override bool IsGroup { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return true;
+    } }
+}
+
+/// <summary>
+/// A pad, a via and a text: each holds its kernel object and overrides its own type flag.
+/// </summary>
+[Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
+public class CFEnginePad : CFEngineObject
+{
+    internal FKERNEL.CFKernelObject m_KernelObject;
+
+    public CFEnginePad(IntPtr nthis, IntPtr pnthis, IntPtr nstub, FKERNEL.CFKernelObject kernel_object) : base(nthis, pnthis, nstub)
+    {
+        m_KernelObject = kernel_object;
+    }
+
+    public override FKERNEL.CFKernelObject GetKernelObject { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return m_KernelObject;
+    } }
+
+    public override bool IsPad { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return true;
+    } }
+}
+
+[Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
+public class CFEngineVia : CFEngineObject
+{
+    internal FKERNEL.CFKernelObject m_KernelObject;
+
+    public CFEngineVia(IntPtr nthis, IntPtr pnthis, IntPtr nstub, FKERNEL.CFKernelObject kernel_object) : base(nthis, pnthis, nstub)
+    {
+        m_KernelObject = kernel_object;
+    }
+
+    public override FKERNEL.CFKernelObject GetKernelObject { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return m_KernelObject;
+    } }
+
+    public override bool IsVia { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return true;
+    } }
+}
+
+[Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
+public class CFEngineText : CFEngineObject
+{
+    internal FKERNEL.CFKernelObject m_KernelObject;
+
+    public CFEngineText(IntPtr nthis, IntPtr pnthis, IntPtr nstub, FKERNEL.CFKernelObject kernel_object) : base(nthis, pnthis, nstub)
+    {
+        m_KernelObject = kernel_object;
+    }
+
+    public override FKERNEL.CFKernelObject GetKernelObject { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return m_KernelObject;
+    } }
+
+    public override bool IsText { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return true;
+    } }
 }
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
@@ -503,12 +689,33 @@ public class CFEngineLayer : FGLOBAL.CFEngineObjectBase
     internal EngineLayer_IsTypeOfDelegate m_IsTypeOf;
     internal IntPtr m_IsAttrFunc;
     internal IntPtr m_IsBoardFunc;
+
+    public CFEngineLayer(IntPtr nthis, IntPtr pnthis, EngineLayer_IsTypeOfDelegate is_type_of, IntPtr is_silk_func, IntPtr is_attr_func, IntPtr is_board_func) : base(nthis)
+    {
+        this.pnthis = pnthis;
+        m_IsTypeOf = is_type_of;
+        m_IsSilkFunc = is_silk_func;
+        m_IsAttrFunc = is_attr_func;
+        m_IsBoardFunc = is_board_func;
+    }
+
+    public bool IsSilk => m_IsTypeOf(pnthis, m_IsSilkFunc);
+    public bool IsAttribute => m_IsTypeOf(pnthis, m_IsAttrFunc);
+    public bool IsBoard => m_IsTypeOf(pnthis, m_IsBoardFunc);
 }
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
 public class CFEngineNet : FGLOBAL.CFEngineObjectBase
 {
     internal int usage_counter;
+
+    public CFEngineNet(IntPtr nthis) : base(nthis)
+    {
+    }
+
+    public void Clear_usage_counter() { usage_counter = 0; }
+    public void Inc_usage_counter() { usage_counter = usage_counter + 1; }
+    public int Get_usage_counter => usage_counter;
 }
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
@@ -524,6 +731,40 @@ public class CFEngineTrace : CFEngineObject
     /// </summary>
     internal FSharpOption<FKERNEL.CFKernel1DLine> m_line;
     internal int Index;
+
+    public CFEngineTrace(IntPtr nthis, IntPtr pnthis, IntPtr nstub, EngineTrace_SetParamDelegate set_param, IntPtr pnstub, EngineTrace_CancelDestoryConnPointOnDeleteDelegate cancel_destroy_conn_point_on_delete, FKERNEL.CFKernel1DLine line, int index) : base(nthis, pnthis, nstub)
+    {
+        this.set_param = set_param;
+        this.pnstub = pnstub;
+        CancelDestoryConnPointOnDelete = cancel_destroy_conn_point_on_delete;
+        nullptr = IntPtr.Zero;
+        m_line = FSharpOption<FKERNEL.CFKernel1DLine>.Some(line);
+        Index = index;
+    }
+
+    public FKERNEL.CFKernel1DLine line { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return m_line.Value;
+    } }
+
+    public override FKERNEL.CFKernelObject GetKernelObject => line;
+
+    public override bool IsTrace { get {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        return true;
+    } }
+
+    /// <summary>
+    /// Moves the trace's ends; an end given as the improver's NullPoint is left where it is.
+    /// </summary>
+    public void SetParam(Tuple<double, double> start, Tuple<double, double> end, FSharpList<FGLOBAL.SetParamFlagEnumB> flags)
+    {
+        if (Thread.VolatileRead(ref this.InitState) < 1)
+            IntrinsicFunctions.FailInit();
+        set_param(pnstub, start.Item1, start.Item2, end.Item1, end.Item2, CombineSetParamFlags(flags));
+    }
 }
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]

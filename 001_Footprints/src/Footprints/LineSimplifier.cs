@@ -444,13 +444,14 @@ return new LineTraceSequence(lines, null, null, 0, null);
  } }
 
 /// <summary>
-/// Both branches yield curr, so a fold with this returns the last element.
+/// A non-null curr replaces the result, so a fold with this returns the last non-null element.
 /// </summary>
 [Serializable()] internal class NullPointerSelector : OptimizedClosures.FSharpFunc<IntPtr, IntPtr, IntPtr> {
 [DebuggerBrowsable(DebuggerBrowsableState.Never)] public CFLayoutImprover @this;
+ internal NullPointerSelector(CFLayoutImprover @this) { this.@this=@this; }
 
 public override IntPtr Invoke(IntPtr result, IntPtr curr) { 
-return  (   ( curr!=@this.nullptr)    ?curr:@this.nullptr); }
+return  (   ( curr!=@this.nullptr)    ?curr:result); }
  }
 
 [Serializable][CompilationMapping(SourceConstructFlags.Closure)]

@@ -4,10 +4,10 @@ namespace FGLOBAL {
 	[global::Microsoft.FSharp.Core.Measure]
 	public class mm {
 		/// <summary>
-		/// Scales millimetres by 0.01 into native units.
+		/// One native unit is 0.01 mm, so a millimetre gives 100 and 25.4 mm give 2540, as 1 inch.
 		/// </summary>
 		public static double to_native(double x) =>
-                                                   x * 0.01;
+                                                   x * 100;
 	}
 	[global::System.Serializable]
 	[global::Microsoft.FSharp.Core.Measure]
@@ -74,6 +74,34 @@ namespace FGLOBAL {
 		public double right;
 		public double top;
 		public double bottom;
+		/// <summary>
+		/// All four edges take the value; UndefValue gives an undefined rectangle.
+		/// </summary>
+		public FRECTD(double value) {
+			left = value;
+			right = value;
+			top = value;
+			bottom = value;
+		}
+		/// <summary>
+		/// Reads left, right, top and bottom, four doubles in that order, from the host's memory.
+		/// </summary>
+		public FRECTD(global::System.IntPtr ptr) {
+			double[] edges = new double[4];
+			global::System.Runtime.InteropServices.Marshal.Copy(ptr, edges, 0, 4);
+			left = edges[0];
+			right = edges[1];
+			top = edges[2];
+			bottom = edges[3];
+		}
+		/// <summary>
+		/// 0 for a point inside or on the rectangle, else the distance to its nearest point.
+		/// </summary>
+		public double GetDistanceToPoint(global::System.Tuple<double, double> point) {
+			double dx = global::System.Math.Max(global::System.Math.Max(left - point.Item1, point.Item1 - right), 0);
+			double dy = global::System.Math.Max(global::System.Math.Max(top - point.Item2, point.Item2 - bottom), 0);
+			return FPOINTD.Distance(0, 0, dx, dy);
+		}
 		/// <summary>
 		/// Grows this rectangle in place to cover other_rect and returns this same instance, so
 		/// calls can be chained.
@@ -273,12 +301,44 @@ namespace FGLOBAL {
 		16,
 		SPF_NOTCALLBACK =
 		0x00000080,
+		SetIgnoreModifyBlockFlag =
+		0x00000001,
+		StartPointInterMap =
+		0x00000004,
+		SetModifyBlockFlag =
+		0x00000008,
 	}
 	[global::Microsoft.FSharp.Core.AbstractClass]
 	[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
 	[global::System.Serializable]
 	public abstract class CFEngineObjectBase {
 		internal nint/*System.IntPtr*/ m_nthis;
+
+		protected CFEngineObjectBase(nint nthis) {
+			m_nthis = nthis;
+		}
+		public nint nthis => m_nthis;
+		/// <summary>
+		/// Layers and nets have no kernel object; the engine objects override this.
+		/// </summary>
+		public virtual FKERNEL.CFKernelObject GetKernelObject => null;
+		public virtual bool KernelObjectExists => GetKernelObject != null;
+		/// <summary>
+		/// The type flags are false here; a derived class overrides the one that applies to it.
+		/// </summary>
+		public virtual bool IsCircle => false;
+		public virtual bool IsArc => false;
+		public virtual bool IsPad => false;
+		public virtual bool IsHole => false;
+		public virtual bool IsSelfAttribute => false;
+		public virtual bool IsVia => false;
+		public virtual bool IsTrace => false;
+		public virtual bool IsText => false;
+		public virtual bool IsFootprint => false;
+		public virtual bool IsFootprintOld => false;
+		public virtual bool IsFootprintPCB => false;
+		public virtual bool IsGroup => false;
+		public virtual bool IsFootprintExport => false;
 
 		/// <summary>
 		/// ORs the flags together, starting from 0. An empty list gives 0, and repeating a flag
@@ -296,11 +356,11 @@ namespace FGLOBAL {
 	[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
 	public class native {
 		/// <summary>
-		/// Multiplies native units by 100 to give millimetres.
+		/// Inverse of mm.to_native; 100 native units give 1 mm.
 		/// </summary>
 		public static double to_mm(double x) =>
                                                x *
-			100;
+			0.01;
 		/// <summary>
 		/// Inverse of mil.to_native; 2540 native units give 1000 mil.
 		/// </summary>
@@ -340,9 +400,64 @@ namespace FGLOBAL {
 		[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
 		public static double COOR_PRECISION =>
                                             global::Internal.Precision.CoordinatePrecision;
+		/// <summary>
+		/// The edge value of an undefined rectangle, as FRECTD.UndefValue.
+		/// </summary>
+		public static double UndefValue =>
+			-global::System.Double.MaxValue;
+		public static bool IsCoorEqual(double a, double b) =>
+			global::System.Math.Abs(a - b) < COOR_PRECISION;
 	}
 	[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
-	public static class WebUtils {
+	public static class COMMON {
+		/// <summary>
+		/// A new undefined rectangle at each read, since UnionWith grows the rectangle it is called
+		/// on.
+		/// </summary>
+		public static FRECTD MINUS_INFINITY_FRECTD =>
+			new FRECTD(NumUtils.UndefValue);
+	}
+	[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
+	public static class GEOMCALC {
+		public static double GetDistanceBetweenPoints(global::System.Tuple<double, double> p, global::System.Tuple<double, double> q) =>
+			FPOINTD.Distance(p.Item1, p.Item2, q.Item1, q.Item2);
+		/// <summary>
+		/// The angle at p2 of the triangle p1, p2, p3, in degrees from 0 to 180.
+		/// </summary>
+		public static double GetTriangleAngleAtPoint2(global::System.Tuple<double, double> p1, global::System.Tuple<double, double> p2, global::System.Tuple<double, double> p3) {
+			double ax = p1.Item1 - p2.Item1, ay = p1.Item2 - p2.Item2;
+			double bx = p3.Item1 - p2.Item1, by = p3.Item2 - p2.Item2;
+			double a = global::System.Math.Atan2(global::System.Math.Abs(ax * by - ay * bx), ax * bx + ay * by);
+			return a * 180 / global::System.Math.PI;
+		}
+		/// <summary>
+		/// The foot of the perpendicular from p3 on the straight line through p1 and p2; p1 when
+		/// both are the same point.
+		/// </summary>
+		public static global::System.Tuple<double, double> GetPointOnStraightNearestToPoint(global::System.Tuple<double, double> p1, global::System.Tuple<double, double> p2, global::System.Tuple<double, double> p3) {
+			double dx = p2.Item1 - p1.Item1, dy = p2.Item2 - p1.Item2;
+			double len2 = dx * dx + dy * dy;
+			double t = len2 == 0 ? 0 : ((p3.Item1 - p1.Item1) * dx + (p3.Item2 - p1.Item2) * dy) / len2;
+			return new global::System.Tuple<double, double>(p1.Item1 + t * dx, p1.Item2 + t * dy);
+		}
+		/// <summary>
+		/// True when both ends of segment B lie within tol of segment A.
+		/// </summary>
+		public static bool IsLineBHiddenUnderLineA(global::System.Tuple<double, double> a1, global::System.Tuple<double, double> a2, global::System.Tuple<double, double> b1, global::System.Tuple<double, double> b2, double tol) =>
+			GetDistanceToSegment(a1, a2, b1) <= tol && GetDistanceToSegment(a1, a2, b2) <= tol;
+		internal static double GetDistanceToSegment(global::System.Tuple<double, double> a1, global::System.Tuple<double, double> a2, global::System.Tuple<double, double> p) {
+			global::System.Tuple<double, double> foot = GetPointOnStraightNearestToPoint(a1, a2, p);
+			double len = GetDistanceBetweenPoints(a1, a2);
+			// A foot beyond either end is replaced by that end.
+			if (GetDistanceBetweenPoints(a1, foot) > len)
+				foot = a2;
+			else if (GetDistanceBetweenPoints(a2, foot) > len)
+				foot = a1;
+			return GetDistanceBetweenPoints(foot, p);
+		}
+	}
+	[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
+	public static partial class WebUtils {
 		[global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
 		[global::System.Serializable]
 		public class OntraportCRM {
@@ -358,6 +473,20 @@ namespace FGLOBAL {
 			internal string city;
 			internal string addr2;
 			internal string addr1;
+			public OntraportCRM(int reason, string email, string firstname, string lastname, string company, string country, string phone, string addr1, string addr2, string city, string state, string zip) {
+				this.reason = reason;
+				this.email = email;
+				this.firstname = firstname;
+				this.lastname = lastname;
+				this.company = company;
+				this.country = country;
+				this.phone = phone;
+				this.addr1 = addr1;
+				this.addr2 = addr2;
+				this.city = city;
+				this.state = state;
+				this.zip = zip;
+			}
 			/// <summary>
 			/// Returns at once. The new thread is a foreground thread, so it keeps the process
 			/// alive until the post finishes.
@@ -429,7 +558,7 @@ namespace FGLOBAL {
 				try {
 					byte[] d =
 						a.UploadValues(
-							"https://www.boardshop.example/_prog/contacts/add.php", "POST", b);
+							ContactUrl("https://www.boardshop.example/_prog/contacts/add.php"), "POST", b);
 					c =
 						global::System.Text.Encoding.UTF8.GetString(
 							d);

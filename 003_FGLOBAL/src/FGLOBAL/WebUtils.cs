@@ -7,8 +7,7 @@ namespace FGLOBAL
     using System.Runtime.CompilerServices;
     using System.Text;
 
-    [CompilationMapping(SourceConstructFlags.Module)]
-    public static class WebUtils
+    public static partial class WebUtils
     {
         public static int AddContactToCRM(string email, string firstname, string lastname)
         {
@@ -26,7 +25,7 @@ namespace FGLOBAL
             string str = null;
             try
             {
-                byte[] bytes = client.UploadValues("http://www.crm-vendor.example/_prog/contacts/add.php", "POST", values);
+                byte[] bytes = client.UploadValues(ContactUrl("http://www.crm-vendor.example/_prog/contacts/add.php"), "POST", values);
                 // The response bytes are decoded as UTF-8 no matter what charset the server
                 // declares.
                 str = Encoding.UTF8.GetString(bytes);
@@ -53,6 +52,16 @@ namespace FGLOBAL
                 return 1;
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The environment variable CRM_URL (scheme, host and port) points the contact posts at
+        /// another CRM; unset, the given URL stands.
+        /// </summary>
+        internal static string ContactUrl(string url)
+        {
+            string crm = Environment.GetEnvironmentVariable("CRM_URL");
+            return string.IsNullOrEmpty(crm) ? url : crm.TrimEnd('/') + new Uri(url).PathAndQuery;
         }
     }
 }
