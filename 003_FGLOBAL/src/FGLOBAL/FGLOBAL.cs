@@ -445,7 +445,10 @@ namespace FGLOBAL {
 		/// </summary>
 		public static bool IsLineBHiddenUnderLineA(global::System.Tuple<double, double> a1, global::System.Tuple<double, double> a2, global::System.Tuple<double, double> b1, global::System.Tuple<double, double> b2, double tol) =>
 			GetDistanceToSegment(a1, a2, b1) <= tol && GetDistanceToSegment(a1, a2, b2) <= tol;
-		internal static double GetDistanceToSegment(global::System.Tuple<double, double> a1, global::System.Tuple<double, double> a2, global::System.Tuple<double, double> p) {
+		/// <summary>
+		/// The distance from p to the nearest point of segment a1-a2.
+		/// </summary>
+		public static double GetDistanceToSegment(global::System.Tuple<double, double> a1, global::System.Tuple<double, double> a2, global::System.Tuple<double, double> p) {
 			global::System.Tuple<double, double> foot = GetPointOnStraightNearestToPoint(a1, a2, p);
 			double len = GetDistanceBetweenPoints(a1, a2);
 			// A foot beyond either end is replaced by that end.

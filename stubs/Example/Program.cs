@@ -1,0 +1,125 @@
+// The example start: it does the CAD program's part and no more. It builds small demo boards on
+// the host stand-in of stubs/Host, constructs the plug-in's classes through the host, calls each
+// job and prints what comes back.
+//   Example.exe            the engine jobs (design rule checks, netlist, layout improver, units)
+using System;
+using System.Linq;
+using FENGINE;
+using FGLOBAL;
+using Host;
+using Microsoft.FSharp.Collections;
+
+static class Program
+{
+    static Board board;
+
+    static string Names(System.Collections.Generic.IEnumerable<CFEngineObjectBase> objects)
+        => "[" + string.Join(", ", objects.Select(o => board.NameOf(o))) + "]";
+
+    static void PrintErrors(string check)
+    {
+        Console.WriteLine(check + ": " + board.Errors.Count + " error(s)");
+        foreach (Error e in board.Errors)
+            Console.WriteLine("  " + board.NameOf(e.First) + " / " + board.NameOf(e.Second) + ": " + e.Message);
+        board.Errors.Clear();
+    }
+
+    static CFEngineFootprintPCB Footprint(string name, double x, double y, params Tuple<string, double, double>[] pads)
+    {
+        CFEngineFootprintPCB fp = board.AddFootprint(name, x, y);
+        foreach (var pad in pads)
+            board.AddPad(pad.Item1, x + pad.Item2, y + pad.Item3, 60, fp);
+        return fp;
+    }
+
+    static Tuple<string, double, double> P(string name, double dx, double dy) => Tuple.Create(name, dx, dy);
+
+    static void Box(string name, CFEngineLayer layer, double left, double top, double right, double bottom, double width, CFEngineObject master)
+    {
+        board.AddTrace(name + ".1", layer, left, top, right, top, width, master);
+        board.AddTrace(name + ".2", layer, right, top, right, bottom, width, master);
+        board.AddTrace(name + ".3", layer, right, bottom, left, bottom, width, master);
+        board.AddTrace(name + ".4", layer, left, bottom, left, top, width, master);
+    }
+
+    static string Describe(FootprintType t)
+        => t is FootprintType.Case c ? c.GetType().Name + "(" + c.Item1 + ", " + c.Item2 + ", " + c.Item3 + ")" : "NONE";
+
+    static int Main(string[] args)
+    {
+        EngineJobs();
+        return 0;
+    }
+
+    static void EngineJobs()
+    {
+        board = new Board();
+        Console.WriteLine("== Demo board: outline 200 x 150 mm");
+        Box("EDGE", board.Outline, 0, 0, 20000, 15000, 10, null);
+        board.AddTrace("EDGE.5", board.Outline, 5000, 0, 9000, 0, 10);
+        CFEngineVia far = board.AddVia("FAR1", 90000, 90000, 50);
+        // Three DIP6 footprints, U3 turned half round.
+        Footprint("U1", 2000, 2000, P("1", 0, 0), P("2", 254, 0), P("3", 508, 0), P("6", 0, 762), P("5", 254, 762), P("4", 508, 762));
+        Footprint("U2", 5000, 2000, P("1", 0, 0), P("2", 254, 0), P("3", 508, 0), P("6", 0, 762), P("5", 254, 762), P("4", 508, 762));
+        Footprint("U3", 8000, 2000, P("4", 0, 0), P("5", 254, 0), P("6", 508, 0), P("3", 0, 762), P("2", 254, 762), P("1", 508, 762));
+        CFEngineFootprintPCB d1 = Footprint("D1", 11000, 2000, P("A", 0, 0), P("K", 200, 0));
+        // R1 and R2: crossing silk outlines; R3: a wide silk line over its pad.
+        Box("R1.SILK", board.Silk, 2500, 7700, 3500, 8300, 15, Footprint("R1", 3000, 8000, P("1", -200, 0), P("2", 200, 0)));
+        Box("R2.SILK", board.Silk, 3300, 7700, 4300, 8300, 15, Footprint("R2", 3800, 8000, P("1", -200, 0), P("2", 200, 0)));
+        board.AddTrace("R3.SILK", board.Silk, 12200, 7800, 12200, 8200, 30, Footprint("R3", 12000, 8000, P("1", -200, 0), P("2", 200, 0)));
+        // A text on copper over a trace.
+        board.AddText("T1", board.Copper, 15000, 3000, 15600, 3000, 100);
+        board.AddTrace("GND.1", board.Copper, 15300, 2500, 15300, 3500, 20);
+        // C1 outlined on the attribute layer only, C2 on silk.
+        Box("C1.ATTR", board.Attribute, 14700, 11800, 15300, 12200, 15, Footprint("C1", 15000, 12000, P("1", -100, 0), P("2", 100, 0)));
+        Box("C2.SILK", board.Silk, 16700, 11800, 17300, 12200, 15, Footprint("C2", 17000, 12000, P("1", -100, 0), P("2", 100, 0)));
+        CFEngineCircle[] holes = { board.AddCircle("H1", board.Copper, 1000, 14000, 20), board.AddCircle("H2", board.Copper, 2000, 14000, 40) };
+
+        CFDesignRuleCheck drc = board.NewDesignRuleCheck(50, 4, 4);
+        CFEngineObject[] on(CFEngineLayer layer) => board.Items.Where(i => i.Layer == layer).Select(i => i.Engine).ToArray();
+
+        Console.WriteLine("1. GetHiddenLinesOnBoardLayer: " + Names(drc.GetHiddenLinesOnBoardLayer(on(board.Outline))));
+        Console.WriteLine("2. GetBoardLayerObjectFarOutOfOutline: " + Names(drc.GetBoardLayerObjectFarOutOfOutline()));
+        Console.WriteLine("   AreThereBoardLayerObjectsFarOutOfOutline: " + drc.AreThereBoardLayerObjectsFarOutOfOutline());
+        Console.WriteLine("   IsSmallObjectFarOutOfBoard(FAR1): " + far.IsSmallObjectFarOutOfBoard(board.NativeRect(Board.Rect(0, 20000, 0, 15000))));
+        drc.DeleteBoardLayerObjectsFarOutOfOutline();
+        Console.WriteLine("   DeleteBoardLayerObjectsFarOutOfOutline deleted: [" + string.Join(", ", board.Deleted) + "]");
+        Console.WriteLine("   AreThereBoardLayerObjectsFarOutOfOutline: " + drc.AreThereBoardLayerObjectsFarOutOfOutline());
+        drc.CheckFootprintsOrientation_DRC(3);
+        PrintErrors("3. CheckFootprintsOrientation_DRC");
+        Console.WriteLine("4. CheckNPTHHoleDiameters_DRC(H1 40, H2 80; MIN_HOLE 50): " + Names(drc.CheckNPTHHoleDiameters_DRC(holes)));
+        drc.PrepareForOverlapChecks(on(board.Silk), on(board.Copper));
+        drc.CheckFootprintsOutlinesOverlap_DRC(51);
+        PrintErrors("5. CheckFootprintsOutlinesOverlap_DRC");
+        drc.CheckCopperTextOveralp(52);
+        PrintErrors("5. CheckCopperTextOveralp");
+        drc.CheckSilkOverlapPads_DRC(53);
+        PrintErrors("5. CheckSilkOverlapPads_DRC");
+        drc.CheckSilkBoxOnAttrLayer(6);
+        PrintErrors("6. CheckSilkBoxOnAttrLayer");
+
+        foreach (CFEngineFootprintPCB fp in board.Items.Where(i => i.Type == Board.FOOTPRINT && i.Name != "R3" && i.Name[0] != 'C').Select(i => i.Engine))
+        {
+            var guess = fp.GuessPolarFootprintTypeAndOrientation;
+            Console.WriteLine("10. " + board.NameOf(fp) + ": type " + Describe(guess.Item1) + ", pin-1 rotation " + (guess.Item2 == null ? "none" : guess.Item2.Value.ToString())
+                + ", ref point " + fp.GetRefPoint + ", top " + fp.IsOnTop + ", export " + fp.IsFootprintExport + ", pads " + Names(fp.GetPads));
+        }
+        CFEngineObject pad = d1.GetPads[0];
+        Console.WriteLine("11. " + pad.GetName + ": obj_type " + pad.obj_type + ", layer copper " + (pad.GetLayer.Value == board.Copper)
+            + ", bound rect " + pad.GetBoundRect.value + ", intersecting " + Names(pad.GetIntersectingObjects)
+            + ", far out of board " + pad.IsSmallObjectFarOutOfBoard(board.NativeRect(Board.Rect(0, 20000, 0, 15000))));
+        CFEngineNet gnd = board.AddNet("GND");
+        pad.SetNet(gnd);
+        Console.WriteLine("    SetNet(GND) then GetNet: " + board.NetName(pad.GetNet.Value));
+        CFEngineObject text = board.Items.First(i => i.Name == "T1").Engine, trace = board.Items.First(i => i.Name == "GND.1").Engine;
+        Console.WriteLine("12. GetDistance(T1, GND.1) with texts off: " + board.DistanceMeasurer.GetDistance(text.GetKernelObject, trace.GetKernelObject));
+        board.DistanceMeasurer.SetProcessTexts(1);
+        Console.WriteLine("    with SetProcessTexts(1): " + board.DistanceMeasurer.GetDistance(text.GetKernelObject, trace.GetKernelObject));
+        Console.WriteLine("13. mm.to_native(25.4) = " + mm.to_native(25.4) + ", inch.to_native(1) = " + inch.to_native(1) + ", mil.to_native(10) = " + mil.to_native(10)
+            + ", native.to_mm(100) = " + native.to_mm(100) + ", native.to_inch(2540) = " + native.to_inch(2540));
+        FRECTD r = new FRECTD(NumUtils.UndefValue).UnionWith(Board.Rect(0, 10, 0, 4));
+        Console.WriteLine("    FRECTD " + r.value + ": center " + r.center + ", maxdim " + r.maxdim + ", distance to (13, 8) " + r.GetDistanceToPoint(Tuple.Create(13.0, 8.0))
+            + "; FPOINTD.Distance((0,0),(3,4)) " + FPOINTD.Distance(0, 0, 3, 4) + "; CombineSetParamFlags(SETEND, SETBEGIN) "
+            + far.CombineSetParamFlags(ListModule.OfArray(new[] { SetParamFlagEnumB.SPF_SETEND, SetParamFlagEnumB.SPF_SETBEGIN })));
+    }
+}
