@@ -48,6 +48,7 @@ static class Program
     static int Main(string[] args)
     {
         EngineJobs();
+        NetlistAndImproverJobs();
         return 0;
     }
 
@@ -121,5 +122,58 @@ static class Program
         Console.WriteLine("    FRECTD " + r.value + ": center " + r.center + ", maxdim " + r.maxdim + ", distance to (13, 8) " + r.GetDistanceToPoint(Tuple.Create(13.0, 8.0))
             + "; FPOINTD.Distance((0,0),(3,4)) " + FPOINTD.Distance(0, 0, 3, 4) + "; CombineSetParamFlags(SETEND, SETBEGIN) "
             + far.CombineSetParamFlags(ListModule.OfArray(new[] { SetParamFlagEnumB.SPF_SETEND, SetParamFlagEnumB.SPF_SETBEGIN })));
+    }
+
+    static string Ends(string name)
+    {
+        CFEngineTrace t = (CFEngineTrace)board.Items.First(i => i.Name == name).Engine;
+        return name + " " + t.line.position + "-" + t.line.endd;
+    }
+
+    static void NetlistAndImproverJobs()
+    {
+        board = new Board();
+        Console.WriteLine("== Demo board 2: nets and traces");
+        CFEngineNet a = board.AddNet("A"), b = board.AddNet("B"), c = board.AddNet("C"), n = board.AddNet("N"), m = board.AddNet("M");
+        CFEngineFootprintPCB j1 = board.AddFootprint("J1", 1000, 1000);
+        board.AddPad("1", 1050, 1000, 60, j1, a);
+        board.AddPad("2", 950, 1000, 60, j1, a);
+        board.AddPad("3", 1000, 1050, 60, j1, a);
+        board.AddPad("4", 1000, 950, 60, j1, b);
+        CFEngineVia v1 = board.AddVia("V1", 1000, 1000, 60), v2 = board.AddVia("V2", 3000, 1000, 60, c);
+        board.NewImportNetlistManager().SetNetForVias();
+        Console.WriteLine("7. SetNetForVias: V1 (pads A, A, A, B) takes " + board.NetName(v1.GetNet?.Value) + ", V2 (no pads, net C) keeps " + board.NetName(v2.GetNet?.Value));
+
+        CFEngineFootprintPCB j2 = board.AddFootprint("J2", 5000, 1500);
+        board.AddPad("1", 5000, 1000, 60, j2);
+        board.AddPad("2", 5000, 2000, 60, j2);
+        board.AddPad("3", 6000, 2000, 60, j2);
+        Pt p1 = board.Point(5000, 1000), p2 = board.Point(5000, 2000), q1 = board.Point(5500, 1000), q2 = board.Point(5500, 2000);
+        CFEngineTrace ht1 = board.AddTrace("HT1", board.Copper, p1, q1, 20, null, n);
+        board.AddTrace("HT2", board.Copper, q1, board.Point(6000, 1500), 20, null, n);
+        CFEngineTrace st1 = board.AddTrace("ST1", board.Copper, p2, q2, 20, null, n);
+        board.AddTrace("ST2", board.Copper, q2, board.Point(6000, 2000), 20, null, n);
+        CFLayoutImprover improver = board.NewLayoutImprover(100);
+        Console.WriteLine("8. TryToRemoveHangingTraces(pad 1, HT1): " + improver.TryToRemoveHangingTraces(p1.ConnectPoint, ht1.line) + ", deleted [" + string.Join(", ", board.Deleted) + "]");
+        Console.WriteLine("   TryToRemoveHangingTraces(pad 2, ST1) ending on pad 3: " + improver.TryToRemoveHangingTraces(p2.ConnectPoint, st1.line) + ", deleted [" + string.Join(", ", board.Deleted) + "]");
+
+        foreach (double y in new[] { 5000.0, 8000.0 })
+        {
+            Pt j = board.Point(1000, y);
+            string s = y == 5000 ? "FA" : "FB";
+            board.AddTrace(s + ".a", board.Copper, j, board.Point(0, y), 20, null, n);
+            board.AddTrace(s + ".b", board.Copper, j, board.Point(2000, y), 20, null, n);
+            board.AddTrace(s + ".c", board.Copper, j, board.Point(1500, y + 500), 20, null, n);
+            if (y == 8000)
+                board.AddPad("X", 1500, y + 250, 40, board.AddFootprint("JX", 1500, y + 250), m);
+            improver.FixAcuteAngle(j.ConnectPoint);
+            Console.WriteLine("9. FixAcuteAngle at (1000, " + y + ")" + (y == 8000 ? " with a pad of net M in the way" : "") + ": junction now " + j.ConnectPoint.position
+                + "; " + Ends(s + ".a") + ", " + Ends(s + ".b") + ", " + Ends(s + ".c"));
+        }
+        Pt k = board.Point(3000, 5000);
+        board.AddTrace("FC.a", board.Copper, k, board.Point(3000, 6000), 20, null, n);
+        board.AddTrace("FC.b", board.Copper, k, board.Point(3500, 5500), 20, null, n);
+        improver.FixAcuteAngle(k.ConnectPoint);
+        Console.WriteLine("   FixAcuteAngle at a junction of two traces: junction stays at " + k.ConnectPoint.position);
     }
 }

@@ -20,7 +20,7 @@ namespace Host
     {
         public double X, Y;
         public bool IsKeyPoint;
-        internal CFConnectPoint Wrapper;
+        public CFConnectPoint ConnectPoint;
         internal List<Shape> Lines = new List<Shape>();
         internal Tuple<double, double> Position => Tuple.Create(X, Y);
     }
@@ -114,11 +114,11 @@ namespace Host
             getStart = h => ShapeOf(h).A.Position;
             getEnd = h => ShapeOf(h).B.Position;
             getEngineObject = h => ShapeOf(h).Owner.Engine;
-            getConnectedPoint = h => ShapeOf(h).A.Wrapper;
+            getConnectedPoint = h => ShapeOf(h).A.ConnectPoint;
             getWidth = h => 2 * ShapeOf(h).R;
             getLength = h => Dist(ShapeOf(h).A.Position, ShapeOf(h).B.Position);
             getRadius = h => ShapeOf(h).R;
-            getOtherPoint = (h, p) => ShapeOf(h).A.Wrapper.nthis == p ? ShapeOf(h).B.Wrapper : ShapeOf(h).A.Wrapper;
+            getOtherPoint = (h, p) => ShapeOf(h).A.ConnectPoint.nthis == p ? ShapeOf(h).B.ConnectPoint : ShapeOf(h).A.ConnectPoint;
             getLines = h => ((Pt)handles[h]).Lines.Select(s => (CFKernelObjectBase)s.Wrapper).ToArray();
 
             Engine = new CFEngine(NewHandle(this), NewHandle(this), (ctx, type) => GetObjects(type),
@@ -160,7 +160,7 @@ namespace Host
         public Pt Point(double x, double y)
         {
             Pt p = new Pt { X = x, Y = y };
-            p.Wrapper = new CFConnectPoint(NewHandle(p), h => ((Pt)handles[h]).Position, getLines);
+            p.ConnectPoint = new CFConnectPoint(NewHandle(p), h => ((Pt)handles[h]).Position, getLines);
             return p;
         }
 
