@@ -66,6 +66,42 @@ namespace FSHARP
 
     internal FSharpFunc<string, FSharpFunc<string, string>> ReplacePackageDescrMarker;
 
+    /// <summary>
+    /// Removes every match of a regex pattern from a string: pattern first, then the string.
+    /// </summary>
+    internal FSharpFunc<string, FSharpFunc<string, string>> RemovePattern;
+
+    /// <summary>
+    /// The host hands in the input folder of Eagle *.lbr files, the output folder, the pattern of
+    /// item descriptions (markers %DEVSET_NAME%, %DEVSET_DESCR%, %DEVICE_NAME%, %PACKAGE_NAME%,
+    /// %PACKAGE_DESCR%) and its status window.
+    /// </summary>
+    public CEagleImporter(string InputDir, string OutDir, string ItemDescriptionPattern, CMWnd staticStatus)
+    {
+      this.InputDir = InputDir;
+      this.OutDir = OutDir;
+      this.ItemDescriptionPattern = ItemDescriptionPattern;
+      this.staticStatus = staticStatus;
+      NoPoint = new Point(0.0, 0.0, false);
+      MAX_ITEM_DESCRIPTION_LEN = 250;
+      MIN_SILK_WIDTH = MM2NATIVE(0.15);
+      MAX_COPPER_RING_WIDTH = MM2NATIVE(1.0);
+      MIN_COPPER_RING_WIDTH = MM2NATIVE(0.15);
+      ATTR_WIDTH = MM2NATIVE(0.1);
+      OD_2_HOLE_RATIO = 1.6;
+      DesignatoTextLen = MM2NATIVE(1.0);
+      DesignatorVerticalShift = MM2NATIVE(1.0);
+      P2P_ATTRIBUTE_LAYER = "attr";
+      // Eagle layer number = layer of the output: 21 tPlace is silk, 51 tDocu the attribute layer.
+      LAYER_MAP = FSharpList<string>.Cons("21=silk", FSharpList<string>.Cons("51=" + P2P_ATTRIBUTE_LAYER, FSharpList<string>.Empty));
+      ReplaceDevsetNameMarker = FuncConvert.FromFunc<string, string, string>((replacer, str) => Replace("%DEVSET_NAME%", replacer, str));
+      ReplaceDevsetDescrMarker = FuncConvert.FromFunc<string, string, string>((replacer, str) => Replace("%DEVSET_DESCR%", replacer, str));
+      ReplaceDeviceNameMarker = FuncConvert.FromFunc<string, string, string>((replacer, str) => Replace("%DEVICE_NAME%", replacer, str));
+      ReplacePackageNameMarker = FuncConvert.FromFunc<string, string, string>((replacer, str) => Replace("%PACKAGE_NAME%", replacer, str));
+      ReplacePackageDescrMarker = FuncConvert.FromFunc<string, string, string>((replacer, str) => Replace("%PACKAGE_DESCR%", replacer, str));
+      RemovePattern = FuncConvert.FromFunc<string, string, string>((pattern, str) => Regex.Replace(str, pattern, ""));
+    }
+
     public DialogResult Go()
     {
       CEagleImporter cEagleImporter = this;
@@ -674,6 +710,134 @@ namespace FSHARP
         return new Tuple<string, Point>(item, cEagleImporter2.POINT(x, y));
       }
       return tuple;
+    }
+    /// <summary>
+    /// The layer of the output that an Eagle layer number maps to, or "" for none.
+    /// </summary>
+    internal string MapLayer(string eagle_layer)
+    {
+      FSharpOption<string> entry = ListModule.TryFind(FuncConvert.FromFunc<string, bool>(e => e.StartsWith(eagle_layer + "=")), LAYER_MAP);
+      return entry == null ? "" : entry.Value.Substring(eagle_layer.Length + 1);
+    }
+
+    /// <summary>
+    /// The description of an item: the pattern with each marker replaced by its prepared text, at
+    /// most MAX_ITEM_DESCRIPTION_LEN long with no entity cut in half.
+    /// </summary>
+    internal string MakeDescription(string pattern, string devset_name, string devset_descr, string device_name, string package_name, string package_descr)
+    {
+      string text = ReplaceDevsetNameMarker.Invoke(PrepareDescriptionItem(devset_name)).Invoke(pattern);
+      text = ReplaceDevsetDescrMarker.Invoke(PrepareDescriptionItem(devset_descr)).Invoke(text);
+      text = ReplaceDeviceNameMarker.Invoke(PrepareDescriptionItem(device_name)).Invoke(text);
+      text = ReplacePackageNameMarker.Invoke(PrepareDescriptionItem(package_name)).Invoke(text);
+      text = ReplacePackageDescrMarker.Invoke(PrepareDescriptionItem(package_descr)).Invoke(text);
+      if (text.Length > MAX_ITEM_DESCRIPTION_LEN)
+        text = Regex.Replace(text.Substring(0, MAX_ITEM_DESCRIPTION_LEN), "&[^;]*$", "");
+      return text;
+    }
+
+    internal string GetDescription(XElement elem)
+    {
+      XElement description = elem.Element(xns("description"));
+      return description == null ? "" : description.Value;
+    }
+
+    /// <summary>
+    /// The point an element stands at, in native units with y turned as the pads are.
+    /// </summary>
+    internal Rect PointRect(XElement elem, string x, string y)
+    {
+      double px = GetAttrDoubleNative(x, elem);
+      double py = -GetAttrDoubleNative(y, elem);
+      return new Rect(px, px, py, py, true);
+    }
+
+    /// <summary>
+    /// Converts one Eagle library: a package element per package into pack_file, then a device
+    /// element per device into dev_file. counts is (files, footprints, devices) so far.
+    /// </summary>
+    internal Tuple<int, int, int> ConvertEagle(string file, StreamWriter dev_file, StreamWriter pack_file, Tuple<int, int, int> counts)
+    {
+      if (staticStatus != null)
+        staticStatus.SetWindowText("Converting " + file);
+      XElement library = GetChldNode("library", GetChldNode("drawing", XDocument.Load(file).Root));
+      int num = counts.Item1;
+      int footprints = 0;
+      int devices = 0;
+      Dictionary<string, string> package_descrs = new Dictionary<string, string>();
+      foreach (XElement package in GetChldNode("packages", library).Elements(xns("package")))
+      {
+        string name = GetAttr("name", package);
+        package_descrs[name] = GetDescription(package);
+        List<string> items = new List<string>();
+        Rect bounds = new Rect(0.0, 0.0, 0.0, 0.0, false);
+        Point designator = NoPoint;
+        foreach (XElement elem in package.Elements())
+        {
+          string kind = elem.Name.LocalName;
+          Tuple<string, Point> converted = null;
+          if (kind == "smd")
+            converted = ConvertSmd(elem);
+          else if (kind == "pad")
+            converted = ConvertPad(elem);
+          else if (kind == "hole")
+            converted = ConvertHole(elem);
+          else if (kind == "text")
+            converted = ConvertText(elem);
+          if (converted != null)
+          {
+            if (converted.Item1 != "")
+            {
+              items.Add(converted.Item1);
+              bounds = MergeBoundRects(bounds, PointRect(elem, "x", "y"));
+            }
+            if (converted.Item2.valid)
+              designator = converted.Item2;
+            continue;
+          }
+          string layer = MapLayer(GetAttr("layer", elem));
+          if (layer == "" || (kind != "wire" && kind != "circle"))
+            continue;
+          double width = AdjustLineWidth(GetAttrDoubleNative("width", elem), layer);
+          if (kind == "wire")
+          {
+            items.Add(ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, double, double, double, double, double>>("<line layer=\"%s\" x1=\"%.2f\" y1=\"%.2f\" x2=\"%.2f\" y2=\"%.2f\" width=\"%.2f\"/>"))
+              .Invoke(layer).Invoke(GetAttrDoubleNative("x1", elem)).Invoke(-GetAttrDoubleNative("y1", elem)).Invoke(GetAttrDoubleNative("x2", elem)).Invoke(-GetAttrDoubleNative("y2", elem)).Invoke(width));
+            bounds = MergeBoundRects(MergeBoundRects(bounds, PointRect(elem, "x1", "y1")), PointRect(elem, "x2", "y2"));
+          }
+          else
+          {
+            items.Add(ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, string>>>>>, Unit, string, string, Tuple<string, double, double, double, double>>("<circle layer=\"%s\" x=\"%.2f\" y=\"%.2f\" radius=\"%.2f\" width=\"%.2f\"/>"))
+              .Invoke(layer).Invoke(GetAttrDoubleNative("x", elem)).Invoke(-GetAttrDoubleNative("y", elem)).Invoke(GetAttrDoubleNative("radius", elem)).Invoke(width));
+            bounds = MergeBoundRects(bounds, PointRect(elem, "x", "y"));
+          }
+        }
+        // Without a NAME text the designator goes above the package, starting at its left edge.
+        if (!designator.valid)
+          designator = POINT(bounds.left, bounds.top - DesignatorVerticalShift);
+        pack_file.Write(ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, string, string, double, double, double>>("<package id=\"%s\" name=\"%s\" description=\"%s\" designator_x=\"%.2f\" designator_y=\"%.2f\" designator_len=\"%.2f\">\n"))
+          .Invoke(MakeFootprintID(name, num)).Invoke(HTMLCodeSpecialChars(name)).Invoke(MakeDescription("%PACKAGE_DESCR%", "", "", "", name, package_descrs[name])).Invoke(designator.x).Invoke(designator.y).Invoke(DesignatoTextLen));
+        foreach (string item in items)
+          pack_file.Write(item + "\n");
+        pack_file.Write("</package>\n");
+        footprints = footprints + 1;
+      }
+      foreach (XElement devset in GetChldNode("devicesets", library).Elements(xns("deviceset")))
+      {
+        string devset_name = GetAttr("name", devset);
+        foreach (XElement device in GetChldNode("devices", devset).Elements(xns("device")))
+        {
+          string device_name = GetAttr("name", device);
+          string package = GetAttr("package", device);
+          string package_descr;
+          package_descrs.TryGetValue(package, out package_descr);
+          dev_file.Write(ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, string>>>>, Unit, string, string, Tuple<string, string, string, string>>("<device id=\"%s\" name=\"%s\" footprint=\"%s\" description=\"%s\"/>\n"))
+            .Invoke(MakeDeviceID(devset_name + device_name)).Invoke(HTMLCodeSpecialChars(devset_name + device_name)).Invoke(package == "" ? "" : MakeFootprintID(package, num))
+            .Invoke(MakeDescription(ItemDescriptionPattern, devset_name, GetDescription(devset), device_name, package, package_descr ?? "")));
+          devices = devices + 1;
+        }
+      }
+      return new Tuple<int, int, int>(counts.Item1 + 1, counts.Item2 + footprints, counts.Item3 + devices);
     }
   }
 }

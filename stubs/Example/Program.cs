@@ -1,7 +1,8 @@
 // The example start: it does the CAD program's part and no more. It builds small demo boards on
 // the host stand-in of stubs/Host, constructs the plug-in's classes through the host, calls each
 // job and prints what comes back.
-//   Example.exe            the engine jobs (design rule checks, netlist, layout improver, units)
+//   Example.exe                   the engine jobs (design rule checks, netlist, layout improver, units)
+//   Example.exe eagle IN OUT      the Eagle library import of IN's *.lbr into OUT/out.plb
 using System;
 using System.Linq;
 using FENGINE;
@@ -47,6 +48,14 @@ static class Program
 
     static int Main(string[] args)
     {
+        if (args.Length == 3 && args[0] == "eagle")
+        {
+            var status = new NativeBridge.CMWnd();
+            var importer = new FSHARP.CEagleImporter(args[1], args[2], "%DEVSET_NAME% %DEVICE_NAME%: %DEVSET_DESCR% (%PACKAGE_NAME%: %PACKAGE_DESCR%)", status);
+            Console.WriteLine("14. Go() shows: " + Desk.ReadMessageBox(() => importer.Go()));
+            Console.WriteLine("    status window: " + status.Text);
+            return 0;
+        }
         EngineJobs();
         NetlistAndImproverJobs();
         return 0;
