@@ -3,6 +3,8 @@
 // job and prints what comes back.
 //   Example.exe                   the engine jobs (design rule checks, netlist, layout improver, units)
 //   Example.exe eagle IN OUT      the Eagle library import of IN's *.lbr into OUT/out.plb
+//   Example.exe crm-server PORT   the CRM stand-in on 127.0.0.1:PORT, printing each post
+//   Example.exe crm               the contact posts, to the CRM that CRM_URL names
 using System;
 using System.Linq;
 using FENGINE;
@@ -54,6 +56,22 @@ static class Program
             var importer = new FSHARP.CEagleImporter(args[1], args[2], "%DEVSET_NAME% %DEVICE_NAME%: %DEVSET_DESCR% (%PACKAGE_NAME%: %PACKAGE_DESCR%)", status);
             Console.WriteLine("14. Go() shows: " + Desk.ReadMessageBox(() => importer.Go()));
             Console.WriteLine("    status window: " + status.Text);
+            return 0;
+        }
+        if (args.Length == 2 && args[0] == "crm-server")
+        {
+            CrmServer server = new CrmServer(int.Parse(args[1]));
+            server.Posted += (form, answer) => Console.WriteLine("CRM stand-in: " + form["action"] + " " + form["email"] + " -> " + answer);
+            Console.WriteLine("CRM stand-in listening on " + server.Url);
+            System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+        }
+        if (args.Length == 1 && args[0] == "crm")
+        {
+            Console.WriteLine("15. AddContactToCRM(ann@example.com): " + WebUtils.AddContactToCRM("ann@example.com", "Ann", "Lee"));
+            Console.WriteLine("    AddContactToCRM(empty email): " + WebUtils.AddContactToCRM("", "Ann", "Lee"));
+            Console.WriteLine("16. OntraportCRM.Go, reason 1 (order) and 2 (registration), posted in the background");
+            new WebUtils.OntraportCRM(1, "bob@example.com", "Bob", "Ray", "Acme", "NZ", "555", "1 Road", "", "Town", "", "1010").Go();
+            new WebUtils.OntraportCRM(2, "cy@example.com", "Cy", "Ray", "Acme", "NZ", "555", "1 Road", "", "Town", "", "1010").Go();
             return 0;
         }
         EngineJobs();
