@@ -27,23 +27,7 @@ static class Program
         board.Errors.Clear();
     }
 
-    static CFEngineFootprintPCB Footprint(string name, double x, double y, params Tuple<string, double, double>[] pads)
-    {
-        CFEngineFootprintPCB fp = board.AddFootprint(name, x, y);
-        foreach (var pad in pads)
-            board.AddPad(pad.Item1, x + pad.Item2, y + pad.Item3, 60, fp);
-        return fp;
-    }
-
     static Tuple<string, double, double> P(string name, double dx, double dy) => Tuple.Create(name, dx, dy);
-
-    static void Box(string name, CFEngineLayer layer, double left, double top, double right, double bottom, double width, CFEngineObject master)
-    {
-        board.AddTrace(name + ".1", layer, left, top, right, top, width, master);
-        board.AddTrace(name + ".2", layer, right, top, right, bottom, width, master);
-        board.AddTrace(name + ".3", layer, right, bottom, left, bottom, width, master);
-        board.AddTrace(name + ".4", layer, left, bottom, left, top, width, master);
-    }
 
     static string Describe(FootprintType t)
         => t is FootprintType.Case c ? c.GetType().Name + "(" + c.Item1 + ", " + c.Item2 + ", " + c.Item3 + ")" : "NONE";
@@ -83,30 +67,29 @@ static class Program
     {
         board = new Board();
         Console.WriteLine("== Demo board: outline 200 x 150 mm");
-        Box("EDGE", board.Outline, 0, 0, 20000, 15000, 10, null);
+        board.AddBox("EDGE", board.Outline, 0, 0, 20000, 15000, 10, null);
         board.AddTrace("EDGE.5", board.Outline, 5000, 0, 9000, 0, 10);
         CFEngineVia far = board.AddVia("FAR1", 90000, 90000, 50);
         // Three DIP6 footprints, U3 turned half round.
-        Footprint("U1", 2000, 2000, P("1", 0, 0), P("2", 254, 0), P("3", 508, 0), P("6", 0, 762), P("5", 254, 762), P("4", 508, 762));
-        Footprint("U2", 5000, 2000, P("1", 0, 0), P("2", 254, 0), P("3", 508, 0), P("6", 0, 762), P("5", 254, 762), P("4", 508, 762));
-        Footprint("U3", 8000, 2000, P("4", 0, 0), P("5", 254, 0), P("6", 508, 0), P("3", 0, 762), P("2", 254, 762), P("1", 508, 762));
-        CFEngineFootprintPCB d1 = Footprint("D1", 11000, 2000, P("A", 0, 0), P("K", 200, 0));
+        board.AddFootprint("U1", 2000, 2000, P("1", 0, 0), P("2", 254, 0), P("3", 508, 0), P("6", 0, 762), P("5", 254, 762), P("4", 508, 762));
+        board.AddFootprint("U2", 5000, 2000, P("1", 0, 0), P("2", 254, 0), P("3", 508, 0), P("6", 0, 762), P("5", 254, 762), P("4", 508, 762));
+        board.AddFootprint("U3", 8000, 2000, P("4", 0, 0), P("5", 254, 0), P("6", 508, 0), P("3", 0, 762), P("2", 254, 762), P("1", 508, 762));
+        CFEngineFootprintPCB d1 = board.AddFootprint("D1", 11000, 2000, P("A", 0, 0), P("K", 200, 0));
         // R1 and R2: crossing silk outlines; R3: a wide silk line over its pad.
-        Box("R1.SILK", board.Silk, 2500, 7700, 3500, 8300, 15, Footprint("R1", 3000, 8000, P("1", -200, 0), P("2", 200, 0)));
-        Box("R2.SILK", board.Silk, 3300, 7700, 4300, 8300, 15, Footprint("R2", 3800, 8000, P("1", -200, 0), P("2", 200, 0)));
-        board.AddTrace("R3.SILK", board.Silk, 12200, 7800, 12200, 8200, 30, Footprint("R3", 12000, 8000, P("1", -200, 0), P("2", 200, 0)));
+        board.AddBox("R1.SILK", board.Silk, 2500, 7700, 3500, 8300, 15, board.AddFootprint("R1", 3000, 8000, P("1", -200, 0), P("2", 200, 0)));
+        board.AddBox("R2.SILK", board.Silk, 3300, 7700, 4300, 8300, 15, board.AddFootprint("R2", 3800, 8000, P("1", -200, 0), P("2", 200, 0)));
+        board.AddTrace("R3.SILK", board.Silk, 12200, 7800, 12200, 8200, 30, board.AddFootprint("R3", 12000, 8000, P("1", -200, 0), P("2", 200, 0)));
         // A text on copper over a trace.
         board.AddText("T1", board.Copper, 15000, 3000, 15600, 3000, 100);
         board.AddTrace("GND.1", board.Copper, 15300, 2500, 15300, 3500, 20);
         // C1 outlined on the attribute layer only, C2 on silk.
-        Box("C1.ATTR", board.Attribute, 14700, 11800, 15300, 12200, 15, Footprint("C1", 15000, 12000, P("1", -100, 0), P("2", 100, 0)));
-        Box("C2.SILK", board.Silk, 16700, 11800, 17300, 12200, 15, Footprint("C2", 17000, 12000, P("1", -100, 0), P("2", 100, 0)));
+        board.AddBox("C1.ATTR", board.Attribute, 14700, 11800, 15300, 12200, 15, board.AddFootprint("C1", 15000, 12000, P("1", -100, 0), P("2", 100, 0)));
+        board.AddBox("C2.SILK", board.Silk, 16700, 11800, 17300, 12200, 15, board.AddFootprint("C2", 17000, 12000, P("1", -100, 0), P("2", 100, 0)));
         CFEngineCircle[] holes = { board.AddCircle("H1", board.Copper, 1000, 14000, 20), board.AddCircle("H2", board.Copper, 2000, 14000, 40) };
 
         CFDesignRuleCheck drc = board.NewDesignRuleCheck(50, 4, 4);
-        CFEngineObject[] on(CFEngineLayer layer) => board.Items.Where(i => i.Layer == layer).Select(i => i.Engine).ToArray();
 
-        Console.WriteLine("1. GetHiddenLinesOnBoardLayer: " + Names(drc.GetHiddenLinesOnBoardLayer(on(board.Outline))));
+        Console.WriteLine("1. GetHiddenLinesOnBoardLayer: " + Names(drc.GetHiddenLinesOnBoardLayer(board.On(board.Outline))));
         Console.WriteLine("2. GetBoardLayerObjectFarOutOfOutline: " + Names(drc.GetBoardLayerObjectFarOutOfOutline()));
         Console.WriteLine("   AreThereBoardLayerObjectsFarOutOfOutline: " + drc.AreThereBoardLayerObjectsFarOutOfOutline());
         Console.WriteLine("   IsSmallObjectFarOutOfBoard(FAR1): " + far.IsSmallObjectFarOutOfBoard(board.NativeRect(Board.Rect(0, 20000, 0, 15000))));
@@ -116,7 +99,7 @@ static class Program
         drc.CheckFootprintsOrientation_DRC(3);
         PrintErrors("3. CheckFootprintsOrientation_DRC");
         Console.WriteLine("4. CheckNPTHHoleDiameters_DRC(H1 40, H2 80; MIN_HOLE 50): " + Names(drc.CheckNPTHHoleDiameters_DRC(holes)));
-        drc.PrepareForOverlapChecks(on(board.Silk), on(board.Copper));
+        drc.PrepareForOverlapChecks(board.On(board.Silk), board.On(board.Copper));
         drc.CheckFootprintsOutlinesOverlap_DRC(51);
         PrintErrors("5. CheckFootprintsOutlinesOverlap_DRC");
         drc.CheckCopperTextOveralp(52);
@@ -139,7 +122,7 @@ static class Program
         CFEngineNet gnd = board.AddNet("GND");
         pad.SetNet(gnd);
         Console.WriteLine("    SetNet(GND) then GetNet: " + board.NetName(pad.GetNet.Value));
-        CFEngineObject text = board.Items.First(i => i.Name == "T1").Engine, trace = board.Items.First(i => i.Name == "GND.1").Engine;
+        CFEngineObject text = board.Get("T1"), trace = board.Get("GND.1");
         Console.WriteLine("12. GetDistance(T1, GND.1) with texts off: " + board.DistanceMeasurer.GetDistance(text.GetKernelObject, trace.GetKernelObject));
         board.DistanceMeasurer.SetProcessTexts(1);
         Console.WriteLine("    with SetProcessTexts(1): " + board.DistanceMeasurer.GetDistance(text.GetKernelObject, trace.GetKernelObject));
@@ -153,7 +136,7 @@ static class Program
 
     static string Ends(string name)
     {
-        CFEngineTrace t = (CFEngineTrace)board.Items.First(i => i.Name == name).Engine;
+        CFEngineTrace t = (CFEngineTrace)board.Get(name);
         return name + " " + t.line.position + "-" + t.line.endd;
     }
 

@@ -253,6 +253,31 @@ namespace Host
             return (CFEngineFootprintPCB)item.Engine;
         }
 
+        /// <summary>
+        /// A footprint with pads of the given names at (x + dx, y + dy), 60 across.
+        /// </summary>
+        public CFEngineFootprintPCB AddFootprint(string name, double x, double y, params Tuple<string, double, double>[] pads)
+        {
+            CFEngineFootprintPCB fp = AddFootprint(name, x, y);
+            foreach (var pad in pads)
+                AddPad(pad.Item1, x + pad.Item2, y + pad.Item3, 60, fp);
+            return fp;
+        }
+
+        /// <summary>
+        /// A rectangle of four traces named name.1 to name.4.
+        /// </summary>
+        public void AddBox(string name, CFEngineLayer layer, double left, double top, double right, double bottom, double width, CFEngineObject master = null)
+        {
+            AddTrace(name + ".1", layer, left, top, right, top, width, master);
+            AddTrace(name + ".2", layer, right, top, right, bottom, width, master);
+            AddTrace(name + ".3", layer, right, bottom, left, bottom, width, master);
+            AddTrace(name + ".4", layer, left, bottom, left, top, width, master);
+        }
+
+        public CFEngineObject Get(string name) => items.First(i => i.Name == name).Engine;
+        public CFEngineObject[] On(CFEngineLayer layer) => items.Where(i => i.Layer == layer).Select(i => i.Engine).ToArray();
+
         List<Item> Members(IntPtr fp) => ItemOf(fp).Members.Where(items.Contains).ToList();
 
         CFEngineObject[] GetObjects(int type) => items.Where(i => type == ALL || i.Engine.obj_type == type).Select(i => i.Engine).ToArray();
