@@ -108,9 +108,12 @@ rect.UnionWith(obj.GetTempBoundRect))
             foreach (var obj in objects)
             {
                 FRECTD b = obj.GetTempBoundRect;
+                int x0 = CellOf(b.left, rect.left, rect.right, num_x), x1 = CellOf(b.right, rect.left, rect.right, num_x);
+                int y0 = CellOf(b.top, rect.top, rect.bottom, num_y), y1 = CellOf(b.bottom, rect.top, rect.bottom, num_y);
                 FSharpList<int> obj_cells = FSharpList<int>.Empty;
-                for (int y = CellOf(b.bottom, rect.top, rect.bottom, num_y); y >= CellOf(b.top, rect.top, rect.bottom, num_y); y--)
-                    for (int x = CellOf(b.right, rect.left, rect.right, num_x); x >= CellOf(b.left, rect.left, rect.right, num_x); x--)
+                // Walked from the last cell back, so the consed list comes out in ascending order.
+                for (int y = y1; y >= y0; y--)
+                    for (int x = x1; x >= x0; x--)
                     {
                         int idx = y * num_x + x;
                         cells[idx] = FSharpList<CFEngineObject>.Cons(obj, cells[idx]);
