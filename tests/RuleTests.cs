@@ -93,4 +93,11 @@ public class RuleTests
         Assert.Equal(flags.Aggregate(0, (x, y) => x + y), new Board().AddVia("V", 0, 0, 1).CombineSetParamFlags(ListModule.OfArray(Enum.GetValues(typeof(SetParamFlagEnumB)).Cast<SetParamFlagEnumB>().ToArray())));
         Assert.All(flags, f => Assert.Equal(0, f & (f - 1)));
     }
+
+    [Fact]
+    public void IntersectionGroupFoldKeepsTheLastNonNullGroup()
+    {
+        var selector = new LineSimplifier.NullPointerSelector(new Board().NewLayoutImprover(100));
+        Assert.Equal((IntPtr)7, ListModule.Fold(selector, IntPtr.Zero, ListModule.OfArray(new[] { (IntPtr)5, (IntPtr)7, IntPtr.Zero })));
+    }
 }
