@@ -49,7 +49,6 @@ namespace Host
         public Shape Shape;
         public bool IsTop = true;
         public bool IllegalToSimplify, AddedByRouter;
-        internal IntPtr TypePtr;
         internal List<Item> Members = new List<Item>();
     }
 
@@ -177,9 +176,10 @@ namespace Host
             IntPtr h = NewHandle(item);
             item.Engine = make(h);
             shape.Owner = item;
-            item.TypePtr = Marshal.AllocHGlobal(sizeof(int));
-            Marshal.WriteInt32(item.TypePtr, type);
-            item.Engine.SetType(item.TypePtr);
+            // The host keeps each object's type in its own memory; the plug-in reads it there.
+            IntPtr type_ptr = Marshal.AllocHGlobal(sizeof(int));
+            Marshal.WriteInt32(type_ptr, type);
+            item.Engine.SetType(type_ptr);
             item.Engine.BindCommonFunctions(IntPtr.Zero, getBoundRect, IntPtr.Zero, getName, IntPtr.Zero, getIntersecting,
                 IntPtr.Zero, getNet, IntPtr.Zero, setNet, IntPtr.Zero, getLayer);
             item.Engine.BindCommonStubFunctions(getGroup);
