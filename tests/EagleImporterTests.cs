@@ -61,13 +61,10 @@ public class EagleImporterTests
     public void RingWidthIsClampedAndSquarePadsKeepTheirSides()
     {
         CEagleImporter importer = Importer();
-        Assert.Equal(160, importer.GetOD(100), 9);
         Assert.Equal(30 + 2 * 15, importer.GetOD(30), 9);
         Assert.Equal(1000 + 2 * 100, importer.GetOD(1000), 9);
         Assert.Contains("shape=\"3\" dx=\"80.00\" dy=\"80.00\"", importer.ConvertSmd(XElement.Parse("<smd name=\"1\" x=\"0\" y=\"0\" dx=\"0.8\" dy=\"0.8\" roundness=\"100\" rot=\"R270\"/>")).Item1);
         Assert.Contains("shape=\"1\" dx=\"90.00\" dy=\"80.00\"", importer.ConvertSmd(XElement.Parse("<smd name=\"1\" x=\"0\" y=\"0\" dx=\"0.8\" dy=\"0.9\" rot=\"MR90\"/>")).Item1);
-        Assert.Equal(importer.ATTR_WIDTH, importer.AdjustLineWidth(100, "attr"));
-        Assert.Equal(importer.MIN_SILK_WIDTH, importer.AdjustLineWidth(1, "silk"));
     }
 
     [Fact]

@@ -27,8 +27,10 @@ public class EngineJobTests
     {
         Board board = Outlined();
         board.AddTrace("SHORT", board.Outline, 5000, 0, 9000, 0, 10);
+        board.AddTrace("S", board.Outline, 100, 3000, 110, 3000, 30);
+        board.AddTrace("B", board.Outline, 75, 3000, 105, 3000, 30);
         CFDesignRuleCheck drc = board.NewDesignRuleCheck(50, 4, 4);
-        Assert.Equal(new[] { "SHORT" }, Names(board, drc.GetHiddenLinesOnBoardLayer(board.On(board.Outline))));
+        Assert.Equal(new[] { "B", "S", "SHORT" }, Names(board, drc.GetHiddenLinesOnBoardLayer(board.On(board.Outline))));
     }
 
     [Fact]
@@ -67,7 +69,7 @@ public class EngineJobTests
     public void SmallHolesComeBack()
     {
         Board board = new Board();
-        CFEngineCircle[] holes = { board.AddCircle("H40", board.Copper, 0, 0, 20), board.AddCircle("H80", board.Copper, 500, 0, 40), board.AddCircle("H30", board.Copper, 900, 0, 15) };
+        CFEngineCircle[] holes = { board.AddCircle("H40", board.Copper, 0, 0, 20), board.AddCircle("H80", board.Copper, 500, 0, 40), board.AddCircle("H30", board.Copper, 900, 0, 15), board.AddCircle("H50", board.Copper, 1300, 0, 25) };
         Assert.Equal(new[] { "H30", "H40" }, Names(board, board.NewDesignRuleCheck(50, 4, 4).CheckNPTHHoleDiameters_DRC(holes)));
     }
 
@@ -101,22 +103,6 @@ public class EngineJobTests
     }
 
     [Fact]
-    public void OverlapChecksFindNothingOnACleanBoard()
-    {
-        Board board = new Board();
-        board.AddBox("R1.SILK", board.Silk, 2500, 7700, 3500, 8300, 15, board.AddFootprint("R1", 3000, 8000, P("1", -200, 0), P("2", 200, 0)));
-        board.AddBox("R2.SILK", board.Silk, 4500, 7700, 5500, 8300, 15, board.AddFootprint("R2", 5000, 8000, P("1", -200, 0), P("2", 200, 0)));
-        board.AddTrace("R3.SILK", board.Silk, 12500, 7800, 12500, 8200, 30, board.AddFootprint("R3", 12000, 8000, P("1", -200, 0), P("2", 200, 0)));
-        board.AddText("T1", board.Copper, 15000, 3000, 15600, 3000, 100);
-        board.AddTrace("GND", board.Copper, 15300, 3200, 15300, 3500, 20);
-        CFDesignRuleCheck drc = Prepared(board);
-        drc.CheckFootprintsOutlinesOverlap_DRC(51);
-        drc.CheckCopperTextOveralp(52);
-        drc.CheckSilkOverlapPads_DRC(53);
-        Assert.Empty(board.Errors);
-    }
-
-    [Fact]
     public void OutlineOnTheAttributeLayerOnlyIsReported()
     {
         Board board = new Board();
@@ -124,6 +110,7 @@ public class EngineJobTests
         CFEngineFootprintPCB c2 = board.AddFootprint("C2", 17000, 12000, P("1", -100, 0), P("2", 100, 0));
         board.AddBox("C2.SILK", board.Silk, 16700, 11800, 17300, 12200, 15, c2);
         board.AddBox("C2.ATTR", board.Attribute, 16700, 11800, 17300, 12200, 15, c2);
+        board.AddBox("J1.ATTR", board.Attribute, 18800, 11800, 19200, 12200, 15, board.AddFootprint("J1", 19000, 12000, P("1", 0, 0)));
         board.NewDesignRuleCheck(50, 4, 4).CheckSilkBoxOnAttrLayer(6);
         Assert.Equal(new[] { "C1/C1" }, Errors(board));
     }

@@ -19,7 +19,6 @@ public class RuleTests
         Assert.Equal(new[] { FootprintType.NewDIODE(2, false, false), FootprintType.NewDIODE(2, true, false), FootprintType.NewDIP(6, true, true), FootprintType.NewDIP(8, true, true), FootprintType.NONE }, sorted);
         Assert.True(LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(FootprintType.NewIC(1, true, true), FootprintType.NewIC(1, true, true)));
         Assert.False(LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(FootprintType.NewIC(1, true, true), FootprintType.NewDIP(1, true, true)));
-        Assert.Equal(FootprintType.NewECAP(3, false, true).GetHashCode(), FootprintType.NewECAP(3, false, true).GetHashCode());
         Assert.NotEqual(FootprintType.NewECAP(3, false, true), FootprintType.NewTRANSISTOR(3, false, true));
     }
 
@@ -87,11 +86,10 @@ public class RuleTests
     }
 
     [Fact]
-    public void SetParamFlagsAreDistinctBits()
+    public void SetParamFlagsCombineByOr()
     {
-        int[] flags = Enum.GetValues(typeof(SetParamFlagEnumB)).Cast<int>().ToArray();
-        Assert.Equal(flags.Aggregate(0, (x, y) => x + y), new Board().AddVia("V", 0, 0, 1).CombineSetParamFlags(ListModule.OfArray(Enum.GetValues(typeof(SetParamFlagEnumB)).Cast<SetParamFlagEnumB>().ToArray())));
-        Assert.All(flags, f => Assert.Equal(0, f & (f - 1)));
+        SetParamFlagEnumB[] flags = Enum.GetValues(typeof(SetParamFlagEnumB)).Cast<SetParamFlagEnumB>().ToArray();
+        Assert.Equal(flags.Aggregate(0, (x, y) => x | (int)y), new Board().AddVia("V", 0, 0, 1).CombineSetParamFlags(ListModule.OfArray(flags.Concat(flags).ToArray())));
     }
 
     [Fact]

@@ -451,11 +451,9 @@ namespace FGLOBAL {
 		public static double GetDistanceToSegment(global::System.Tuple<double, double> a1, global::System.Tuple<double, double> a2, global::System.Tuple<double, double> p) {
 			global::System.Tuple<double, double> foot = GetPointOnStraightNearestToPoint(a1, a2, p);
 			double len = GetDistanceBetweenPoints(a1, a2);
-			// A foot beyond either end is replaced by that end.
-			if (GetDistanceBetweenPoints(a1, foot) > len)
-				foot = a2;
-			else if (GetDistanceBetweenPoints(a2, foot) > len)
-				foot = a1;
+			// A foot beyond either end is replaced by that end: the one nearer to the foot.
+			if (GetDistanceBetweenPoints(a1, foot) > len || GetDistanceBetweenPoints(a2, foot) > len)
+				foot = GetDistanceBetweenPoints(a1, foot) < GetDistanceBetweenPoints(a2, foot) ? a1 : a2;
 			return GetDistanceBetweenPoints(foot, p);
 		}
 	}
