@@ -309,7 +309,7 @@ namespace Host
         static double Dist(Tuple<double, double> p, Tuple<double, double> q) => GEOMCALC.GetDistanceBetweenPoints(p, q);
 
         static double SegmentToPoint(Shape s, Tuple<double, double> p)
-            => s.A == s.B ? Dist(s.A.Position, p) : GEOMCALC.GetDistanceToSegment(s.A.Position, s.B.Position, p);
+            => GEOMCALC.GetDistanceToSegment(s.A.Position, s.B.Position, p);
 
         static bool Crosses(Shape s, Shape t)
         {

@@ -452,8 +452,9 @@ namespace FGLOBAL {
 			global::System.Tuple<double, double> foot = GetPointOnStraightNearestToPoint(a1, a2, p);
 			double len = GetDistanceBetweenPoints(a1, a2);
 			// A foot beyond either end is replaced by that end: the one nearer to the foot.
-			if (GetDistanceBetweenPoints(a1, foot) > len || GetDistanceBetweenPoints(a2, foot) > len)
-				foot = GetDistanceBetweenPoints(a1, foot) < GetDistanceBetweenPoints(a2, foot) ? a1 : a2;
+			double from_a1 = GetDistanceBetweenPoints(a1, foot), from_a2 = GetDistanceBetweenPoints(a2, foot);
+			if (from_a1 > len || from_a2 > len)
+				foot = from_a1 < from_a2 ? a1 : a2;
 			return GetDistanceBetweenPoints(foot, p);
 		}
 	}
