@@ -122,6 +122,8 @@ public class EngineJobTests
         CFEngineFootprintPCB u1 = Dip6(board, "U1", 0, false), u2 = Dip6(board, "U2", 2000, true);
         CFEngineFootprintPCB d1 = board.AddFootprint("D1", 5000, 0, P("A", 0, 0), P("K", 200, 0));
         CFEngineFootprintPCB empty = board.AddFootprint("X1", 9000, 0, false);
+        CFEngineFootprintPCB u3 = board.AddFootprint("U3", 7000, 0, P("1", 0, 0), P("2", 0, 500), P("3", 500, 500), P("4", 500, 0));
+        Assert.Equal(FootprintType.NewIC(2, true, true), u3.GuessPolarFootprintTypeAndOrientation.Item1);
         Assert.Equal(Tuple.Create(FootprintType.NewDIP(2, true, true), 90.0), Tuple.Create(u1.GuessPolarFootprintTypeAndOrientation.Item1, u1.GuessPolarFootprintTypeAndOrientation.Item2.Value));
         Assert.Equal(270.0, u2.GuessPolarFootprintTypeAndOrientation.Item2.Value);
         Assert.Equal(Tuple.Create(FootprintType.NewDIODE(200, true, true), 180.0), Tuple.Create(d1.GuessPolarFootprintTypeAndOrientation.Item1, d1.GuessPolarFootprintTypeAndOrientation.Item2.Value));

@@ -134,7 +134,7 @@ namespace FENGINE
 					{
 						var pin1 = PadLayoutUtils.FindRotationFromFirstRow(is_top, "1", rows);
 						if (min_dim == max_dim)
-							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewIC(min_dim / 20, is_top, smd), pin1);
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewIC(min_dim, is_top, smd), pin1);
 						return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewDIP(min_dim, is_top, smd), pin1);
 					}
 					else if (min_dim == 1)

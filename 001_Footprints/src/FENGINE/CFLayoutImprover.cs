@@ -79,8 +79,8 @@ namespace FENGINE {
         }
 
         /// <summary>
-        /// Returns the angle at point_b of the triangle formed with the endpoint of each line that
-        /// lies near point_b.
+        /// Returns the angle at point_b of the triangle formed with the end of each line that lies
+        /// away from point_b.
         /// </summary>
         internal double GetAngleBetweenLines(CFKernel1DLine line_a, CFKernel1DLine line_b, Tuple<double, double> point_b) {
             Tuple<double, double> point_a = Footprints.LineSimplifier.SelectEndpointNear(this, point_b, line_a);
