@@ -49,10 +49,13 @@ public class EagleImporterTests
     [Fact]
     public void AnEmptyFolderAndABrokenLibraryEndInTheirMessages()
     {
-        string input = NewDir();
+        string input = NewDir(), output = NewDir();
         Assert.StartsWith("No files converted.", Go(input, NewDir()));
         File.WriteAllText(Path.Combine(input, "bad.lbr"), "<eagle><drawing>");
-        Assert.StartsWith("Exception occurred.", Go(input, NewDir()));
+        Assert.StartsWith("Exception occurred.", Go(input, output));
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "lbr", "smd.lbr"), Path.Combine(input, "bad.lbr"), true);
+        Assert.StartsWith("Converted: 1 files", Go(input, output));
+        XElement.Load(Path.Combine(output, "out.plb"));
     }
 
     static CEagleImporter Importer() => new CEagleImporter("in", "out", "%DEVSET_NAME%", null);

@@ -111,8 +111,8 @@ namespace FSHARP
       string path = cEagleImporter.OutDir + "\\devices-p2p.xml";
       string path2 = cEagleImporter.OutDir + "\\packages-p2p.xml";
       string file_merged = cEagleImporter.OutDir + "\\out.plb";
-      StreamWriter dev_file = new StreamWriter(path, append: true);
-      StreamWriter pack_file = new StreamWriter(path2, append: true);
+      StreamWriter dev_file = new StreamWriter(path, append: false);
+      StreamWriter pack_file = new StreamWriter(path2, append: false);
       FSharpFunc<Tuple<int, int, int>, FSharpFunc<string, Tuple<int, int, int>>> fold_files = FuncConvert.FromFunc<Tuple<int, int, int>, string, Tuple<int, int, int>>((Tuple<int, int, int> n, string file) => cEagleImporter.ConvertEagle(file, dev_file, pack_file, n));
       string message;
       try
@@ -152,6 +152,8 @@ namespace FSHARP
           obj2 = obj;
         }
         System.Exception ex3 = (System.Exception)obj2;
+        ((TextWriter)dev_file).Close();
+        ((TextWriter)pack_file).Close();
         message = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, string>>>, Unit, string, string, Tuple<string, string, string>>("Exception occurred.\nMessage: %s\n\nSource: %s\n\nStack: %s")).Invoke(ex3.Message).Invoke(ex3.Source).Invoke(ex3.StackTrace);
       }
       // Success and failure both end here, and the caller gets the button the user pressed.
