@@ -569,6 +569,7 @@ namespace FGLOBAL {
 					c =
 						"ERROR";
 				}
+				a.Dispose();
 			}
 		}
 		[global::System.Serializable]

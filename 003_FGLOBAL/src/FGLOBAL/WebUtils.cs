@@ -44,6 +44,7 @@ namespace FGLOBAL
                 Exception exception2 = (Exception)obj2;
                 str = "ERROR";
             }
+            client.Dispose();
 
             // Only an exact, case-sensitive "OK" reply counts as accepted. Any other body,
             // including the "ERROR" that stands in for a transport failure, returns 0.
