@@ -94,12 +94,11 @@ namespace FENGINE
 
         public FSharpList<CFEngineObject> GetBoardLayerObjectFarOutOfOutline()
         {
-            // Working units are 2540 per inch, so this is 10 inches, the lower bound for the
-            // search square.
-            double board_realdimm_offset = 10 * 2540;
-            // 0.4 * 2540 = 1016 units; this threshold is passed to the classifier that decides
+            // 10 inches, the lower bound for the search square.
+            double board_realdimm_offset = inch.to_native(10);
+            // 0.4 inch, 1016 units; this threshold is passed to the classifier that decides
             // which objects count as lying on the outline.
-            double TOO_CLOSE_TO_OUTLINE_OFFSET = 0.4 * 2540;
+            double TOO_CLOSE_TO_OUTLINE_OFFSET = inch.to_native(0.4);
             CFEngineObject[] objects_array = Engine.GetObjects(Engine.ContextHandle, 2000);
             var classify_objects = new DrcChecks.ObjectClassifierFactory(TOO_CLOSE_TO_OUTLINE_OFFSET);
             var objects_with_distance_to_outline_and_board_dimm_in_list = ArrayModule.Fold(classify_objects,
@@ -232,8 +231,8 @@ namespace FENGINE
             CFEngineObject[] attr_objects = m_SilkObjects;
             var report_added_error = new DrcChecks.ThickSilkOverlapReporter(this, nDRCCheckID);
             #region _1PADS
-            // 0.01 * 2540 = 25.4 units, the minimum intersection passed to the overlap sequence.
-            var MIN_SILK_PAD_INTERSECTION = 0.01 * 2540;
+            // 0.01 inch, 25.4 units, the minimum intersection passed to the overlap sequence.
+            var MIN_SILK_PAD_INTERSECTION = inch.to_native(0.01);
             if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(m_PadCells, new FSharpList<CFEngineObject>[0]))
             {
                 var ret_list = SeqModule.ToList(new DrcChecks.ThinLineOverlapSequence(this, attr_objects, MIN_SILK_PAD_INTERSECTION, null, null, null, null, 0, null));

@@ -201,10 +201,10 @@ namespace Footprints
         a element = pair.Item1;
         FSharpList<a> tmp_min = FSharpList<a>.Cons(element, this.mn_segments);
         Tuple<FSharpList<a>, FSharpList<a>> tmp_removed = new Tuple<FSharpList<a>, FSharpList<a>>(this.rem_segments, tmp_min);
-        // A minimum average at or below 0.001 * 2540 (2.54) counts as degenerate: every segment
+        // A minimum average at or below 0.001 inch (2.54) counts as degenerate: every segment
         // then goes to the second list and none is removed, which also keeps the ratio below from
         // dividing by zero or by a tiny value.
-        if (this.min_avg_dist <= 0.001 * 2540)
+        if (this.min_avg_dist <= G.inch.to_native(0.001))
           return tmp_removed;
         // A segment is removed only when its average distance exceeds the minimum average by more
         // than 30%; for example, with a minimum of 100, an average of 131 is removed and one of

@@ -18,25 +18,25 @@ namespace Footprints
         /// </summary>
         public static IEnumerable<CFEngineObject> FilterBetweenEqualObjectsAtLayer(CFEngineObject[] silk_objects, CFEngineObject obj)
         {
-            foreach (var aaa in silk_objects)
+            foreach (var candidate in silk_objects)
             {
 
-                if (aaa.KernelObjectExists)
+                if (candidate.KernelObjectExists)
                 {
 
-                    yield return aaa;
+                    yield return candidate;
                 }
             }
         }
         public static IEnumerable<CFEngineObject> FilterViaPads(CFEngineObject[] copper_objects, CFEngineObject obj)
         {
-            foreach (var aaa in copper_objects)
+            foreach (var candidate in copper_objects)
             {
 
                 // Reads master only for pads, since && stops at IsPad first.
-                if (aaa.IsPad && ! aaa.master.IsVia)
+                if (candidate.IsPad && ! candidate.master.IsVia)
                 {
-                    yield return aaa;
+                    yield return candidate;
                 }
             }
         }
@@ -49,15 +49,15 @@ namespace Footprints
         public static IEnumerable<CFEngineObject> FilterBetweenEqualObjectsText(CFEngineObject[] copper_objects, CFEngineObject obj)
         {
 
-            foreach (var aaa in copper_objects)
+            foreach (var candidate in copper_objects)
             {
 
-                if (aaa.IsText)
+                if (candidate.IsText)
                 {
-                    if (aaa.KernelObjectExists)
+                    if (candidate.KernelObjectExists)
                     {
 
-                        yield return aaa;
+                        yield return candidate;
                     }
                 }
             }
@@ -68,16 +68,16 @@ namespace Footprints
         public static IEnumerable<CFEngineObject> FilterBetweenEqualObjectsTextTrace(CFEngineObject[] copper_objects, CFEngineObject obj)
         {
 
-            foreach (var aaa in copper_objects)
+            foreach (var candidate in copper_objects)
             {
 
                 // Text and traces pass the same existence check as the text-only filter.
-                if (aaa.IsText || aaa.IsTrace)
+                if (candidate.IsText || candidate.IsTrace)
                 {
-                    if (aaa.KernelObjectExists)
+                    if (candidate.KernelObjectExists)
                     {
 
-                        yield return aaa;
+                        yield return candidate;
                     }
                 }
             }

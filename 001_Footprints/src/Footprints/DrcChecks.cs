@@ -258,12 +258,12 @@ internal static partial class DrcChecks
   }
 
   /// <summary>
-  /// Circles and arcs always count. A trace counts only when it is strictly longer than 0.01 * 2540
-  /// = 25.4 units; any other kind of object never counts.
+  /// Circles and arcs always count. A trace counts only when it is strictly longer than 0.01 inch
+  /// (25.4 units); any other kind of object never counts.
   /// </summary>
   internal static bool IsSignificantGraphic(CFEngineObject obj)
   {
-    double minLength = 0.01 * 2540;
+    double minLength = inch.to_native(0.01);
     if (obj.IsTrace)
     {
       CFEngineTrace trace = LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<CFEngineTrace>(obj);
