@@ -46,16 +46,14 @@ namespace FENGINE
 		public int obj_type { get {
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				IntrinsicFunctions.FailInit();
-			FSharpOption<nint> objA = this.m_ntype;
-			if (objA == null) {
+			FSharpOption<nint> ntype = this.m_ntype;
+			if (ntype == null) {
 		            throw new Exception("Object type pointer not set");
             }
-		    FSharpOption<nint> objD = objA;
-		    IntPtr b = objD.Value;
 			int[] array = new int[1];
 			// Copies exactly one 32-bit value, so the native type field is read as an int whatever
 			// the pointer width is.
-			System.Runtime.InteropServices.Marshal.Copy(b, array, 0, 1);
+			System.Runtime.InteropServices.Marshal.Copy(ntype.Value, array, 0, 1);
 			return array[0];
 		} }
 		
@@ -90,13 +88,11 @@ namespace FENGINE
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				IntrinsicFunctions.FailInit();
 			
-			FSharpOption<EngineObject_GetIntersectionGroupPtrDelegate> objA = this.m_GetIntersectionGroupPtr;
-			if (objA != null) {
-                FSharpOption<EngineObject_GetIntersectionGroupPtrDelegate> objD = objA;
-                EngineObject_GetIntersectionGroupPtrDelegate a = objD.Value;
+			FSharpOption<EngineObject_GetIntersectionGroupPtrDelegate> callback = this.m_GetIntersectionGroupPtr;
+			if (callback != null) {
                 // Unlike the other callbacks, this one receives nstub rather than pnthis and gets
                 // no function pointer.
-                return a.Invoke(this.nstub);
+                return callback.Value.Invoke(this.nstub);
             }
 			throw new Exception("m_GetIntersectionGroupPtr not assigned");
 		}
@@ -130,13 +126,11 @@ namespace FENGINE
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				IntrinsicFunctions.FailInit();
 			
-			FSharpOption<EngineObject_GetBoundRectDelegate> objA = this.m_GetBoundRect;
-			if (objA != null) {
-                FSharpOption<EngineObject_GetBoundRectDelegate> objD = objA;
-                EngineObject_GetBoundRectDelegate a = objD.Value;
+			FSharpOption<EngineObject_GetBoundRectDelegate> callback = this.m_GetBoundRect;
+			if (callback != null) {
                 // Each call goes to native code; callers that need the rect repeatedly should use
                 // CalcBoundRect and GetTempBoundRect.
-                return a.Invoke(this.pnthis, this.m_GetBoundRectFunc);
+                return callback.Value.Invoke(this.pnthis, this.m_GetBoundRectFunc);
             }
 			throw new Exception("m_GetBoundRect not assigned");
 		} }
@@ -147,11 +141,9 @@ namespace FENGINE
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				IntrinsicFunctions.FailInit();
 			
-			FSharpOption<EngineObject_GetNameDelegate> objA = this.m_GetName;
-			if (objA != null) {
-                FSharpOption<EngineObject_GetNameDelegate> objD = objA;
-                EngineObject_GetNameDelegate a = objD.Value;
-                return a.Invoke(this.pnthis, this.m_GetNameFunc);
+			FSharpOption<EngineObject_GetNameDelegate> callback = this.m_GetName;
+			if (callback != null) {
+                return callback.Value.Invoke(this.pnthis, this.m_GetNameFunc);
             }
 			throw new Exception("m_GetName not assigned");
 		} }
@@ -165,23 +157,22 @@ namespace FENGINE
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				IntrinsicFunctions.FailInit();
 			  
-			FSharpOption<FRECTD> objA = this.m_TempBoundRect;
-			if (objA != null) {
-                return objA.Value;
+			FSharpOption<FRECTD> rect = this.m_TempBoundRect;
+			if (rect != null) {
+                return rect.Value;
             }
 			throw new Exception("Temp bound rect was not assigned");
 		} }
 		
 		public void CalcBoundRect()
 		{
-			CFEngineObject objB = this;
 			if (Thread.VolatileRead(ref this.InitState) < 1) {
                 IntrinsicFunctions.FailInit();
             }
 			
 			// Replaces any earlier snapshot, so GetTempBoundRect reflects only the most recent
 			// call.
-			this.m_TempBoundRect = FSharpOption<FRECTD>.Some(objB.GetBoundRect);
+			this.m_TempBoundRect = FSharpOption<FRECTD>.Some(GetBoundRect);
 		}
 		
 		internal IntPtr m_GetIntersectingObjectsFunc;
@@ -190,11 +181,9 @@ namespace FENGINE
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				IntrinsicFunctions.FailInit();
 			
-			FSharpOption<EngineObject_GetIntersectingObjectsDelegate> objA = this.m_GetIntersectingObjects;
-			if (objA != null) {
-                FSharpOption<EngineObject_GetIntersectingObjectsDelegate> objD = objA;
-                EngineObject_GetIntersectingObjectsDelegate a = objD.Value;
-                return a.Invoke(this.pnthis, this.m_GetIntersectingObjectsFunc);
+			FSharpOption<EngineObject_GetIntersectingObjectsDelegate> callback = this.m_GetIntersectingObjects;
+			if (callback != null) {
+                return callback.Value.Invoke(this.pnthis, this.m_GetIntersectingObjectsFunc);
             }
 			throw new Exception("m_GetIntersectingObject was not assigned");
 		} }
@@ -206,17 +195,15 @@ namespace FENGINE
 				if (Thread.VolatileRead(ref this.InitState) < 1)
 					IntrinsicFunctions.FailInit();
 				  
-				FSharpOption<EngineObject_GetNetDelegate> objA = this.m_GetNet;
-				if (objA != null) {
-					  FSharpOption<EngineObject_GetNetDelegate> objD = objA;
-                    EngineObject_GetNetDelegate b = objD.Value;
-					CFEngineNet objC = b.Invoke(this.pnthis, this.m_GetNetFunc);
+				FSharpOption<EngineObject_GetNetDelegate> callback = this.m_GetNet;
+				if (callback != null) {
+					CFEngineNet net = callback.Value.Invoke(this.pnthis, this.m_GetNetFunc);
 					// A default (null) net from the callback is turned into None, so callers never
 					// get Some(null).
-					if (HashCompare.GenericEqualityIntrinsic<CFEngineNet>(objC, default(CFEngineNet))) {
+					if (HashCompare.GenericEqualityIntrinsic<CFEngineNet>(net, default(CFEngineNet))) {
 						return null;
 					}
-					return FSharpOption<CFEngineNet>.Some(objC);
+					return FSharpOption<CFEngineNet>.Some(net);
 				}
 				throw new Exception("m_GetNet was not assigned");
 			}
@@ -229,13 +216,11 @@ namespace FENGINE
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				IntrinsicFunctions.FailInit();
 			
-			FSharpOption<EngineObject_SetNetDelegate> objA = this.m_SetNet;
-			if (objA != null) {
-                FSharpOption<EngineObject_SetNetDelegate> objD = objA;
-                EngineObject_SetNetDelegate a = objD.Value;
+			FSharpOption<EngineObject_SetNetDelegate> callback = this.m_SetNet;
+			if (callback != null) {
                 // The net is passed straight to the callback, so whether null clears the net
                 // depends on the native side.
-                a.Invoke(this.pnthis, this.m_SetNetFunc, net);
+                callback.Value.Invoke(this.pnthis, this.m_SetNetFunc, net);
             } else {
                  throw new Exception("m_SetNet was not assigned");
 			}
@@ -248,17 +233,15 @@ namespace FENGINE
 				if (Thread.VolatileRead(ref this.InitState) < 1)
 					IntrinsicFunctions.FailInit();
                 
-				FSharpOption<EngineObject_GetLayerDelegate> objA = this.m_GetLayer;
-				if (objA != null) {
-					  FSharpOption<EngineObject_GetLayerDelegate> objD = objA;
-                    EngineObject_GetLayerDelegate b = objD.Value;
-					CFEngineLayer objC = b.Invoke(this.pnthis, this.m_GetLayerFunc);
+				FSharpOption<EngineObject_GetLayerDelegate> callback = this.m_GetLayer;
+				if (callback != null) {
+					CFEngineLayer layer = callback.Value.Invoke(this.pnthis, this.m_GetLayerFunc);
 					// A default (null) layer from the callback is turned into None, so callers
 					// never get Some(null).
-					if (HashCompare.GenericEqualityIntrinsic<CFEngineLayer>(objC, default(CFEngineLayer))) {
+					if (HashCompare.GenericEqualityIntrinsic<CFEngineLayer>(layer, default(CFEngineLayer))) {
 						return null;
 					}
-					return FSharpOption<CFEngineLayer>.Some(objC);
+					return FSharpOption<CFEngineLayer>.Some(layer);
 				}
 				throw new Exception("m_GetLayer was not assigned");
 			}
@@ -270,45 +253,42 @@ namespace FENGINE
 		/// </summary>
 		public bool IsSmallObjectFarOutOfBoard(nint rectOutlinePtr)
 		{
-			CFEngineObject objA = this;
 			if (Thread.VolatileRead(ref this.InitState) < 1)
 				  IntrinsicFunctions.FailInit();
 			
-			FRECTD _this = objA.GetBoundRect;
+			FRECTD bound = GetBoundRect;
 			// The outline rectangle is built from a native pointer, so rectOutlinePtr must point
 			// at valid outline data for the whole call.
-			FRECTD objAA = new FRECTD(rectOutlinePtr);
+			FRECTD outline = new FRECTD(rectOutlinePtr);
 			
-			// Sizes are in units where 2540.0 is one step, so this is a small-object limit of 0.1
-			// steps (254.0) and the next one of 0.5 steps (1270.0).
-			double objAAA = 0.1 * 2540.0;
-			double objAAB = 0.5 * 2540.0;
+			// A small-object limit of 0.1 inch (254.0) and the next one of 0.5 inch (1270.0).
+			double small_limit = inch.to_native(0.1);
+			double medium_limit = inch.to_native(0.5);
 			
-			double objC;
-			// Distance allowed from the outline: below 0.1 steps it is the larger of 10 steps
+			double max_distance;
+			// Distance allowed from the outline: below 0.1 inch it is the larger of 10 inches
 			// (25400.0) and twice the outline's maxdim, for example an outline maxdim of 20000.0
-			// gives 40000.0; below 0.5 steps it is 20 steps; otherwise 50 steps.
-			if (_this.maxdim < objAAA) {
-				double objAB = 10.0 * 2540.0;
-				double objD = objAA.maxdim * 2.0;
+			// gives 40000.0; below 0.5 inch it is 20 inches; otherwise 50 inches.
+			if (bound.maxdim < small_limit) {
+				double min_distance = inch.to_native(10.0);
+				double twice_outline = outline.maxdim * 2.0;
 				
-				if (objD < objAB) {
-					objC = objAB;
+				if (twice_outline < min_distance) {
+					max_distance = min_distance;
 				} else {
-					objC = objD;
+					max_distance = twice_outline;
 				}
 			} else {
-				if (_this.maxdim < objAAB) {
-					objC = 20.0 * 2540.0;
+				if (bound.maxdim < medium_limit) {
+					max_distance = inch.to_native(20.0);
 				} else {
-					objC = 50.0 * 2540.0;
+					max_distance = inch.to_native(50.0);
 				}
 			}
 			
-			double objAB2 = objC;
 			// Folds the filter over every outline point, starting from true, so an outline with no
 			// points returns true without any distance being checked.
-			return ListModule.Fold<Tuple<double, double>, bool>(new Footprints.DistanceFilters.MaxDistanceFilter(_this, objAB2), true, objAA.points);
+			return ListModule.Fold<Tuple<double, double>, bool>(new Footprints.DistanceFilters.MaxDistanceFilter(bound, max_distance), true, outline.points);
 		}
 		
 		/// <summary>
