@@ -73,15 +73,15 @@ namespace FENGINE
 
 		internal Tuple<FSharpList<FSharpList<CFEngineObject>>, FSharpList<FSharpList<CFEngineObject>>> BuildPadRowsAndCols(CFEngineObject[] pads)
 		{
-			var western = SeqModule.ToList<Tuple<double, double, CFEngineObject>>(new PadLayoutUtils.PadCoordinateSequence(pads, null, null, 0.0, 0.0, null, 0, null));
-			var north = ListModule.SortWith<Tuple<double, double, CFEngineObject>>(PadLayoutUtils.CreateCoordinateComparer<CFEngineObject, CFEngineObject>(), western);
+			var pad_coords = SeqModule.ToList<Tuple<double, double, CFEngineObject>>(new PadLayoutUtils.PadCoordinateSequence(pads, null, null, 0.0, 0.0, null, 0, null));
+			var by_row = ListModule.SortWith<Tuple<double, double, CFEngineObject>>(PadLayoutUtils.CreateCoordinateComparer<CFEngineObject, CFEngineObject>(), pad_coords);
 
-			var rows = PadLayoutUtils.GroupIntoRows<double, CFEngineObject>(north);
+			var rows = PadLayoutUtils.GroupIntoRows<double, CFEngineObject>(by_row);
 
 			// Swapping each pad's coordinates before the same sort and grouping turns the row
 			// grouping into a column grouping, so one comparer and one grouper serve both.
-			var sorted = ListModule.SortWith<Tuple<double, double, CFEngineObject>>(PadLayoutUtils.CreateCoordinateComparer<CFEngineObject, CFEngineObject>(), ListModule.Map<Tuple<double, double, CFEngineObject>, Tuple<double, double, CFEngineObject>>(new PadLayoutUtils.CoordinateSwapper(), western));
-			return new Tuple<FSharpList<FSharpList<CFEngineObject>>, FSharpList<FSharpList<CFEngineObject>>>(rows, PadLayoutUtils.GroupIntoRows<double, CFEngineObject>(sorted));
+			var by_col = ListModule.SortWith<Tuple<double, double, CFEngineObject>>(PadLayoutUtils.CreateCoordinateComparer<CFEngineObject, CFEngineObject>(), ListModule.Map<Tuple<double, double, CFEngineObject>, Tuple<double, double, CFEngineObject>>(new PadLayoutUtils.CoordinateSwapper(), pad_coords));
+			return new Tuple<FSharpList<FSharpList<CFEngineObject>>, FSharpList<FSharpList<CFEngineObject>>>(rows, PadLayoutUtils.GroupIntoRows<double, CFEngineObject>(by_col));
 		}
 
 		internal bool IsSimmetric(bool is_cols, FSharpList<FSharpList<CFEngineObject>> rows)
@@ -94,42 +94,38 @@ namespace FENGINE
 			if (row0.Equals(FSharpList<CFEngineObject>.Empty, LanguagePrimitives.GenericEqualityComparer))
 				return false;
 			int row0_len = (row0.Length - 1);
-			var v0 = PadLayoutUtils.GetCoordinatePair(is_cols, row0[0]);
-			var v0_1 = v0.Item1;
-			var v1 = PadLayoutUtils.GetCoordinatePair(is_cols, row0[row0_len]);
-			var v1_1 = v1.Item1;
+			var first = PadLayoutUtils.GetCoordinatePair(is_cols, row0[0]).Item1;
+			var last = PadLayoutUtils.GetCoordinatePair(is_cols, row0[row0_len]).Item1;
 			// The axis is the midpoint of the first and last pads of the first row. For example,
 			// pads at 0 and 10 give an axis at 5, and every row is then tested against it.
-			var mid_0_1 = (v0_1 + v1_1) / 2.0;
-			return PadLayoutUtils.AreRowsSymmetric(is_cols, mid_0_1, rows);
+			var axis = (first + last) / 2.0;
+			return PadLayoutUtils.AreRowsSymmetric(is_cols, axis, rows);
 		}
 
 		public Tuple<FootprintType, FSharpOption<double>> GuessPolarFootprintTypeAndOrientation
 		{
 			get
 			{
-				CFEngineFootprintPCB fp = this;
-
-				var is_top = fp.IsOnTop;
-				var pads = fp.GetPads;
-				var rowsNCols = fp.BuildPadRowsAndCols(pads);
+				var is_top = IsOnTop;
+				var pads = GetPads;
+				var rowsNCols = BuildPadRowsAndCols(pads);
 				var rows = rowsNCols.Item1;
 				var cols = rowsNCols.Item2;
 
-				var p1 = rows.Length;
-				var p2 = cols.Length;
+				var num_rows = rows.Length;
+				var num_cols = cols.Length;
 				// Orders the counts so min_dim <= max_dim whichever axis they came from. For
 				// example, 2 rows and 8 columns give (2, 8), the same as 8 rows and 2 columns.
-				var p12 = p1 > p2 ? new Tuple<int, int>(p2, p1) : new Tuple<int, int>(p1, p2);
-				var min_dim = p12.Item1;
-				var max_dim = p12.Item2;
+				var dims = num_rows > num_cols ? new Tuple<int, int>(num_cols, num_rows) : new Tuple<int, int>(num_rows, num_cols);
+				var min_dim = dims.Item1;
+				var max_dim = dims.Item2;
 
 				// Both delegates default to null, so IsSimmetricRows and IsSimmetricCols must be
 				// assigned before this property is read. Both layouts must pass, or the result is
 				// NONE with no orientation.
 				if (this.IsSimmetricRows.Invoke(rows) && this.IsSimmetricCols.Invoke(cols))
 				{
-					var smd = fp.IsSMD(pads);
+					var smd = IsSMD(pads);
 					if (min_dim > 1)
 					{
 						var pin1 = PadLayoutUtils.FindRotationFromFirstRow(is_top, "1", rows);
@@ -144,21 +140,21 @@ namespace FENGINE
 						var pinP = PadLayoutUtils.GetRotationFromEnds("+", rows);
 
 						// The cast truncates the distance toward zero, so 2.54 becomes 2.
-						var padN = (int)PadLayoutUtils.GetPadDistance(pads);
+						var pad_distance = (int)PadLayoutUtils.GetPadDistance(pads);
 
 						// The checks run in order A, E, then +. A footprint with both an "A" and
 						// an "E" pad is classed as a diode.
 						if (pinA != null)
 						{
-							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewDIODE(padN, is_top, smd), pinA);
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewDIODE(pad_distance, is_top, smd), pinA);
 						}
 						else if (pinE != null)
 						{
-							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewTRANSISTOR(padN, is_top, smd), pinE);
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewTRANSISTOR(pad_distance, is_top, smd), pinE);
 						}
 						else if (pinP != null)
 						{
-							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewECAP(padN, is_top, smd), pinP);
+							return new Tuple<FootprintType, FSharpOption<double>>(FootprintType.NewECAP(pad_distance, is_top, smd), pinP);
 						}
 						else
 						{

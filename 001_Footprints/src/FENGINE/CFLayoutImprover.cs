@@ -55,14 +55,13 @@ namespace FENGINE {
 
         
         public void FixAcuteAngle(CFConnectPoint conn_point) {
-            CFLayoutImprover cFLayoutImprover = this;
             FSharpList<CFKernel1DLine> lst = SeqModule.ToList<CFKernel1DLine>(new Footprints.LineSimplifier.ConnectedLineSequence(conn_point, null, null, 0, null));
-            FSharpFunc<Tuple<Tuple<int, int, int>, bool>, FSharpFunc<Tuple<int, int, int>, Tuple<Tuple<int, int, int>, bool>>> folder = new Footprints.LineSimplifier.AngleTripletPredicateFactory(cFLayoutImprover, conn_point, lst);
+            FSharpFunc<Tuple<Tuple<int, int, int>, bool>, FSharpFunc<Tuple<int, int, int>, Tuple<Tuple<int, int, int>, bool>>> folder = new Footprints.LineSimplifier.AngleTripletPredicateFactory(this, conn_point, lst);
             // The fold starts at true, so the result stays true only if no track has zero length.
             bool all_non_zero = ListModule.Fold<CFKernel1DLine, bool>(new Footprints.LineSimplifier.NonZeroLengthFilter(), true, lst);
             // Only a junction with exactly three tracks, none of zero length, and no key point or
             // pad connected is moved; any other junction is left as it is.
-            if (lst.Length == 3 && all_non_zero && !cFLayoutImprover.IsKeyPointOrPadConnected(conn_point, false))
+            if (lst.Length == 3 && all_non_zero && !IsKeyPointOrPadConnected(conn_point, false))
             {
                 // The six orderings are the permutations of the three track indices, so every
                 // pairing of tracks is tried. The fold starts from (0, 1, 2) with a false flag,
@@ -73,7 +72,7 @@ namespace FENGINE {
                     CFKernel1DLine line_a = lst[tuple.Item1.Item1];
                     CFKernel1DLine line_b = lst[tuple.Item1.Item2];
                     CFKernel1DLine line_c = lst[tuple.Item1.Item3];
-                    cFLayoutImprover.FinalizeFixAcuteAngle(line_a, line_b, line_c, conn_point);
+                    FinalizeFixAcuteAngle(line_a, line_b, line_c, conn_point);
                 }
             }
         }
@@ -89,37 +88,33 @@ namespace FENGINE {
         }
 
         internal void FinalizeFixAcuteAngle(CFKernel1DLine line_a, CFKernel1DLine line_b, CFKernel1DLine line_c, CFConnectPoint conn_point) {
-            CFLayoutImprover cFLayoutImprover = this;
-            Tuple<double, double> crds = conn_point.position;
+            Tuple<double, double> junction = conn_point.position;
             // The far end of each track is taken relative to the junction's current position,
             // before the junction is moved.
-            Tuple<double, double> p1 = Footprints.LineSimplifier.SelectOppositeEnd(crds, line_a);
-            Tuple<double, double> p2 = Footprints.LineSimplifier.SelectOppositeEnd(crds, line_b);
-            Tuple<double, double> p3 = Footprints.LineSimplifier.SelectOppositeEnd(crds, line_c);
+            Tuple<double, double> p1 = Footprints.LineSimplifier.SelectOppositeEnd(junction, line_a);
+            Tuple<double, double> p2 = Footprints.LineSimplifier.SelectOppositeEnd(junction, line_b);
+            Tuple<double, double> p3 = Footprints.LineSimplifier.SelectOppositeEnd(junction, line_c);
             FSharpList<CFKernel1DLine> lines = FSharpList<FKERNEL.CFKernel1DLine>.Cons(line_a, FSharpList<FKERNEL.CFKernel1DLine>.Cons(line_b, FSharpList<FKERNEL.CFKernel1DLine>.Cons(line_c, FSharpList<FKERNEL.CFKernel1DLine>.Empty)));
             FSharpList<CFEngineTrace> involved_traces = SeqModule.ToList<CFEngineTrace>(new Footprints.LineSimplifier.LineTraceSequence(lines, null, null, 0, null));
             // The new junction point comes from the three far ends of the tracks, so it does not
             // depend on the junction's current position.
             Tuple<double, double> nearest_point = FGLOBAL.GEOMCALC.GetPointOnStraightNearestToPoint(p1, p2, p3);
-            Footprints.LineSimplifier.NullPointerSelector folder = new Footprints.LineSimplifier.NullPointerSelector(cFLayoutImprover);
-            IntPtr state = nullptr;
-            FSharpList<CFEngineTrace> items = involved_traces;
-            int branch = 0;
-            IntPtr state1 = ListModule.Fold<IntPtr, IntPtr>(folder, state, SeqModule.ToList<IntPtr>(new Footprints.LineSimplifier.IntersectionGroupSequence(items, null, null, branch, default(IntPtr))));
-            IntPtr undo_pos = cFLayoutImprover.GetUndoPos();
+            Footprints.LineSimplifier.NullPointerSelector folder = new Footprints.LineSimplifier.NullPointerSelector(this);
+            IntPtr intersection_group = ListModule.Fold<IntPtr, IntPtr>(folder, nullptr, SeqModule.ToList<IntPtr>(new Footprints.LineSimplifier.IntersectionGroupSequence(involved_traces, null, null, 0, default(IntPtr))));
+            IntPtr undo_pos = GetUndoPos();
             // The undo position is taken before the move so that a clearance violation can roll
             // back every change made from here on.
-            Footprints.LineSimplifier.ApplyConnectionParams(cFLayoutImprover, conn_point, lines, involved_traces, nearest_point, 2);
+            Footprints.LineSimplifier.ApplyConnectionParams(this, conn_point, lines, involved_traces, nearest_point, 2);
             // Only line_c is checked against the fold result from the intersection groups; if it
             // violates gap or intersection rules, the move is undone and passes 0 and 1 are
             // skipped.
-            if (cFLayoutImprover.IsGapOrIntersectViolation(line_c, state1)) {
-                cFLayoutImprover.UndoChanges(undo_pos);
+            if (IsGapOrIntersectViolation(line_c, intersection_group)) {
+                UndoChanges(undo_pos);
                 return;
             }
             // Passes 0 and 1 run only after pass 2 has passed the clearance check.
-            Footprints.LineSimplifier.ApplyConnectionParams(cFLayoutImprover, conn_point, lines, involved_traces, nearest_point, 0);
-            Footprints.LineSimplifier.ApplyConnectionParams(cFLayoutImprover, conn_point, lines, involved_traces, nearest_point, 1);
+            Footprints.LineSimplifier.ApplyConnectionParams(this, conn_point, lines, involved_traces, nearest_point, 0);
+            Footprints.LineSimplifier.ApplyConnectionParams(this, conn_point, lines, involved_traces, nearest_point, 1);
         }
     }
 }
