@@ -59,11 +59,10 @@ namespace FENGINE
             // Bound rectangles must be computed before the union fold and the cell split, which
             // read them. A null array is rejected before any work is done.
             if (outline_objects == null) throw new ArgumentNullException("array"); for (int i = 0; i < outline_objects.Length; i++) outline_objects[i].CalcBoundRect();
-            CFEngineObject[] items = outline_objects;
             // The fold starts from an undefined rectangle so the first object sets the initial
             // bounds.
-            FRECTD all_bound_rect = ArrayModule.Fold(new DrcChecks.RectUnionFolder(this), new FRECTD(NumUtils.UndefValue), items);
-            CFEngineObject[] objects_array = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(items, null));
+            FRECTD all_bound_rect = ArrayModule.Fold(new DrcChecks.RectUnionFolder(this), new FRECTD(NumUtils.UndefValue), outline_objects);
+            CFEngineObject[] objects_array = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(outline_objects, null));
 
             // divide
             m_BoardCells = DivideScreen(DivideX, DivideY, objects_array, all_bound_rect);
@@ -158,9 +157,9 @@ namespace FENGINE
                 var report_orientation_error = new DrcChecks.OrientationErrorReporter(report_added_error);
                 // Sorting by footprint type puts similar footprints next to each other before
                 // their orientations are grouped and compared.
-                var foofprints_angles_list = ListModule.SortBy(new DrcChecks.FootprintTypeSelector(),
+                var footprints_angles_list = ListModule.SortBy(new DrcChecks.FootprintTypeSelector(),
                     SeqModule.ToList(new DrcChecks.PolarFootprintEnumerator(pads_footprints, null, null, null, null, null, null, 0, null)));
-                ListModule.Iterate(report_orientation_error, DrcChecks.GroupFootprintOrients<double, CFEngineFootprintPCB>(foofprints_angles_list));
+                ListModule.Iterate(report_orientation_error, DrcChecks.GroupFootprintOrients<double, CFEngineFootprintPCB>(footprints_angles_list));
             }
         }
 
@@ -201,24 +200,24 @@ namespace FENGINE
         {
             var report_added_error = FSharpFunc<int, string>.InvokeFast(new DrcChecks.DrcErrorReporterFactory(this), nDRCCheckID, "The component footprint outline is on the attribute lyaer. The attribute layer lines will not be seen or used in the manufacture of your board. Please use the silk layer instead.");
             
-            var CFS__rectOWpads_on_attr_lay = Engine.GetObjects(Engine.ContextHandle, 18);
+            var footprints = Engine.GetObjects(Engine.ContextHandle, 18);
 
-            var f = new DrcChecks.CountTupleCurrier();
+            var count_silk_and_attributes = new DrcChecks.CountTupleCurrier();
 
-            foreach (var o in CFS__rectOWpads_on_attr_lay)
+            foreach (var o in footprints)
             {
-                var p = (CFEngineFootprintPCB)o;
-                var pads_num = p.GetPads.Length;
+                var footprint = (CFEngineFootprintPCB)o;
+                var pads_num = footprint.GetPads.Length;
                 // Footprints with zero or one pad are not checked.
                 if (pads_num > 1)
                 {
-                    var b = ArrayModule.Fold(f, new Tuple<int, int>(0, 0), p.GetObjects);
+                    var counts = ArrayModule.Fold(count_silk_and_attributes, new Tuple<int, int>(0, 0), footprint.GetObjects);
 
                     // The error is reported when the first count is zero and the second is
                     // positive. The same footprint is passed as both objects of the pair.
-                    if ((b.Item1 == 0) && (b.Item2 > 0))
+                    if ((counts.Item1 == 0) && (counts.Item2 > 0))
                     {
-                        report_added_error.Invoke(new Tuple<CFEngineFootprintPCB, CFEngineFootprintPCB>(p, p));
+                        report_added_error.Invoke(new Tuple<CFEngineFootprintPCB, CFEngineFootprintPCB>(footprint, footprint));
                     }
                 }
             }
@@ -228,14 +227,14 @@ namespace FENGINE
         {
             // The silk objects and pad cells are filled by PrepareForOverlapChecks; if there are
             // no pad cells, this check is skipped.
-            CFEngineObject[] attr_objects = m_SilkObjects;
+            CFEngineObject[] silk_objects = m_SilkObjects;
             var report_added_error = new DrcChecks.ThickSilkOverlapReporter(this, nDRCCheckID);
             #region _1PADS
             // 0.01 inch, 25.4 units, the minimum intersection passed to the overlap sequence.
             var MIN_SILK_PAD_INTERSECTION = inch.to_native(0.01);
             if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(m_PadCells, new FSharpList<CFEngineObject>[0]))
             {
-                var ret_list = SeqModule.ToList(new DrcChecks.ThinLineOverlapSequence(this, attr_objects, MIN_SILK_PAD_INTERSECTION, null, null, null, null, 0, null));
+                var ret_list = SeqModule.ToList(new DrcChecks.ThinLineOverlapSequence(this, silk_objects, MIN_SILK_PAD_INTERSECTION, null, null, null, null, 0, null));
                 ListModule.Iterate(report_added_error, ret_list);
             }
             #endregion _1PADS
@@ -250,10 +249,10 @@ namespace FENGINE
         /// </summary>
         public void PrepareForOverlapChecks(CFEngineObject[] silk_objects, CFEngineObject[] copper_objects)
         {
-            CFEngineObject[] attr_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(silk_objects, null));
-            m_SilkObjects = attr_objects;
+            CFEngineObject[] existing_silk_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(silk_objects, null));
+            m_SilkObjects = existing_silk_objects;
             CFEngineObject[] pad_objects = SeqModule.ToArray(DrcChecks.FilterViaPads(copper_objects, null));
-            DivideScreenForSilkPadOverlapCheks(attr_objects, pad_objects);
+            DivideScreenForSilkPadOverlapCheks(existing_silk_objects, pad_objects);
 
             var text_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsText(copper_objects, null));
             var copper_objects_prims = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsTextTrace(copper_objects, null));
@@ -280,10 +279,9 @@ namespace FENGINE
             // Bound rectangles are computed before the merge fold so the temporary rects are
             // current.
             if (copper_objects == null) throw new ArgumentNullException("array"); for (int i = 0; i < copper_objects.Length; i++) copper_objects[i].CalcBoundRect();
-            CFEngineObject[] attr_objects = copper_objects;
             var f = new DrcChecks.RectUnionFolder(this);
-            FRECTD all_bound_rect = ArrayModule.Fold(f, new FRECTD(NumUtils.UndefValue), attr_objects);
-            m_CopperCells = DivideScreen(DivideX, DivideY, attr_objects, all_bound_rect);
+            FRECTD all_bound_rect = ArrayModule.Fold(f, new FRECTD(NumUtils.UndefValue), copper_objects);
+            m_CopperCells = DivideScreen(DivideX, DivideY, copper_objects, all_bound_rect);
         }
 
         internal FSharpList<CFEngineObject>[] DivideScreen(int num_x, int num_y, CFEngineObject[] objects, FRECTD all_bound_rect)
