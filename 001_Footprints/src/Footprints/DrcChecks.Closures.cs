@@ -29,36 +29,33 @@ namespace Footprints
       /// </summary>
       public override Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double,  double>, Tuple<double,  double>>>, FSharpList<E.CFEngineObject>> Invoke(E.CFEngineObject obj)
       {
-        Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>, FSharpList<E.CFEngineObject>> match = new Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>, FSharpList<E.CFEngineObject>>(boards, others);
-        FSharpOption<E.CFEngineLayer> option = obj.GetLayer;
-        FSharpOption<E.CFEngineLayer> match2 = option;
-        if (match2 != null)
+        Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>, FSharpList<E.CFEngineObject>> unchanged = new Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>, FSharpList<E.CFEngineObject>>(boards, others);
+        FSharpOption<E.CFEngineLayer> layer = obj.GetLayer;
+        if (layer != null)
         {
-          FSharpOption<E.CFEngineLayer> output = match2;
-          E.CFEngineLayer item = output.Value;
           // The bound rectangle is computed for every object that has a layer, board or not,
           // because later distance checks read the temporary rectangle.
           obj.CalcBoundRect();
-          if (item.IsBoard == true)
+          if (layer.Value.IsBoard == true)
           {
             if (obj.IsTrace == true)
             {
-              E.CFEngineTrace line_obj = LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<E.CFEngineTrace>((object)obj);
+              E.CFEngineTrace line_obj = LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<E.CFEngineTrace>(obj);
               // A board trace is prepended with its start and end points taken from the kernel
               // line, so the resulting lists come out in reverse input order.
-              return new Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>, FSharpList<E.CFEngineObject>>(FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>.Cons(new Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>(obj, ((K.CFKernelObject)line_obj.line).position, ((K.CFKernelObject)line_obj.line).endd), boards), others);
+              return new Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>, FSharpList<E.CFEngineObject>>(FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>.Cons(new Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>(obj, line_obj.line.position, line_obj.line.endd), boards), others);
             }
             else if (obj.IsCircle == true)
               return DrcChecks.SplitCircleSegments(SMALL_CIRCLE_LIMIT, others, boards, obj, null);
             // A board-layer object that is neither a trace nor a circle is dropped: it goes into
             // neither list.
-            return match;
+            return unchanged;
           }
           else
             return new Tuple<FSharpList<Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>>>, FSharpList<E.CFEngineObject>>(boards, FSharpList<E.CFEngineObject>.Cons(obj, others));
         }
         // Objects with no layer are dropped as well, and the accumulator is returned unchanged.
-        return match;
+        return unchanged;
       }
     }
 
@@ -120,15 +117,15 @@ namespace Footprints
       /// </summary>
       public override double Invoke(double result, Tuple<E.CFEngineObject, Tuple<double, double>, Tuple<double, double>> tupledArg)
       {
-        E.CFEngineObject tmp_pcb = tupledArg.Item1;
-        Tuple<double, double> tmp_p0 = tupledArg.Item2;
-        Tuple<double, double> tmp_p1 = tupledArg.Item3;
+        E.CFEngineObject other_obj = tupledArg.Item1;
+        Tuple<double, double> other_start = tupledArg.Item2;
+        Tuple<double, double> other_end = tupledArg.Item3;
         // The segment is matched by structural object equality plus exact equality of both
         // endpoints, so an identical duplicate segment elsewhere in the list is also skipped and
         // adds nothing to the sum.
-        if (((HashIdentity.Structural<E.CFEngineObject>().Equals(tmp_pcb, this.segment_0) == true) && ((tmp_p0.Item1 == this.segment_1.Item1) && (tmp_p0.Item2 == this.segment_1.Item2))) && ((tmp_p1.Item1 == this.segment_2.Item1) && (tmp_p1.Item2 == this.segment_2.Item2)))
+        if (((HashIdentity.Structural<E.CFEngineObject>().Equals(other_obj, this.segment_0) == true) && ((other_start.Item1 == this.segment_1.Item1) && (other_start.Item2 == this.segment_1.Item2))) && ((other_end.Item1 == this.segment_2.Item1) && (other_end.Item2 == this.segment_2.Item2)))
           return result;
-        return result + DrcChecks.GetMinimumEndpointDistance<E.CFEngineObject, E.CFEngineObject>(this.segment_0, this.segment_1, this.segment_2, tmp_pcb, tmp_p0, tmp_p1);
+        return result + DrcChecks.GetMinimumEndpointDistance<E.CFEngineObject, E.CFEngineObject>(this.segment_0, this.segment_1, this.segment_2, other_obj, other_start, other_end);
       }
     }
 
@@ -179,12 +176,12 @@ namespace Footprints
     }
 
     [Serializable]
-    internal class MinAverageSplitter<a, b, c> : FSharpFunc<Tuple<Tuple<a, b, c>, double>, Tuple<FSharpList<a>, FSharpList<a>>>
+    internal class MinAverageSplitter<TObject, TStart, TEnd> : FSharpFunc<Tuple<Tuple<TObject, TStart, TEnd>, double>, Tuple<FSharpList<TObject>, FSharpList<TObject>>>
     {
       public double min_avg_dist;
-      public FSharpList<a> rem_segments;
-      public FSharpList<a> mn_segments;
-      internal MinAverageSplitter(double min_avg_dist, FSharpList<a> rem_segments, FSharpList<a> mn_segments)
+      public FSharpList<TObject> rem_segments;
+      public FSharpList<TObject> mn_segments;
+      internal MinAverageSplitter(double min_avg_dist, FSharpList<TObject> rem_segments, FSharpList<TObject> mn_segments)
       {
         this.min_avg_dist = min_avg_dist;
         this.rem_segments = rem_segments;
@@ -194,29 +191,29 @@ namespace Footprints
       /// Splits segments into (removed, kept) by comparing their average distance to the minimum
       /// average; both lists are built by prepending.
       /// </summary>
-      public override Tuple<FSharpList<a>, FSharpList<a>> Invoke(Tuple<Tuple<a, b, c>, double> tupledArg)
+      public override Tuple<FSharpList<TObject>, FSharpList<TObject>> Invoke(Tuple<Tuple<TObject, TStart, TEnd>, double> tupledArg)
       {
-        Tuple<a, b, c> pair = tupledArg.Item1;
+        Tuple<TObject, TStart, TEnd> pair = tupledArg.Item1;
         double dist = tupledArg.Item2;
-        a element = pair.Item1;
-        FSharpList<a> tmp_min = FSharpList<a>.Cons(element, this.mn_segments);
-        Tuple<FSharpList<a>, FSharpList<a>> tmp_removed = new Tuple<FSharpList<a>, FSharpList<a>>(this.rem_segments, tmp_min);
+        TObject element = pair.Item1;
+        FSharpList<TObject> kept_segments = FSharpList<TObject>.Cons(element, this.mn_segments);
+        Tuple<FSharpList<TObject>, FSharpList<TObject>> element_kept = new Tuple<FSharpList<TObject>, FSharpList<TObject>>(this.rem_segments, kept_segments);
         // A minimum average at or below 0.001 inch (2.54) counts as degenerate: every segment
         // then goes to the second list and none is removed, which also keeps the ratio below from
         // dividing by zero or by a tiny value.
         if (this.min_avg_dist <= G.inch.to_native(0.001))
-          return tmp_removed;
+          return element_kept;
         // A segment is removed only when its average distance exceeds the minimum average by more
         // than 30%; for example, with a minimum of 100, an average of 131 is removed and one of
         // 130 is kept.
         if (dist / this.min_avg_dist > 1.3)
-          return new Tuple<FSharpList<a>, FSharpList<a>>(FSharpList<a>.Cons(element, this.rem_segments), this.mn_segments);
-        return tmp_removed;
+          return new Tuple<FSharpList<TObject>, FSharpList<TObject>>(FSharpList<TObject>.Cons(element, this.rem_segments), this.mn_segments);
+        return element_kept;
       }
     }
 
     [Serializable]
-    internal class AverageDistanceFilter<a, b, c> : FSharpFunc<Tuple<FSharpList<a>, FSharpList<a>>, FSharpFunc<Tuple<Tuple<a, b, c>, double>, Tuple<FSharpList<a>, FSharpList<a>>>>
+    internal class AverageDistanceFilter<TObject, TStart, TEnd> : FSharpFunc<Tuple<FSharpList<TObject>, FSharpList<TObject>>, FSharpFunc<Tuple<Tuple<TObject, TStart, TEnd>, double>, Tuple<FSharpList<TObject>, FSharpList<TObject>>>>
     {
       public double min_avg_dist;
       internal AverageDistanceFilter(double min_avg_dist)
@@ -226,11 +223,11 @@ namespace Footprints
       /// <summary>
       /// Curried form that binds the current (removed, kept) lists for the next splitting step.
       /// </summary>
-      public override FSharpFunc<Tuple<Tuple<a, b, c>, double>, Tuple<FSharpList<a>, FSharpList<a>>> Invoke(Tuple<FSharpList<a>, FSharpList<a>> tupledArg)
+      public override FSharpFunc<Tuple<Tuple<TObject, TStart, TEnd>, double>, Tuple<FSharpList<TObject>, FSharpList<TObject>>> Invoke(Tuple<FSharpList<TObject>, FSharpList<TObject>> tupledArg)
       {
-        FSharpList<a> rem_segments = tupledArg.Item1;
-        FSharpList<a> mn_segments = tupledArg.Item2;
-        return new DrcChecks.MinAverageSplitter<a, b, c>(min_avg_dist, rem_segments, mn_segments);
+        FSharpList<TObject> rem_segments = tupledArg.Item1;
+        FSharpList<TObject> mn_segments = tupledArg.Item2;
+        return new DrcChecks.MinAverageSplitter<TObject, TStart, TEnd>(min_avg_dist, rem_segments, mn_segments);
       }
     }
 
@@ -282,11 +279,8 @@ namespace Footprints
       /// <summary>
       /// Gives the smallest distance from the object's bound rectangle to any outline point.
       /// </summary>
-      public override double Invoke(double curr_min_dist, Tuple<double, double> tupledArg)
+      public override double Invoke(double curr_min_dist, Tuple<double, double> point)
       {
-        double p_x = tupledArg.Item1;
-        double p_y = tupledArg.Item2;
-        Tuple<double, double> point = new Tuple<double, double>(p_x, p_y);
         // The distance comes from the temporary bound rectangle, so it relies on CalcBoundRect
         // having been run on this object earlier, as the classifier does.
         double dist = this.obj.GetTempBoundRect.GetDistanceToPoint(point);
@@ -365,7 +359,7 @@ namespace Footprints
         E.CFEngineFootprintPCB first = tupledArg.Item1;
         E.CFEngineFootprintPCB second = tupledArg.Item2;
         // Footprints are upcast to engine objects so they can share the generic pair reporter.
-        return this.reporter.Invoke(new Tuple<E.CFEngineObject, E.CFEngineObject>((E.CFEngineObject)first, (E.CFEngineObject)second));
+        return this.reporter.Invoke(new Tuple<E.CFEngineObject, E.CFEngineObject>(first, second));
       }
     }
 
@@ -413,14 +407,14 @@ namespace Footprints
       /// Type-function layers that let the generic orientation grouping be passed as a first-class
       /// F# value; each Specialize call fixes one type parameter.
       /// </summary>
-      public override object Specialize<c>()
+      public override object Specialize<TOrient>()
       {
-        return new DrcChecks.OrientationSearchLevel<c>(this); 
+        return new DrcChecks.OrientationSearchLevel<TOrient>(this); 
       }
     }
 
     [Serializable]
-    internal class OrientationSearchLevel<c> : FSharpTypeFunc
+    internal class OrientationSearchLevel<TOrient> : FSharpTypeFunc
     {
       public DrcChecks.OrientTypeFunc outerTypeFunc;
       [System.Diagnostics.DebuggerNonUserCode]
@@ -430,28 +424,28 @@ namespace Footprints
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override object Specialize<d>()
+      public override object Specialize<TFootprint>()
       {
-        return new DrcChecks.OrientationSearchStep<c, d>(outerTypeFunc, this); 
+        return new DrcChecks.OrientationSearchStep<TOrient, TFootprint>(outerTypeFunc, this); 
       }
     }
 
     [Serializable]
-    internal class OrientationSearchStep<c, d> : OptimizedClosures.FSharpFunc<FSharpOption<c>, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>>, FSharpList<d>, FSharpList<Tuple<FSharpOption<c>, d>>, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>>>
+    internal class OrientationSearchStep<TOrient, TFootprint> : OptimizedClosures.FSharpFunc<FSharpOption<TOrient>, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>>, FSharpList<TFootprint>, FSharpList<Tuple<FSharpOption<TOrient>, TFootprint>>, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>>>
     {
       public DrcChecks.OrientTypeFunc outerTypeFunc;
-      public DrcChecks.OrientationSearchLevel<c> levelFunc;
+      public DrcChecks.OrientationSearchLevel<TOrient> levelFunc;
       [System.Diagnostics.DebuggerNonUserCode]
-      internal OrientationSearchStep(DrcChecks.OrientTypeFunc outerTypeFunc, DrcChecks.OrientationSearchLevel<c> levelFunc)
+      internal OrientationSearchStep(DrcChecks.OrientTypeFunc outerTypeFunc, DrcChecks.OrientationSearchLevel<TOrient> levelFunc)
       {
         this.outerTypeFunc = outerTypeFunc;
         this.levelFunc = levelFunc;
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>> Invoke(FSharpOption<c> last_orient, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>> result, FSharpList<d> footprints, FSharpList<Tuple<FSharpOption<c>, d>> footprint_orients)
+      public override FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>> Invoke(FSharpOption<TOrient> last_orient, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>> result, FSharpList<TFootprint> footprints, FSharpList<Tuple<FSharpOption<TOrient>, TFootprint>> footprint_orients)
       {
-        return DrcChecks.GroupFootprintsByOrient<c, d>(last_orient, result, footprints, footprint_orients);
+        return DrcChecks.GroupFootprintsByOrient<TOrient, TFootprint>(last_orient, result, footprints, footprint_orients);
       }
     }
 
@@ -461,14 +455,14 @@ namespace Footprints
       internal FootprintTypeFunc()
       {
       }
-      public override object Specialize<c>()
+      public override object Specialize<TOrient>()
       {
-        return new DrcChecks.FootprintLevel<c>(this); 
+        return new DrcChecks.FootprintLevel<TOrient>(this); 
       }
     }
 
     [Serializable]
-    internal class FootprintLevel<c> : FSharpTypeFunc
+    internal class FootprintLevel<TOrient> : FSharpTypeFunc
     {
       public DrcChecks.FootprintTypeFunc outerTypeFunc;
       [System.Diagnostics.DebuggerNonUserCode]
@@ -478,33 +472,33 @@ namespace Footprints
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override object Specialize<d>()
+      public override object Specialize<TFootprint>()
       {
-        return new DrcChecks.FootprintStep<c, d>(outerTypeFunc, this); 
+        return new DrcChecks.FootprintStep<TOrient, TFootprint>(outerTypeFunc, this); 
       }
     }
 
     [Serializable]
-    internal class FootprintStep<c, d> : OptimizedClosures.FSharpFunc<FSharpOption<c>, FSharpList<d>, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>>, FSharpList<d>>
+    internal class FootprintStep<TOrient, TFootprint> : OptimizedClosures.FSharpFunc<FSharpOption<TOrient>, FSharpList<TFootprint>, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>>, FSharpList<TFootprint>>
     {
       public DrcChecks.FootprintTypeFunc outerTypeFunc;
-      public DrcChecks.FootprintLevel<c> levelFunc;
+      public DrcChecks.FootprintLevel<TOrient> levelFunc;
       [System.Diagnostics.DebuggerNonUserCode]
-      internal FootprintStep(DrcChecks.FootprintTypeFunc outerTypeFunc, DrcChecks.FootprintLevel<c> levelFunc)
+      internal FootprintStep(DrcChecks.FootprintTypeFunc outerTypeFunc, DrcChecks.FootprintLevel<TOrient> levelFunc)
       {
         this.outerTypeFunc = outerTypeFunc;
         this.levelFunc = levelFunc;
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override FSharpList<d> Invoke(FSharpOption<c> last_orient, FSharpList<d> result, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>> footprint_orients)
+      public override FSharpList<TFootprint> Invoke(FSharpOption<TOrient> last_orient, FSharpList<TFootprint> result, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>> footprint_orients)
       {
-        return DrcChecks.ConcatenateByOrient<c, d>(last_orient, result, footprint_orients);
+        return DrcChecks.ConcatenateByOrient<TOrient, TFootprint>(last_orient, result, footprint_orients);
       }
     }
 
     [Serializable]
-    internal class FootprintCountComparer<c, e> : FSharpFunc<Tuple<FSharpOption<e>, FSharpList<c>>, int>
+    internal class FootprintCountComparer<TFootprint, TOrient> : FSharpFunc<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>, int>
     {
       internal FootprintCountComparer()
       {
@@ -513,9 +507,9 @@ namespace Footprints
       /// Returning the negated count lets an ascending sort put the orientation groups with the
       /// most footprints first.
       /// </summary>
-      public override int Invoke(Tuple<FSharpOption<e>, FSharpList<c>> tupledArg)
+      public override int Invoke(Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>> tupledArg)
       {
-        FSharpList<c> list = tupledArg.Item2;
+        FSharpList<TFootprint> list = tupledArg.Item2;
         return -list.Length;
       }
     }
@@ -569,12 +563,12 @@ namespace Footprints
     }
 
     [Serializable]
-    internal class FirstOptionSelector<c, e> : FSharpFunc<Tuple<FSharpOption<e>, c>, FSharpOption<e>>
+    internal class FirstOptionSelector<TFootprint, TOrient> : FSharpFunc<Tuple<FSharpOption<TOrient>, TFootprint>, FSharpOption<TOrient>>
     {
       internal FirstOptionSelector()
       {
       }
-      public override FSharpOption<e> Invoke(Tuple<FSharpOption<e>, c> tupledArg)
+      public override FSharpOption<TOrient> Invoke(Tuple<FSharpOption<TOrient>, TFootprint> tupledArg)
       {
         return tupledArg.Item1;
       }

@@ -40,7 +40,7 @@ internal static partial class DrcChecks
   {
     CFEngineCircle circle = LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<CFEngineCircle>(obj);
     double radius = circle.circle.Radius;
-    Tuple<double,double> center = ((CFKernelObject)circle.circle).position;
+    Tuple<double,double> center = circle.circle.position;
     double centerY = center.Item2;
     double centerX = center.Item1;
     double bottomLeftX = centerX - radius;

@@ -49,7 +49,7 @@ while (true)  {
 /// to record.
 /// </summary>
 internal static  void RemoveLineTrace(CFLayoutImprover x, CFKernel1DLine hang_line) { 
- var trace=(CFEngineTrace)((CFKernelObject)hang_line).GetEngineObject();
+ var trace=(CFEngineTrace)hang_line.GetEngineObject();
 x.AddToInvolvedTraces(trace);
 x.DeleteTrace(trace);}
 
@@ -103,7 +103,7 @@ internal static  void ApplyConnectionParams(CFLayoutImprover  @this, CFConnectPo
  var improver=@this;
 // When the line's connected point is conn_point, its start moves, without setting the modify-block
 // flag.
-if ( LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<CFConnectPoint>(((CFKernelObject)lines[x]).GetConnectedPoint(), conn_point))       {
+if ( LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<CFConnectPoint>(lines[x].GetConnectedPoint(), conn_point))       {
  var flags = Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Cons(SetParamFlagEnumB.SetIgnoreModifyBlockFlag,    Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Cons(SetParamFlagEnumB.StartPointInterMap,     Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Empty));
  traces[x].SetParam(Bnew,  improver.NullPoint  , flags);
  return;    }
@@ -395,7 +395,7 @@ public override int GenerateNext( ref IEnumerable <CFEngineTrace> next) {
    line = @enum.Current;
    pc = 2;
    // Each line must belong to a CFEngineTrace, or the cast throws.
-   current = (CFEngineTrace)((CFKernelObject)line).GetEngineObject();
+   current = (CFEngineTrace)line.GetEngineObject();
    return 1; } 
  }
  pc = 3;
