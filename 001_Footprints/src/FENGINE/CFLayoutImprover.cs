@@ -50,7 +50,7 @@ namespace FENGINE {
         internal void UndoChanges(IntPtr undo_pos) => undo_changes(nstub, undo_pos);
 
         public bool TryToRemoveHangingTraces(CFConnectPoint conn_point, CFKernel1DLine line) {
-            return Footprints.LineSimplifier.ChainLoopsBack(this, conn_point, line);
+            return Footprints.LineSimplifier.RemoveHangingChain(this, conn_point, line);
         }
 
         
@@ -82,8 +82,8 @@ namespace FENGINE {
         /// away from point_b.
         /// </summary>
         internal double GetAngleBetweenLines(CFKernel1DLine line_a, CFKernel1DLine line_b, Tuple<double, double> point_b) {
-            Tuple<double, double> point_a = Footprints.LineSimplifier.SelectEndpointNear(this, point_b, line_a);
-            Tuple<double, double> point_c = Footprints.LineSimplifier.SelectEndpointNear(this, point_b, line_b);
+            Tuple<double, double> point_a = Footprints.LineSimplifier.SelectFarEndpoint(this, point_b, line_a);
+            Tuple<double, double> point_c = Footprints.LineSimplifier.SelectFarEndpoint(this, point_b, line_b);
             return FGLOBAL.GEOMCALC.GetTriangleAngleAtPoint2(point_a, point_b, point_c);
         }
 

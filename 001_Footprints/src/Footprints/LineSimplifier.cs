@@ -58,12 +58,12 @@ x.DeleteTrace(trace);}
 /// true once the start line itself has been deleted, which means the whole chain is gone. Returns
 /// false when a pass finds nothing removable, so part of the chain stays.
 /// </summary>
-internal static  bool ChainLoopsBack(CFLayoutImprover x, CFConnectPoint conn_point, CFKernel1DLine line) { 
+internal static  bool RemoveHangingChain(CFLayoutImprover x, CFConnectPoint conn_point, CFKernel1DLine line) { 
 while (true)  { 
-var matchValue=FindSimplifiableLine(x,  conn_point, line);
-if ( matchValue == null ) 
+var simplifiable=FindSimplifiableLine(x,  conn_point, line);
+if ( simplifiable == null ) 
 return false;
- CFKernel1DLine lastLine=matchValue.Value;
+ CFKernel1DLine lastLine=simplifiable.Value;
 var sameline=LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<CFKernel1DLine>(lastLine,  line);
 // Deletion comes before the equality test, so when true is returned the start line is already gone
 // too.
@@ -77,14 +77,14 @@ return true ;
 /// Returns line.position unless it lies within EPSILON_DIST of point_b, and then returns line.endd.
 /// For example, with EPSILON_DIST 0.001 and position 0.0005 away from point_b, the result is endd.
 /// </summary>
-internal static Tuple<double, double> SelectEndpointNear(CFLayoutImprover  @this, Tuple<double,double> point_b, CFKernel1DLine line) { 
- var x=@this;{      var len=GEOMCALC.GetDistanceBetweenPoints(line.position,    point_b);
-return ((!( len < x.EPSILON_DIST))  ?line.position  :line.endd); }
+internal static Tuple<double, double> SelectFarEndpoint(CFLayoutImprover  @this, Tuple<double,double> point_b, CFKernel1DLine line) { 
+ {      var len=GEOMCALC.GetDistanceBetweenPoints(line.position,    point_b);
+return ((!( len < @this.EPSILON_DIST))  ?line.position  :line.endd); }
 
  }
 
 /// <summary>
-/// Same choice as SelectEndpointNear, but with exact coordinate equality and no tolerance. A start
+/// Same choice as SelectFarEndpoint, but with exact coordinate equality and no tolerance. A start
 /// that is off by rounding still counts as different, so position is returned.
 /// </summary>
 internal static Tuple<double, double> SelectOppositeEnd(Tuple<double,double> B, CFKernel1DLine line) { 
@@ -100,17 +100,16 @@ return (((Ax == Bx) && (Ay == By) )?line.endd  :line.position); }
 /// conn_point is moved to Bnew, and the other end is passed as NullPoint.
 /// </summary>
 internal static  void ApplyConnectionParams(CFLayoutImprover  @this, CFConnectPoint conn_point, Microsoft.FSharp.Collections.FSharpList<CFKernel1DLine> lines, Microsoft.FSharp.Collections.FSharpList<CFEngineTrace> traces, Tuple<double,double> Bnew, int x) { 
- var improver=@this;
 // When the line's connected point is conn_point, its start moves, without setting the modify-block
 // flag.
 if ( LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<CFConnectPoint>(lines[x].GetConnectedPoint(), conn_point))       {
  var flags = Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Cons(SetParamFlagEnumB.SetIgnoreModifyBlockFlag,    Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Cons(SetParamFlagEnumB.StartPointInterMap,     Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Empty));
- traces[x].SetParam(Bnew,  improver.NullPoint  , flags);
+ traces[x].SetParam(Bnew,  @this.NullPoint  , flags);
  return;    }
 
  // Otherwise the end point moves and the modify-block flag is set.
  var flags2 = Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Cons(SetParamFlagEnumB.SetModifyBlockFlag,    Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Cons(SetParamFlagEnumB.StartPointInterMap,     Microsoft.FSharp.Collections.FSharpList<SetParamFlagEnumB>.Empty));
- traces[x].SetParam(improver.NullPoint,  Bnew  , flags2);
+ traces[x].SetParam(@this.NullPoint,  Bnew  , flags2);
  }
 
 [Serializable][CompilationMapping(SourceConstructFlags.Closure)]
@@ -295,16 +294,16 @@ var b=tupledArg.Item2;
 var c=tupledArg.Item3;
 
 var combo=new Tuple< int,int,int>(a, b, c);
-var found1=new Tuple<Tuple<int,int,int>,Boolean>(combo, false);
+var not_found=new Tuple<Tuple<int,int,int>,Boolean>(combo, false);
  if (this.found)  { 
  return new Tuple<Tuple<int,int,int>,Boolean>(this.curr_combo, true); }
 
-  var a1=lines[a];
- var b1=lines[b];
- var c1=lines[c];
- double angleab=this.x.GetAngleBetweenLines(a1,b1,this.conn_point.position);
- double angleac=this.x.GetAngleBetweenLines(a1,c1,this.conn_point.position);
-double anglebc=this.x.GetAngleBetweenLines(b1,c1,this.conn_point.position);
+  var line_a=lines[a];
+ var line_b=lines[b];
+ var line_c=lines[c];
+ double angleab=this.x.GetAngleBetweenLines(line_a,line_b,this.conn_point.position);
+ double angleac=this.x.GetAngleBetweenLines(line_a,line_c,this.conn_point.position);
+double anglebc=this.x.GetAngleBetweenLines(line_b,line_c,this.conn_point.position);
  // Only triples where a and b are nearly one straight line, within 0.5 degrees of 180, are tested.
  // Otherwise the step returns the current combo with false.
  if ((Math.Abs(angleab-180) < 0.5 ))  {
@@ -312,21 +311,20 @@ double anglebc=this.x.GetAngleBetweenLines(b1,c1,this.conn_point.position);
  // The line taken as hypotenuse is the one that makes an acute angle with c: a when angle ac is
  // under 90, else b with angle bc.
  if ((angleac < 90))  {
- hyp_angle=new Tuple<CFKernel1DLine,double>(a1, angleac); }
+ hyp_angle=new Tuple<CFKernel1DLine,double>(line_a, angleac); }
  else   {
- hyp_angle=new Tuple<CFKernel1DLine,double>(b1, anglebc); }
+ hyp_angle=new Tuple<CFKernel1DLine,double>(line_b, anglebc); }
 
 var hyp=hyp_angle.Item1;
 
  var angle=hyp_angle.Item2;
 // Projection of c onto the hypotenuse. For example, c.length 10 at 60 degrees gives 5, which
 // passes against a hypotenuse of length 8.
-var mult_result=(c1.length*Math.Cos((angle*3.1415926535897931)/180));
-var abs_result=Math.Abs(mult_result);
+var projection=(line_c.length*Math.Cos((angle*Math.PI)/180));
 // A projection under 0.00001, such as c at right angles, never counts as a match.
-return  (  ((   ( abs_result < 0.00001) )?(false):(mult_result < hyp.length) )?new Tuple<Tuple<int,int,int>,Boolean>(combo, true):found1);}
+return  (  ((   ( Math.Abs(projection) < 0.00001) )?(false):(projection < hyp.length) )?new Tuple<Tuple<int,int,int>,Boolean>(combo, true):not_found);}
 
-else {return found1;}
+else {return not_found;}
  }
 
  }
@@ -357,11 +355,11 @@ return new AngleTripletPredicate(x, conn_point,  lines, curr_combo, found);
 [Serializable()] internal  class NonZeroLengthFilter : OptimizedClosures.FSharpFunc< Boolean,CFKernel1DLine,Boolean> {
  internal NonZeroLengthFilter() { }
 
-public override Boolean Invoke(Boolean iszero, CFKernel1DLine line) { 
+public override Boolean Invoke(Boolean all_non_zero, CFKernel1DLine line) { 
  var len=line.length;
 if ((Math.Abs(len) < 0.00001) )  
 return false ; else
- return iszero; 
+ return all_non_zero; 
  }
  }
 
