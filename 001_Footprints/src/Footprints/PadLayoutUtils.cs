@@ -23,14 +23,9 @@ namespace Footprints
             {
                 return 0.0;
             }
-            Tuple<double, double> pp1 = pads[0].GetKernelObject.position;
-            Tuple<double, double> pp2 = pads[1].GetKernelObject.position;
-            
-            double x1 = pp1.Item1;
-            double y1 = pp1.Item2;
-            double x2 = pp2.Item1;
-            double y2 = pp2.Item2;
-            return FPOINTD.Distance(x1, y1, x2, y2);                        
+            Tuple<double, double> first = pads[0].GetKernelObject.position;
+            Tuple<double, double> second = pads[1].GetKernelObject.position;
+            return FPOINTD.Distance(first.Item1, first.Item2, second.Item1, second.Item2);                        
         }
 
         internal static bool HasSilkCircleOutline(CFEngineFootprintPCB @this, Unit unitVar0)
@@ -38,9 +33,9 @@ namespace Footprints
             // The fold state is (circles, lines). Each step builds a counter seeded with the
             // running totals.
             FSharpFunc<Tuple<int, int>, FSharpFunc<CFEngineObject, Tuple<int, int>>> counter = new SilkCounterFactory();
-            Tuple<int, int> tupledArg = ArrayModule.Fold<CFEngineObject, Tuple<int, int>>(counter, new Tuple<int, int>(0, 0), @this.GetSilkObjects);
-            int lines = tupledArg.Item2;
-            int circles = tupledArg.Item1;
+            Tuple<int, int> counts = ArrayModule.Fold<CFEngineObject, Tuple<int, int>>(counter, new Tuple<int, int>(0, 0), @this.GetSilkObjects);
+            int lines = counts.Item2;
+            int circles = counts.Item1;
             if (circles > 0)
             {
                 // Needs at least one circle and at least two traces; a circle alone is not enough.
@@ -55,36 +50,35 @@ namespace Footprints
             // followed by digits: "D12" gives "D", while "12" or "D" alone gives "", which reaches
             // no branch and returns NONE.
             Match match = Regex.Match(@this.GetName, "^(\\D)\\d+");
-            string text1;
+            string prefix;
             if (match.Success)
             {
-                text1 = match.Groups[1].ToString().ToUpper();
+                prefix = match.Groups[1].ToString().ToUpper();
             }
             else
             {
-                text1 = "";
+                prefix = "";
             }
             // Truncates toward zero, so a spacing of 2.54 becomes 2 and any spacing under 1
             // becomes 0.
-            int num = (int)GetPadDistance(pads);
-            bool flag = @this.IsSMD(pads);
-            string value = text1.ToUpper();
-            if (string.Equals(value, "D") || string.Equals(value, "LED"))
+            int pad_distance = (int)GetPadDistance(pads);
+            bool smd = @this.IsSMD(pads);
+            if (string.Equals(prefix, "D") || string.Equals(prefix, "LED"))
             {
-                return FootprintType.NewDIODE(num, is_top, flag);
+                return FootprintType.NewDIODE(pad_distance, is_top, smd);
             }
             // A "C" part is an electrolytic capacitor only when the silkscreen has a circle and at
             // least two lines; otherwise it falls through to NONE.
-            if (string.Equals(value, "C"))
+            if (string.Equals(prefix, "C"))
             {
                 if (HasSilkCircleOutline(@this, null))
                 {
-                    return FootprintType.NewECAP(num, is_top, flag);
+                    return FootprintType.NewECAP(pad_distance, is_top, smd);
                 }
             }
-            else if (string.Equals(value, "Q"))
+            else if (string.Equals(prefix, "Q"))
             {
-                return FootprintType.NewTRANSISTOR(num, is_top, flag);
+                return FootprintType.NewTRANSISTOR(pad_distance, is_top, smd);
             }
             return FootprintType.NONE;
         }
@@ -126,27 +120,27 @@ namespace Footprints
                 {
                     return null;
                 }
-                Tuple<CFEngineObject, CFEngineObject, CFEngineObject, CFEngineObject> tupledArg = GetRowCorners(pad_rows, start_row);
-                CFEngineObject right_pad = tupledArg.Item2;
-                CFEngineObject right_pad2 = tupledArg.Item4;
-                CFEngineObject left_pad = tupledArg.Item1;
-                CFEngineObject left_pad2 = tupledArg.Item3;
-                FSharpList<Tuple<string, double>> tupleList;
+                Tuple<CFEngineObject, CFEngineObject, CFEngineObject, CFEngineObject> corners = GetRowCorners(pad_rows, start_row);
+                CFEngineObject right_pad = corners.Item2;
+                CFEngineObject right_pad2 = corners.Item4;
+                CFEngineObject left_pad = corners.Item1;
+                CFEngineObject left_pad2 = corners.Item3;
+                FSharpList<Tuple<string, double>> corner_angles;
                 // The four corners are tried in a fixed order. On the top side the angles are
                 // right=0, right2=90, left2=180 and left=270. The bottom side shifts each angle
                 // one corner: left=0, right=90, right2=180, left2=270.
                 if (is_top)
                 {
-                    tupleList = FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad.GetName, 0.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad2.GetName, 90.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad2.GetName, 180.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad.GetName, 270.0), FSharpList<Tuple<string, double>>.Empty))));
+                    corner_angles = FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad.GetName, 0.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad2.GetName, 90.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad2.GetName, 180.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad.GetName, 270.0), FSharpList<Tuple<string, double>>.Empty))));
                 }
                 else
                 {
-                    tupleList = FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad.GetName, 0.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad.GetName, 90.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad2.GetName, 180.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad2.GetName, 270.0), FSharpList<Tuple<string, double>>.Empty))));
+                    corner_angles = FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad.GetName, 0.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad.GetName, 90.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(right_pad2.GetName, 180.0), FSharpList<Tuple<string, double>>.Cons(new Tuple<string, double>(left_pad2.GetName, 270.0), FSharpList<Tuple<string, double>>.Empty))));
                 }
                 // The fold keeps the last match, so if two corners are the same pad (a one-pad
                 // row), the later angle in the list wins.
-                FSharpOption<double> result = ListModule.Fold<Tuple<string, double>, FSharpOption<double>>(new PadNameMatcher(pad_name), (FSharpOption<double>)null, tupleList);
-                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<double>>(result, (FSharpOption<double>)null))
+                FSharpOption<double> result = ListModule.Fold<Tuple<string, double>, FSharpOption<double>>(new PadNameMatcher(pad_name), null, corner_angles);
+                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<double>>(result, null))
                 {
                     return result;
                 }
@@ -194,9 +188,9 @@ namespace Footprints
             return null;
         }
 
-        internal static FSharpFunc<Tuple<double, double, a>, FSharpFunc<Tuple<double, double, b>, int>> CreateCoordinateComparer<a, b>()
+        internal static FSharpFunc<Tuple<double, double, TFirstPad>, FSharpFunc<Tuple<double, double, TSecondPad>, int>> CreateCoordinateComparer<TFirstPad, TSecondPad>()
         {
-            return new CoordinateComparerFactory<a, b>();
+            return new CoordinateComparerFactory<TFirstPad, TSecondPad>();
         }
 
         /// <summary>
@@ -204,55 +198,44 @@ namespace Footprints
         /// used for grouping; Item1 is ignored. Rows are prepended, and so are the pads within a
         /// row, so both come out in reverse input order.
         /// </summary>
-        internal static FSharpList<FSharpList<b>> BuildRows<b, a>(FSharpList<b> row, FSharpList<FSharpList<b>> rows, FSharpList<Tuple<a, double, b>> pad_coors, double prior_y)
+        internal static FSharpList<FSharpList<TPad>> BuildRows<TPad, TX>(FSharpList<TPad> row, FSharpList<FSharpList<TPad>> rows, FSharpList<Tuple<TX, double, TPad>> pad_coors, double prior_y)
         {
             while (true)
             {
-                FSharpList<Tuple<a, double, b>> _empty2 = FSharpList<Tuple<a, double, b>>.Empty;
-                if (pad_coors.Equals(_empty2, LanguagePrimitives.GenericEqualityComparer))
+                if (pad_coors.Equals(FSharpList<Tuple<TX, double, TPad>>.Empty, LanguagePrimitives.GenericEqualityComparer))
                 {
                     // Empty input returns a list holding one empty row, not an empty list.
-                    return FSharpList<FSharpList<b>>.Cons(row, rows);
+                    return FSharpList<FSharpList<TPad>>.Cons(row, rows);
                 }
-                Tuple<a, double, b> pad_placed = pad_coors[0];
+                Tuple<TX, double, TPad> pad_placed = pad_coors[0];
                 double cur_y = pad_placed.Item2;
-                b cur_pad = pad_placed.Item3;
+                TPad cur_pad = pad_placed.Item3;
                 // Equality uses the coordinate tolerance, and prior_y follows the latest pad. A
                 // slow drift in y can therefore keep adding pads to the same row.
                 if (NumUtils.IsCoorEqual(prior_y, cur_y))
                 {
-                    FSharpList<b> row2 = FSharpList<b>.Cons(cur_pad, row);
-                    FSharpList<Tuple<a, double, b>> tail = ListModule.Tail<Tuple<a, double, b>>(pad_coors);
+                    row = FSharpList<TPad>.Cons(cur_pad, row);
+                    pad_coors = ListModule.Tail<Tuple<TX, double, TPad>>(pad_coors);
                     prior_y = cur_y;
-                    pad_coors = tail;
-                    row = row2;
                 }
                 else
                 {
-                    FSharpList<b> _empty = FSharpList<b>.Empty;
-                    FSharpList<b> _emptyRow = FSharpList<b>.Empty;
-                    FSharpList<FSharpList<b>> rows3;
                     // An empty row is never stored here. This matters for the start, where prior_y
                     // is 0.0 and the first pad is usually at another y.
-                    if (row.Equals(_emptyRow, LanguagePrimitives.GenericEqualityComparer))
+                    if (!row.Equals(FSharpList<TPad>.Empty, LanguagePrimitives.GenericEqualityComparer))
                     {
-                        rows3 = rows;
-                    }
-                    else
-                    {
-                        rows3 = FSharpList<FSharpList<b>>.Cons(row, rows);
+                        rows = FSharpList<FSharpList<TPad>>.Cons(row, rows);
                     }
                     prior_y = cur_y;
-                    rows = rows3;
-                    row = _empty;
+                    row = FSharpList<TPad>.Empty;
                 }
             }
         }
 
-        internal static FSharpList<FSharpList<b>> GroupIntoRows<a, b>(FSharpList<Tuple<a, double, b>> pad_coors)
+        internal static FSharpList<FSharpList<TPad>> GroupIntoRows<TX, TPad>(FSharpList<Tuple<TX, double, TPad>> pad_coors)
         {
             // Starts from prior_y 0.0, so a first pad at y 0 joins the initial row directly.
-            return BuildRows<b, a>(FSharpList<b>.Empty, FSharpList<FSharpList<b>>.Empty, pad_coors, 0.0);
+            return BuildRows<TPad, TX>(FSharpList<TPad>.Empty, FSharpList<FSharpList<TPad>>.Empty, pad_coors, 0.0);
         }
 
         /// <summary>
@@ -262,13 +245,13 @@ namespace Footprints
         internal static Tuple<double, double> GetCoordinatePair(bool is_cols, CFEngineObject obj)
         {
             Tuple<double, double> position = obj.GetKernelObject.position;
-            double item = position.Item2;
-            double item2 = position.Item1;
+            double y = position.Item2;
+            double x = position.Item1;
             if (is_cols)
             {
-                return new Tuple<double, double>(item, item2);
+                return new Tuple<double, double>(y, x);
             }
-            return new Tuple<double, double>(item2, item);
+            return new Tuple<double, double>(x, y);
         }
 
         /// <summary>
@@ -286,10 +269,8 @@ namespace Footprints
                 {
                     return true;
                 }
-                Tuple<double, double> tupledArg = GetCoordinatePair(is_cols, row[first]);
-                double xf = tupledArg.Item1;
-                Tuple<double, double> tupledArg2 = GetCoordinatePair(is_cols, row[last]);
-                double xl = tupledArg2.Item1;
+                double xf = GetCoordinatePair(is_cols, row[first]).Item1;
+                double xl = GetCoordinatePair(is_cols, row[last]).Item1;
                 double d1 = xf - middle_line;
                 double d2 = middle_line - xl;
                 if (!NumUtils.IsCoorEqual(d1, d2))
@@ -307,8 +288,7 @@ namespace Footprints
         {
             while (true)
             {
-                FSharpList<FSharpList<CFEngineObject>> _empty = FSharpList<FSharpList<CFEngineObject>>.Empty;
-                if (rows.Equals(_empty, LanguagePrimitives.GenericEqualityComparer))
+                if (rows.Equals(FSharpList<FSharpList<CFEngineObject>>.Empty, LanguagePrimitives.GenericEqualityComparer))
                 {
                     return true;
                 }
@@ -452,7 +432,7 @@ namespace Footprints
         }
 
         [Serializable]
-        internal class CoordinateComparer<b> : FSharpFunc<Tuple<double, double, b>, int>
+        internal class CoordinateComparer<TPad> : FSharpFunc<Tuple<double, double, TPad>, int>
         {
             public double x1;
 
@@ -469,7 +449,7 @@ namespace Footprints
             /// returns -1 when the captured point comes before the argument, 0 when both
             /// coordinates match within tolerance, and 1 otherwise.
             /// </summary>
-            public override int Invoke(Tuple<double, double, b> tupledArg)
+            public override int Invoke(Tuple<double, double, TPad> tupledArg)
             {
                 double x2 = tupledArg.Item1;
                 double y2 = tupledArg.Item2;
@@ -494,17 +474,17 @@ namespace Footprints
         }
 
         [Serializable]
-        internal class CoordinateComparerFactory<a, b> : FSharpFunc<Tuple<double, double, a>, FSharpFunc<Tuple<double, double, b>, int>>
+        internal class CoordinateComparerFactory<TFirstPad, TSecondPad> : FSharpFunc<Tuple<double, double, TFirstPad>, FSharpFunc<Tuple<double, double, TSecondPad>, int>>
         {
             internal CoordinateComparerFactory()
             {
             }
 
-            public override FSharpFunc<Tuple<double, double, b>, int> Invoke(Tuple<double, double, a> tupledArg)
+            public override FSharpFunc<Tuple<double, double, TSecondPad>, int> Invoke(Tuple<double, double, TFirstPad> tupledArg)
             {
                 double x1 = tupledArg.Item1;
                 double y1 = tupledArg.Item2;
-                return new CoordinateComparer<b>(x1, y1);
+                return new CoordinateComparer<TSecondPad>(x1, y1);
             }
         }
 
@@ -520,14 +500,14 @@ namespace Footprints
             {
             }
 
-            public override object Specialize<a>()
+            public override object Specialize<TX>()
             {
-                return new GroupingSpecialization<a>(this);
+                return new GroupingSpecialization<TX>(this);
             }
         }
 
         [Serializable]
-        internal class GroupingSpecialization<a> : FSharpTypeFunc
+        internal class GroupingSpecialization<TX> : FSharpTypeFunc
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public GroupingTypeFunc typeFunc;
@@ -539,32 +519,32 @@ namespace Footprints
             }
 
             [DebuggerNonUserCode]
-            public override object Specialize<b>()
+            public override object Specialize<TPad>()
             {
-                return new GroupingFunction<a, b>(typeFunc, this);
+                return new GroupingFunction<TX, TPad>(typeFunc, this);
             }
         }
 
         [Serializable]
-        internal class GroupingFunction<a, b> : FSharpFunc<FSharpList<Tuple<a, double, b>>, FSharpList<FSharpList<b>>>
+        internal class GroupingFunction<TX, TPad> : FSharpFunc<FSharpList<Tuple<TX, double, TPad>>, FSharpList<FSharpList<TPad>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public GroupingTypeFunc outerTypeFunc;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public GroupingSpecialization<a> innerTypeFunc;
+            public GroupingSpecialization<TX> innerTypeFunc;
 
             [DebuggerNonUserCode]
-            internal GroupingFunction(GroupingTypeFunc outerTypeFunc, GroupingSpecialization<a> innerTypeFunc)
+            internal GroupingFunction(GroupingTypeFunc outerTypeFunc, GroupingSpecialization<TX> innerTypeFunc)
             {
                 this.outerTypeFunc = outerTypeFunc;
                 this.innerTypeFunc = innerTypeFunc;
             }
 
             [DebuggerNonUserCode]
-            public override FSharpList<FSharpList<b>> Invoke(FSharpList<Tuple<a, double, b>> pad_coors)
+            public override FSharpList<FSharpList<TPad>> Invoke(FSharpList<Tuple<TX, double, TPad>> pad_coors)
             {
-                return GroupIntoRows<a, b>(pad_coors);
+                return GroupIntoRows<TX, TPad>(pad_coors);
             }
         }
 
@@ -579,7 +559,7 @@ namespace Footprints
             public CFEngineObject pad;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public Tuple<double, double> patternInput;
+            public Tuple<double, double> position;
 
             public double y;
 
@@ -594,11 +574,11 @@ namespace Footprints
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public Tuple<double, double, CFEngineObject> current;
 
-            public PadCoordinateSequence(CFEngineObject[] pads, CFEngineObject pad, Tuple<double, double> patternInput, double y, double x, IEnumerator<CFEngineObject> @enum, int stateIndex, Tuple<double, double, CFEngineObject> current)
+            public PadCoordinateSequence(CFEngineObject[] pads, CFEngineObject pad, Tuple<double, double> position, double y, double x, IEnumerator<CFEngineObject> @enum, int stateIndex, Tuple<double, double, CFEngineObject> current)
             {
                 this.pads = pads;
                 this.pad = pad;
-                this.patternInput = patternInput;
+                this.position = position;
                 this.y = y;
                 this.x = x;
                 this.@enum = @enum;
@@ -622,7 +602,7 @@ namespace Footprints
                     case 2:
                         this.x = 0.0;
                         this.y = 0.0;
-                        this.patternInput = null;
+                        this.position = null;
                         this.pad = null;
                         break;
                     case 3:
@@ -637,9 +617,9 @@ namespace Footprints
                 if (!finished && this.@enum.MoveNext())
                 {
                     this.pad = this.@enum.Current;
-                    this.patternInput = this.pad.GetKernelObject.position;
-                    this.y = this.patternInput.Item2;
-                    this.x = this.patternInput.Item1;
+                    this.position = this.pad.GetKernelObject.position;
+                    this.y = this.position.Item2;
+                    this.x = this.position.Item1;
                     this.stateIndex = 2;
                     this.current = new Tuple<double, double, CFEngineObject>(this.x, this.y, this.pad);
                     return 1;
@@ -731,10 +711,10 @@ namespace Footprints
             /// </summary>
             public override Tuple<double, double, CFEngineObject> Invoke(Tuple<double, double, CFEngineObject> tupledArg)
             {
-                double num = tupledArg.Item1;
-                double num2 = tupledArg.Item2;
-                CFEngineObject item = tupledArg.Item3;
-                return new Tuple<double, double, CFEngineObject>(num2, num, item);
+                double x = tupledArg.Item1;
+                double y = tupledArg.Item2;
+                CFEngineObject pad = tupledArg.Item3;
+                return new Tuple<double, double, CFEngineObject>(y, x, pad);
             }
         }
     }
