@@ -15,34 +15,32 @@ namespace Footprints
         {
          throw new ArgumentNullException("array");
         }
-       int a = Nets.Length;
-       int b;
-       int c = 0;
-       // With an empty array b is -1, the guard below fails and the loop never runs.
-       b = (a - 1);
-       if ( b >= c )
+       int count = Nets.Length;
+       int last;
+       int i = 0;
+       // With an empty array last is -1, the guard below fails and the loop never runs.
+       last = (count - 1);
+       if ( last >= i )
         {
          do
           {
-           (Nets[c]).Clear_usage_counter();
-           c = (c + 1);
+           (Nets[i]).Clear_usage_counter();
+           i = (i + 1);
           }
-         while ( c != b + 1 );
+         while ( i != last + 1 );
         }
        // The counters must be cleared first: the collector adds a net to the list only when its
        // counter reaches 1, so a stale count would drop that net or skew the tally.
-       Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet> d = Microsoft.FSharp.Collections.ArrayModule.Fold<FGLOBAL.CFEngineObjectBase, Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>>(AddNetsForObject_predicate, Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>.Empty, (via.GetIntersectingObjects));
-       Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet> e = Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>.Empty;
-       Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet> f = d;
+       Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet> pad_nets = Microsoft.FSharp.Collections.ArrayModule.Fold<FGLOBAL.CFEngineObjectBase, Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>>(AddNetsForObject_predicate, Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>.Empty, (via.GetIntersectingObjects));
        // With no pad that has a net, the via keeps whatever net it already had.
-       if ( !Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer.Equals(e, f) )
+       if ( !Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer.Equals(Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>.Empty, pad_nets) )
         {
-         FSharpFunc<Tuple<FENGINE.CFEngineNet, int>, FSharpFunc<FENGINE.CFEngineNet, Tuple<FENGINE.CFEngineNet, int>>> g = new FolderFactory();
+         FSharpFunc<Tuple<FENGINE.CFEngineNet, int>, FSharpFunc<FENGINE.CFEngineNet, Tuple<FENGINE.CFEngineNet, int>>> most_used = new FolderFactory();
          // The seed pairs the first collected net with count 0, so any net with a count of at
          // least 1 replaces it. Ties keep the earlier net in list order, and because the collector
          // conses, that is the net whose first pad came last.
-         Tuple<FENGINE.CFEngineNet, int> h = Microsoft.FSharp.Collections.ListModule.Fold<FENGINE.CFEngineNet, Tuple<FENGINE.CFEngineNet, int>>(g, new Tuple<FENGINE.CFEngineNet, int>((d).Head, 0), d);
-         (via).SetNet(h.Item1);
+         Tuple<FENGINE.CFEngineNet, int> most_used_net = Microsoft.FSharp.Collections.ListModule.Fold<FENGINE.CFEngineNet, Tuple<FENGINE.CFEngineNet, int>>(most_used, new Tuple<FENGINE.CFEngineNet, int>(pad_nets.Head, 0), pad_nets);
+         via.SetNet(most_used_net.Item1);
         }
       }
    }
@@ -54,20 +52,19 @@ namespace Footprints
      public override FSharpList<FENGINE.CFEngineNet> Invoke(FSharpList<FENGINE.CFEngineNet> nets, FGLOBAL.CFEngineObjectBase obj)
       {
        // Each intersecting object is unboxed as a CFEngineObject before it is tested.
-       FENGINE.CFEngineObject a = LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<FENGINE.CFEngineObject>(obj);
-       if ( (a).IsPad )
+       FENGINE.CFEngineObject engine_obj = LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<FENGINE.CFEngineObject>(obj);
+       if ( engine_obj.IsPad )
         {
-         FSharpOption<FENGINE.CFEngineNet> b = (a).GetNet;
-         if ( b != null )
+         FSharpOption<FENGINE.CFEngineNet> pad_net = engine_obj.GetNet;
+         if ( pad_net != null )
           {
-           FSharpOption<FENGINE.CFEngineNet> c = b;
-           FENGINE.CFEngineNet d = c.Value;
-           (d).Inc_usage_counter();
+           FENGINE.CFEngineNet net = pad_net.Value;
+           net.Inc_usage_counter();
            // A counter of exactly 1 marks the first pad of that net, so each net enters the list
            // once however many pads share it.
-           if ( (d).Get_usage_counter == 1 )
+           if ( net.Get_usage_counter == 1 )
             {
-             return Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>.Cons(d, nets);
+             return Microsoft.FSharp.Collections.FSharpList<FENGINE.CFEngineNet>.Cons(net, nets);
             }
            else
             {
