@@ -44,19 +44,17 @@ namespace FGLOBAL {
 				double y1,
 				double x2,
 				double y2) {
-			double a =
+			double dx =
 				x1 -
 				x2;
-			double b =
+			double dy =
 				y1 -
 				y2;
-			double c =
-				(a *
-				a) +
-				(b *
-				b);
 			return global::System.Math.Sqrt(
-				c);
+				(dx *
+				dx) +
+				(dy *
+				dy));
 		}
 		/// <summary>
 		/// Pairs the point as (x, y) in a new tuple on each read.
@@ -109,11 +107,9 @@ namespace FGLOBAL {
 		public FRECTD
 			UnionWith(
 				FRECTD other_rect) {
-			FRECTD a =
-				this;
 			// An undefined rectangle has only sentinel edges, so it takes the other rectangle's
 			// edges outright instead of being compared with them.
-			if (a.IsDefined) {
+			if (IsDefined) {
 				if (other_rect.left < left)
 				{
 					left =
@@ -159,7 +155,7 @@ namespace FGLOBAL {
 		[global::System.Runtime.CompilerServices.SpecialName]
 		public void get_Undef() {
 			left =
-				-global::System.Double.MaxValue;
+				UndefValue;
 			// Copies the sentinel from left so that all four edges hold the same value.
 			right =
 				left;
@@ -173,24 +169,22 @@ namespace FGLOBAL {
 		/// rectangle count as defined.
 		/// </summary>
 		public bool IsDefined =>
-			!(((-global::System.Double.MaxValue ==
+			!(((UndefValue ==
 				left) &
-				(-global::System.Double.MaxValue ==
+				(UndefValue ==
 				right)) &
-				(-global::System.Double.MaxValue ==
+				(UndefValue ==
 				top) &
-				(-global::System.Double.MaxValue ==
+				(UndefValue ==
 				bottom));
 		/// <summary>
 		/// Abs keeps the width positive even if left and right are swapped.
 		/// </summary>
 		public double width {
 			get {
-				double a =
-					right -
-					left;
 				return global::System.Math.Abs(
-					a);
+					right -
+					left);
 			}
 		}
 		/// <summary>
@@ -198,11 +192,9 @@ namespace FGLOBAL {
 		/// </summary>
 		public double height {
 			get {
-				double a =
-					bottom -
-					top;
 				return global::System.Math.Abs(
-					a);
+					bottom -
+					top);
 			}
 		}
 		public global::System.Tuple<double,
@@ -256,31 +248,13 @@ namespace FGLOBAL {
 		/// </summary>
 		public double maxdim {
 			get {
-				double a =
-					right -
-					left;
-				double b =
-					global::System.Math.Abs(
-						a);
-				a =
-					bottom -
-					top;
-				if (b >
-					global::System.Math.Abs(
-						a))
+				if (width >
+					height)
 					{
-						a =
-							right -
-							left;
-						return global::System.Math.Abs(
-							a);
+						return width;
 					}
 				else {
-					a =
-						bottom -
-						top;
-					return global::System.Math.Abs(
-						a);
+					return height;
 				}
 			}
 		}
@@ -503,25 +477,25 @@ namespace FGLOBAL {
 			internal void AddContact() {
 				// The fields are read on the worker thread only after this delay.
 				global::System.Threading.Thread.Sleep(100);
-				global::System.Net.WebClient a =
+				global::System.Net.WebClient client =
 					new global::System.Net.WebClient();
-				global::System.Collections.Specialized.NameValueCollection b =
+				global::System.Collections.Specialized.NameValueCollection values =
 					new global::System.Collections.Specialized.NameValueCollection();
-				b.Add(
+				values.Add(
 					"busdiv", "p2p");
 				// Only 1 for an order and 2 for a registration are accepted. Any other value
 				// throws on the worker thread, and the post is never sent.
 				if (reason ==
 					1)
 				{
-					b.Add(
+					values.Add(
 						"action", "order");
 				}
 				else {
 					if (reason ==
 						2)
 					{
-						b.Add(
+						values.Add(
 							"action", "cad-register");
 					}
 					else {
@@ -529,47 +503,47 @@ namespace FGLOBAL {
 							"reason must be either 1 (order) or 2 (register)");
 					}
 				}
-				b.Add(
+				values.Add(
 					"email", email);
-				b.Add(
+				values.Add(
 					"firstname", firstname);
-				b.Add(
+				values.Add(
 					"lastname", lastname);
-				b.Add(
+				values.Add(
 					"company", company);
-				b.Add(
+				values.Add(
 					"country", country);
-				b.Add(
+				values.Add(
 					"phone", phone);
-				b.Add(
+				values.Add(
 					"addr1", addr1);
-				b.Add(
+				values.Add(
 					"addr2", addr2);
-				b.Add(
+				values.Add(
 					"city", city);
-				b.Add(
+				values.Add(
 					"state", state);
-				b.Add(
+				values.Add(
 					"zip", zip);
-				b.Add(
+				values.Add(
 					"code", "YOUR_FORM_CODE");
-				b.Add(
+				values.Add(
 					"submitted", "1");
-				string c;
+				string response;
 				// Any failure of the upload is caught, so network errors never leave this method.
 				try {
-					byte[] d =
-						a.UploadValues(
-							ContactUrl("https://www.boardshop.example/_prog/contacts/add.php"), "POST", b);
-					c =
+					byte[] bytes =
+						client.UploadValues(
+							ContactUrl("https://www.boardshop.example/_prog/contacts/add.php"), "POST", values);
+					response =
 						global::System.Text.Encoding.UTF8.GetString(
-							d);
+							bytes);
 				}
 				catch (global::System.Exception) {
-					c =
+					response =
 						"ERROR";
 				}
-				a.Dispose();
+				client.Dispose();
 			}
 		}
 		[global::System.Serializable]
@@ -597,8 +571,8 @@ namespace Internal {
 		internal static int Scratch;
 		static Precision() {
 			CoordinatePrecision =
-				0.0001 *
-				2540;
+				global::FGLOBAL.inch.to_native(
+				0.0001);
 		}
 	}
 }

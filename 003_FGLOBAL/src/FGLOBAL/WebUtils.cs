@@ -4,7 +4,6 @@ namespace FGLOBAL
     using System;
     using System.Collections.Specialized;
     using System.Net;
-    using System.Runtime.CompilerServices;
     using System.Text;
 
     public static partial class WebUtils
@@ -22,33 +21,23 @@ namespace FGLOBAL
             values.Add("lastname", lastname);
             values.Add("code", "YOUR_CRM_FORM_CODE");
             values.Add("submitted", "1");
-            string str = null;
+            string response = null;
             try
             {
                 byte[] bytes = client.UploadValues(ContactUrl("http://www.crm-vendor.example/_prog/contacts/add.php"), "POST", values);
                 // The response bytes are decoded as UTF-8 no matter what charset the server
                 // declares.
-                str = Encoding.UTF8.GetString(bytes);
+                response = Encoding.UTF8.GetString(bytes);
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                object obj2;
-                if (exception is RuntimeWrappedException)
-                {
-                    obj2 = ((RuntimeWrappedException)exception).WrappedException;
-                }
-                else
-                {
-                    obj2 = exception;
-                }
-                Exception exception2 = (Exception)obj2;
-                str = "ERROR";
+                response = "ERROR";
             }
             client.Dispose();
 
             // Only an exact, case-sensitive "OK" reply counts as accepted. Any other body,
             // including the "ERROR" that stands in for a transport failure, returns 0.
-            if (string.Equals(str, "OK"))
+            if (string.Equals(response, "OK"))
             {
                 return 1;
             }

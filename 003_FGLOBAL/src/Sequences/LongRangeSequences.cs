@@ -49,19 +49,18 @@ namespace Sequences
                         State = 3;
                         current = 0.0;
                     }
-                    catch (Exception exception2)
+                    catch (Exception thrown)
                     {
-                        object obj2;
-                        if (exception2 is RuntimeWrappedException)
+                        object wrapped;
+                        if (thrown is RuntimeWrappedException)
                         {
-                            obj2 = ((RuntimeWrappedException)exception2).WrappedException;
+                            wrapped = ((RuntimeWrappedException)thrown).WrappedException;
                         }
                         else
                         {
-                            obj2 = exception2;
+                            wrapped = thrown;
                         }
-                        Exception exception3 = (Exception)obj2;
-                        exception = exception3;
+                        exception = (Exception)wrapped;
                     }
                 }
                 if (exception != null)
