@@ -104,57 +104,55 @@ namespace FSHARP
 
     public DialogResult Go()
     {
-      CEagleImporter cEagleImporter = this;
       // Forcing en-US makes the "%.2f" output and every double.Parse/TryParse use a dot as the
       // decimal separator, so the XML reads and writes the same way on any machine locale.
       Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-      string path = cEagleImporter.OutDir + "\\devices-p2p.xml";
-      string path2 = cEagleImporter.OutDir + "\\packages-p2p.xml";
-      string file_merged = cEagleImporter.OutDir + "\\out.plb";
-      StreamWriter dev_file = new StreamWriter(path, append: false);
-      StreamWriter pack_file = new StreamWriter(path2, append: false);
-      FSharpFunc<Tuple<int, int, int>, FSharpFunc<string, Tuple<int, int, int>>> fold_files = FuncConvert.FromFunc<Tuple<int, int, int>, string, Tuple<int, int, int>>((Tuple<int, int, int> n, string file) => cEagleImporter.ConvertEagle(file, dev_file, pack_file, n));
+      string dev_path = OutDir + "\\devices-p2p.xml";
+      string pack_path = OutDir + "\\packages-p2p.xml";
+      string file_merged = OutDir + "\\out.plb";
+      StreamWriter dev_file = new StreamWriter(dev_path, append: false);
+      StreamWriter pack_file = new StreamWriter(pack_path, append: false);
+      FSharpFunc<Tuple<int, int, int>, FSharpFunc<string, Tuple<int, int, int>>> fold_files = FuncConvert.FromFunc<Tuple<int, int, int>, string, Tuple<int, int, int>>((Tuple<int, int, int> n, string file) => ConvertEagle(file, dev_file, pack_file, n));
       string message;
       try
       {
-        ((TextWriter)dev_file).Write("<lib>\n<devices>\n");
-        ((TextWriter)pack_file).Write("<packages>\n");
+        dev_file.Write("<lib>\n<devices>\n");
+        pack_file.Write("<packages>\n");
         // The fold tuple is (files, footprints, devices). The message below prints Item1 as files,
         // Item3 as devices and Item2 as footprints, so ConvertEagle must keep that order in what
         // it returns.
-        Tuple<int, int, int> tuple = SeqModule.Fold<string, Tuple<int, int, int>>(fold_files, new Tuple<int, int, int>(0, 0, 0), (IEnumerable<string>)Directory.GetFiles(cEagleImporter.m_InputDir, "*.lbr"));
-        int item = tuple.Item2;
-        int item2 = tuple.Item3;
-        int item3 = tuple.Item1;
-        ((TextWriter)dev_file).Write("</devices>\n");
-        ((TextWriter)pack_file).Write("</packages>\n</lib>\n");
-        ((TextWriter)dev_file).Close();
-        ((TextWriter)pack_file).Close();
+        Tuple<int, int, int> counts = SeqModule.Fold<string, Tuple<int, int, int>>(fold_files, new Tuple<int, int, int>(0, 0, 0), Directory.GetFiles(m_InputDir, "*.lbr"));
+        int footprints = counts.Item2;
+        int devices = counts.Item3;
+        int files = counts.Item1;
+        dev_file.Write("</devices>\n");
+        pack_file.Write("</packages>\n</lib>\n");
+        dev_file.Close();
+        pack_file.Close();
         // The merge copies devices first and packages second, then deletes both parts, so only
         // out.plb remains afterwards.
-        cEagleImporter.MegreTwoFilesIntoOne(path, path2, file_merged);
+        MegreTwoFilesIntoOne(dev_path, pack_path, file_merged);
         // A count of zero files means the fold never produced a conversion, whether no *.lbr was
         // found or each file yielded nothing.
-        message = ((item3 > 0) ? ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, string>>>, Unit, string, string, Tuple<int, int, int>>("Converted: %d files, %d devices, %d footprints. Please use the check footprints presense feature to collect missing footprints.")).Invoke(item3).Invoke(item2).Invoke(item) : (("No files converted. There might have been an error. Please check there is at least one eagle *.lbr file in " + cEagleImporter.m_InputDir)));
+        message = ((files > 0) ? ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, string>>>, Unit, string, string, Tuple<int, int, int>>("Converted: %d files, %d devices, %d footprints. Please use the check footprints presense feature to collect missing footprints.")).Invoke(files).Invoke(devices).Invoke(footprints) : (("No files converted. There might have been an error. Please check there is at least one eagle *.lbr file in " + m_InputDir)));
       }
       catch (System.Exception ex)
       {
-        object obj2;
+        object thrown;
         // A thrown object that does not derive from Exception arrives as RuntimeWrappedException.
         // The inner object is unwrapped so its own Message, Source and StackTrace are reported.
-        if (!(((object)ex) is RuntimeWrappedException))
+        if (!(ex is RuntimeWrappedException))
         {
-          obj2 = ((object)ex);
+          thrown = ex;
         }
         else
         {
-          object obj = ((RuntimeWrappedException)ex).WrappedException;
-          obj2 = obj;
+          thrown = ((RuntimeWrappedException)ex).WrappedException;
         }
-        System.Exception ex3 = (System.Exception)obj2;
-        ((TextWriter)dev_file).Close();
-        ((TextWriter)pack_file).Close();
-        message = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, string>>>, Unit, string, string, Tuple<string, string, string>>("Exception occurred.\nMessage: %s\n\nSource: %s\n\nStack: %s")).Invoke(ex3.Message).Invoke(ex3.Source).Invoke(ex3.StackTrace);
+        System.Exception error = (System.Exception)thrown;
+        dev_file.Close();
+        pack_file.Close();
+        message = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, string>>>, Unit, string, string, Tuple<string, string, string>>("Exception occurred.\nMessage: %s\n\nSource: %s\n\nStack: %s")).Invoke(error.Message).Invoke(error.Source).Invoke(error.StackTrace);
       }
       // Success and failure both end here, and the caller gets the button the user pressed.
       return MessageBox.Show(message);
@@ -187,12 +185,10 @@ namespace FSHARP
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal string MakeFootprintID(string str, int num)
     {
-      CEagleImporter cEagleImporter = this;
       // num 0 keeps the plain "pack" prefix. Any other value gives "packf" plus the number, so num
       // 2 and "DIP8" produce "packf2DIP8".
-      string text = ((num == 0) ? "pack" : ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("packf%d")).Invoke(num));
-      string prefix = text;
-      return cEagleImporter.MakeID(prefix, str);
+      string prefix = ((num == 0) ? "pack" : ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("packf%d")).Invoke(num));
+      return MakeID(prefix, str);
     }
 
     internal string TrimStr(string str)
@@ -200,17 +196,16 @@ namespace FSHARP
       // The lazy group with \s* on both sides strips leading and trailing whitespace. An empty
       // string cannot match ".+" and is returned unchanged.
       Match match = Regex.Match(str, "^\\s*(.+?)\\s*$");
-      if (((Group)match).Success)
+      if (match.Success)
       {
-        return ((object)match.Groups[1]).ToString();
+        return match.Groups[1].ToString();
       }
       return str;
     }
 
     internal string MakeDeviceID(string str)
     {
-      CEagleImporter cEagleImporter = this;
-      return cEagleImporter.MakeID("dev", str);
+      return MakeID("dev", str);
     }
 
     internal string MakeName(string str)
@@ -220,10 +215,9 @@ namespace FSHARP
 
     internal string MakeContinuousName(string str)
     {
-      CEagleImporter cEagleImporter = this;
       // Spaces, commas, semicolons and all other whitespace become '_', so the trimmed text turns
       // into a single token.
-      return Regex.Replace(cEagleImporter.TrimStr(str), "[ \\,\\;\\r\\n\\s]", "_");
+      return Regex.Replace(TrimStr(str), "[ \\,\\;\\r\\n\\s]", "_");
     }
 
     internal string RemoveSpecialChars(string str)
@@ -235,26 +229,24 @@ namespace FSHARP
 
     internal string RemoveJunkThings(string str)
     {
-      FSharpFunc<string, FSharpFunc<string, string>> func = RemovePattern;
-      string arg = str;
+      FSharpFunc<string, FSharpFunc<string, string>> remove = RemovePattern;
       // Each pattern is applied to the output of the previous one, so earlier removals can change
       // what later patterns match.
-      string arg2 = func.Invoke("(?i)(Source|Course|Drawing|Spurce:)(\\:|\\s).+(\\.pdf|\\.aspx|Data\\s+sheet|\\.html?|\\.txt|\\d)").Invoke(arg);
-      string arg3 = func.Invoke("(?i)Source\\:\\s+\\S+").Invoke(arg2);
-      string arg4 = func.Invoke("(?i)(Drawing\\s+Rev|Rev)\\.\\s+\\d+").Invoke(arg3);
-      string arg5 = func.Invoke("(?i)Auto\\s+generated\\s+by.+?\\.ulp").Invoke(arg4);
-      string arg6 = func.Invoke("(?i)Auto\\s+generated\\s+by.+?\\.ulp").Invoke(arg5);
-      string arg7 = func.Invoke("(?i)Reference\\s+designs?").Invoke(arg6);
-      return arg7;
+      string cleaned = remove.Invoke("(?i)(Source|Course|Drawing|Spurce:)(\\:|\\s).+(\\.pdf|\\.aspx|Data\\s+sheet|\\.html?|\\.txt|\\d)").Invoke(str);
+      cleaned = remove.Invoke("(?i)Source\\:\\s+\\S+").Invoke(cleaned);
+      cleaned = remove.Invoke("(?i)(Drawing\\s+Rev|Rev)\\.\\s+\\d+").Invoke(cleaned);
+      cleaned = remove.Invoke("(?i)Auto\\s+generated\\s+by.+?\\.ulp").Invoke(cleaned);
+      cleaned = remove.Invoke("(?i)Auto\\s+generated\\s+by.+?\\.ulp").Invoke(cleaned);
+      return remove.Invoke("(?i)Reference\\s+designs?").Invoke(cleaned);
     }
 
     internal string HTMLCodeSpecialChars(string str)
     {
       // '&' is escaped first. Escaping it after '<' and '>' would turn the '&' of "&lt;" and
       // "&gt;" into "&amp;lt;" and "&amp;gt;".
-      string input = Regex.Replace(str, "[\\&]", "&amp;");
-      string input2 = Regex.Replace(input, "[\\<]", "&lt;");
-      return Regex.Replace(input2, "[\\>]", "&gt;");
+      string escaped = Regex.Replace(str, "[\\&]", "&amp;");
+      escaped = Regex.Replace(escaped, "[\\<]", "&lt;");
+      return Regex.Replace(escaped, "[\\>]", "&gt;");
     }
 
     internal string CleanupPadName(string str)
@@ -290,17 +282,17 @@ namespace FSHARP
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal int Str2Int(string str, int def)
     {
-      int @int;
+      int result;
       try
       {
         // Any parse failure, including null, empty or overflowing input, falls back to def.
-        @int = int.Parse(str);
+        result = int.Parse(str);
       }
       catch (System.Exception)
       {
-        @int = def;
+        result = def;
       }
-      return @int;
+      return result;
     }
 
     internal Tuple<string, string> GetFileDirAndName(string file_name)
@@ -308,9 +300,9 @@ namespace FSHARP
       // The greedy ".+" splits at the last backslash, so "C:\a\b.lbr" gives ("C:\a\", "b.lbr"). A
       // name without a backslash returns two empty strings.
       Match match = Regex.Match(file_name, "(.+\\\\)([^\\\\]+)");
-      if (((Group)match).Success)
+      if (match.Success)
       {
-        return new Tuple<string, string>(((object)match.Groups[1]).ToString(), ((object)match.Groups[2]).ToString());
+        return new Tuple<string, string>(match.Groups[1].ToString(), match.Groups[2].ToString());
       }
       return new Tuple<string, string>("", "");
     }
@@ -320,38 +312,38 @@ namespace FSHARP
       // The split is at the last dot, so "x.tar.gz" gives ("x.tar", "gz"). A name without a dot
       // returns two empty strings.
       Match match = Regex.Match(file_name, "(.+)\\.([^\\.]+)");
-      if (((Group)match).Success)
+      if (match.Success)
       {
-        return new Tuple<string, string>(((object)match.Groups[1]).ToString(), ((object)match.Groups[2]).ToString());
+        return new Tuple<string, string>(match.Groups[1].ToString(), match.Groups[2].ToString());
       }
       return new Tuple<string, string>("", "");
     }
 
     internal void SaveToFile(string file_name, string text)
     {
-      StreamWriter val = new StreamWriter(file_name, append: false);
-      ((TextWriter)val).Write(text);
-      ((TextWriter)val).Close();
+      StreamWriter writer = new StreamWriter(file_name, append: false);
+      writer.Write(text);
+      writer.Close();
     }
 
     internal void AppendToFile(string file_name, string text)
     {
-      StreamWriter val = new StreamWriter(file_name, append: true);
-      ((TextWriter)val).Write(text);
-      ((TextWriter)val).Close();
+      StreamWriter writer = new StreamWriter(file_name, append: true);
+      writer.Write(text);
+      writer.Close();
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
     internal void MegreTwoFilesIntoOne(string file_a, string file_b, string file_merged)
     {
-      FileStream fileStream = File.Create(file_merged);
-      FileStream fileStream2 = File.OpenRead(file_a);
-      FileStream fileStream3 = File.OpenRead(file_b);
-      ((Stream)fileStream2).CopyTo((Stream)fileStream);
-      ((Stream)fileStream3).CopyTo((Stream)fileStream);
-      ((Stream)fileStream).Close();
-      ((Stream)fileStream2).Close();
-      ((Stream)fileStream3).Close();
+      FileStream merged = File.Create(file_merged);
+      FileStream stream_a = File.OpenRead(file_a);
+      FileStream stream_b = File.OpenRead(file_b);
+      stream_a.CopyTo(merged);
+      stream_b.CopyTo(merged);
+      merged.Close();
+      stream_a.Close();
+      stream_b.Close();
       File.Delete(file_a);
       File.Delete(file_b);
     }
@@ -369,11 +361,11 @@ namespace FSHARP
       {
         return rect_a;
       }
-      double num = ((!(rect_a.left < rect_b.left)) ? rect_b.left : rect_a.left);
-      double num2 = ((!(rect_a.right > rect_b.right)) ? rect_b.right : rect_a.right);
-      double num3 = ((!(rect_a.top < rect_b.top)) ? rect_b.top : rect_a.top);
-      double num4 = ((!(rect_a.bottom > rect_b.bottom)) ? rect_b.bottom : rect_a.bottom);
-      return new Rect(num, num2, num3, num4, true);
+      double left = ((!(rect_a.left < rect_b.left)) ? rect_b.left : rect_a.left);
+      double right = ((!(rect_a.right > rect_b.right)) ? rect_b.right : rect_a.right);
+      double top = ((!(rect_a.top < rect_b.top)) ? rect_b.top : rect_a.top);
+      double bottom = ((!(rect_a.bottom > rect_b.bottom)) ? rect_b.bottom : rect_a.bottom);
+      return new Rect(left, right, top, bottom, true);
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1 })]
@@ -397,46 +389,35 @@ namespace FSHARP
       // The outer diameter comes from the ratio, and the copper ring width is then clamped into
       // [MIN, MAX]. For example, with a ratio of 1.6 and a hole of 100, the OD is 160 and the ring
       // is 30. If 30 is above the maximum, the OD becomes hole + 2 * MAX.
-      double num = hole * OD_2_HOLE_RATIO;
-      double num2 = (num - hole) / 2.0;
-      if (num2 > MAX_COPPER_RING_WIDTH)
+      double od = hole * OD_2_HOLE_RATIO;
+      double ring = (od - hole) / 2.0;
+      if (ring > MAX_COPPER_RING_WIDTH)
       {
         return hole + MAX_COPPER_RING_WIDTH * 2.0;
       }
-      if (num2 < MIN_COPPER_RING_WIDTH)
+      if (ring < MIN_COPPER_RING_WIDTH)
       {
         return hole + MIN_COPPER_RING_WIDTH * 2.0;
       }
-      return num;
+      return od;
     }
 
     internal string PrepareDescriptionItem(string item)
     {
-      string str = item;
-      CEagleImporter cEagleImporter = this;
-      string str2 = str;
       // The order matters. Special characters go first so tag removal works across lines. Tags
       // become spaces, which MakeContinuousName then turns into '_'. XML escaping comes last so
       // nothing strips the entities it adds.
-      string str3 = cEagleImporter.RemoveSpecialChars(str2);
-      CEagleImporter cEagleImporter2 = this;
-      string str4 = str3;
-      string str5 = cEagleImporter2.RemoveHTML(str4);
-      CEagleImporter cEagleImporter3 = this;
-      string str6 = str5;
-      string str7 = cEagleImporter3.RemoveJunkThings(str6);
-      CEagleImporter cEagleImporter4 = this;
-      string str8 = str7;
-      string str9 = cEagleImporter4.MakeContinuousName(str8);
-      CEagleImporter cEagleImporter5 = this;
-      string str10 = str9;
-      return cEagleImporter5.HTMLCodeSpecialChars(str10);
+      string text = RemoveSpecialChars(item);
+      text = RemoveHTML(text);
+      text = RemoveJunkThings(text);
+      text = MakeContinuousName(text);
+      return HTMLCodeSpecialChars(text);
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal XElement GetChldNode(string name, XElement element)
     {
-      IEnumerable<XElement> elements = ((XContainer)element).Elements();
+      IEnumerable<XElement> elements = element.Elements();
       // Seq.find throws KeyNotFoundException when no child has this local name, so callers get no
       // null back.
       return SeqModule.Find<XElement>(FuncConvert.FromFunc<XElement, bool>((XElement e) => string.Equals(e.Name.LocalName, name)), elements);
@@ -445,56 +426,47 @@ namespace FSHARP
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
     internal XElement GetChldNodeByAttr(string attr_name, string attr_value, XElement element)
     {
-      IEnumerable<XElement> elements = ((XContainer)element).Elements();
+      IEnumerable<XElement> elements = element.Elements();
       return SeqModule.Find<XElement>(FuncConvert.FromFunc<XElement, bool>((XElement e) => string.Equals(GetAttr(attr_name, e), attr_value)), elements);
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal double GetAttrDouble(string attr, XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
-      Tuple<bool, double> tuple;
-      double num = 0.0;
+      double value = 0.0;
       // A missing attribute throws NullReferenceException here. A present but non-numeric value
       // fails through failwithf with the attribute and element named.
-      tuple = new Tuple<bool, double>(double.TryParse(((object)elem.Attribute(cEagleImporter.xns(attr) ).Value).ToString(), out num), num);
-      double item = tuple.Item2;
-      bool item2 = tuple.Item1;
-      if (!item2)
+      bool parsed = double.TryParse(elem.Attribute(xns(attr)).Value, out value);
+      if (!parsed)
       {
         FSharpFunc<string, FSharpFunc<string, Unit>> func = ExtraTopLevelOperators.PrintFormatToStringThenFail<FSharpFunc<string, FSharpFunc<string, Unit>>, Unit>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, Unit>>, Unit, string, Unit, Tuple<string, string>>("Invalid numeric format of attribute '%s' of '%s' item"));
-        FSharpFunc<string, string>.InvokeFast<Unit>(func, ((object)elem.Attribute(cEagleImporter.xns(attr) )).ToString(), ((object)elem.Name).ToString());
+        FSharpFunc<string, string>.InvokeFast<Unit>(func, elem.Attribute(xns(attr)).ToString(), elem.Name.ToString());
       }
-      return item;
+      return value;
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal string GetAttr(string name, XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
-      if ((object)elem.Attribute(cEagleImporter.xns(name) ) == null)
+      if (elem.Attribute(xns(name)) == null)
       {
         // A missing attribute reads as an empty string, so callers cannot tell it apart from an
         // attribute that is present but empty.
         return "";
       }
-      return ((object)elem.Attribute(cEagleImporter.xns(name) ).Value).ToString();
+      return elem.Attribute(xns(name)).Value;
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
     internal double GetAttrDoubleDef(string attr, double def, XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
-      string text = cEagleImporter.GetAttr(attr, elem);
-      Tuple<bool, double> tuple;
-      double num = 0.0;
-      tuple = new Tuple<bool, double>(double.TryParse(text, out num), num);
-      double item = tuple.Item2;
-      bool item2 = tuple.Item1;
+      string text = GetAttr(attr, elem);
+      double value = 0.0;
+      bool parsed = double.TryParse(text, out value);
       // A missing or unparsable attribute gives def, never an exception.
-      if (item2)
+      if (parsed)
       {
-        return item;
+        return value;
       }
       return def;
     }
@@ -502,20 +474,15 @@ namespace FSHARP
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal double GetAttrDoubleNative(string attr, XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
-      double attrDouble = cEagleImporter.GetAttrDouble(attr, elem);
-      CEagleImporter cEagleImporter2 = this;
-      double x = attrDouble;
-      return cEagleImporter2.MM2NATIVE(x);
+      return MM2NATIVE(GetAttrDouble(attr, elem));
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
     internal int GetAttrInt(string name, int def, XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
       // Like GetAttr, a missing attribute becomes "". int.Parse then fails on it, and the result
       // falls back to def.
-      string text = ((((object)elem.Attribute(cEagleImporter.xns(name) ) != null) ? ((object)elem.Attribute(cEagleImporter.xns(name) ).Value).ToString() : ""));
+      string text = ((elem.Attribute(xns(name)) != null) ? elem.Attribute(xns(name)).Value : "");
       int result;
       try
       {
@@ -530,188 +497,157 @@ namespace FSHARP
 
     internal Tuple<string, Point> ConvertSmd(XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
-      string str = cEagleImporter.CleanupPadName(((object)elem.Attribute(cEagleImporter.xns("name") ).Value).ToString());
+      string name = CleanupPadName(elem.Attribute(xns("name")).Value);
       ListCollector<double> listCollector = new ListCollector<double>();
-      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("dx", (FSharpList<string>.Cons("dy", FSharpList<string>.Empty)))))));
-      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      FSharpList<string> attrs = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("dx", (FSharpList<string>.Cons("dy", FSharpList<string>.Empty)))))));
+      for (FSharpList<string> tailOrNull = attrs.TailOrNull; tailOrNull != null; attrs = tailOrNull, tailOrNull = attrs.TailOrNull)
       {
-        string headOrDefault = fSharpList.HeadOrDefault;
-        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+        string attr = attrs.HeadOrDefault;
+        listCollector.Add(GetAttrDoubleNative(attr, elem));
       }
-      FSharpList<double> val = listCollector.Close();
+      FSharpList<double> values = listCollector.Close();
       // y is negated because the target's y axis points the opposite way.
-      Tuple<double, double, double, double> tuple = new Tuple<double, double, double, double>(val[0], -val[1], val[2], val[3]);
-      double item = tuple.Item4;
-      double item2 = tuple.Item3;
-      double item3 = tuple.Item2;
-      double item4 = tuple.Item1;
-      string str2 = cEagleImporter.GetAttr("rot", elem);
-      double num;
+      double x = values[0];
+      double y = -values[1];
+      double dx = values[2];
+      double dy = values[3];
+      string rot = GetAttr("rot", elem);
+      double angle;
       // Only the digits after 'R' count, so mirror or other prefixes such as "MR90" still read 90.
       // No "R<digits>" means 0 degrees.
-      Match match = Regex.Match(str2, "R(\\d+)");
-      if (((Group)match).Success)
+      Match match = Regex.Match(rot, "R(\\d+)");
+      if (match.Success)
       {
-        num = double.Parse(((object)match.Groups[1]).ToString());
+        angle = double.Parse(match.Groups[1].ToString());
       }
       else
       {
-        num = 0.0;
+        angle = 0.0;
       }
-      double num2 = num;
-      Tuple<int, int> tuple2 = new Tuple<int, int>(1, 3);
-      int item5 = tuple2.Item1;
-      int item6 = tuple2.Item2;
-      int num5;
+      int rect_shape = 1;
+      int round_shape = 3;
+      int shape;
       // Shape 3 is used only for a square footprint (dx == dy) whose roundness is above 90. Every
       // other SMD pad gets shape 1.
-      if (item2 == item)
+      if (dx == dy)
       {
-        double attrDoubleDef = cEagleImporter.GetAttrDoubleDef("roundness", 0.0, elem);
-        int num3;
-        if (attrDoubleDef > 90.0)
+        double roundness = GetAttrDoubleDef("roundness", 0.0, elem);
+        if (roundness > 90.0)
         {
-          num3 = item6;
+          shape = round_shape;
         }
         else
         {
-          num3 = item5;
+          shape = rect_shape;
         }
-        num5 = num3;
       }
       else
       {
-        num5 = item5;
+        shape = rect_shape;
       }
-      int num4 = num5;
-      double value = num2 / 90.0;
+      double quarter_turns = angle / 90.0;
       // At rotations of 0, 180, 360 and so on, dx and dy keep their order. Any other value,
       // including 90 or 270, swaps them, so an R90 pad of 2 x 1 is written as 1 x 2.
-      bool num7 = value % 2.0 < 0.001;
-      Tuple<double, double> tuple3;
-      if (num7)
+      bool keep_order = quarter_turns % 2.0 < 0.001;
+      Tuple<double, double> size;
+      if (keep_order)
       {
-        tuple3 = new Tuple<double, double>(item2, item);
+        size = new Tuple<double, double>(dx, dy);
       }
       else
       {
-        tuple3 = new Tuple<double, double>(item, item2);
+        size = new Tuple<double, double>(dy, dx);
       }
-      Tuple<double, double> tuple4 = tuple3;
-      double item10 = tuple4.Item2;
-      double item11 = tuple4.Item1;
-      FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>> val2 = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, double, double, int, double, double>>("<pad type=\"1\" name=\"%s\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" dx=\"%.2f\" dy=\"%.2f\"/>"));
-      string s = str;
-      double item12 = item4;
-      double item13 = item3;
-      int item14 = num4;
-      double item15 = item11;
-      double item16 = item10;
-      return new Tuple<string, Point>(FSharpFunc<string, double>.InvokeFast<double, int, double, FSharpFunc<double, string>>(val2, s, item12, item13, item14, item15).Invoke(item16), NoPoint);
+      FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>> format = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, double, double, int, double, double>>("<pad type=\"1\" name=\"%s\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" dx=\"%.2f\" dy=\"%.2f\"/>"));
+      return new Tuple<string, Point>(FSharpFunc<string, double>.InvokeFast<double, int, double, FSharpFunc<double, string>>(format, name, x, y, shape, size.Item1).Invoke(size.Item2), NoPoint);
     }
 
     internal Tuple<string, Point> ConvertPad(XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
-      string str = cEagleImporter.CleanupPadName(((object)elem.Attribute(cEagleImporter.xns("name") ).Value).ToString());
+      string name = CleanupPadName(elem.Attribute(xns("name")).Value);
       ListCollector<double> listCollector = new ListCollector<double>();
-      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("drill", FSharpList<string>.Empty)))));
-      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      FSharpList<string> attrs = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("drill", FSharpList<string>.Empty)))));
+      for (FSharpList<string> tailOrNull = attrs.TailOrNull; tailOrNull != null; attrs = tailOrNull, tailOrNull = attrs.TailOrNull)
       {
-        string headOrDefault = fSharpList.HeadOrDefault;
-        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+        string attr = attrs.HeadOrDefault;
+        listCollector.Add(GetAttrDoubleNative(attr, elem));
       }
-      FSharpList<double> val = listCollector.Close();
-      Tuple<double, double, double> tuple = new Tuple<double, double, double>(val[0], -val[1], val[2]);
-      double item = tuple.Item3;
-      double item2 = tuple.Item2;
-      double item3 = tuple.Item1;
+      FSharpList<double> values = listCollector.Close();
+      double x = values[0];
+      double y = -values[1];
+      double drill = values[2];
       // The diameter is derived from the drill through GetOD, so the ring width always stays
       // within the configured limits.
-      double oD = cEagleImporter.GetOD(item);
-      string text;
+      double od = GetOD(drill);
+      string shape_name;
       try
       {
         // A missing shape attribute throws inside the try and is treated as "". Only "square"
         // gives shape 1, and every other shape gives 3.
-        text = ((object)elem.Attribute(cEagleImporter.xns("shape")).Value).ToString();
+        shape_name = elem.Attribute(xns("shape")).Value;
       }
       catch (System.Exception)
       {
-        text = "";
+        shape_name = "";
       }
-      string val2 = text;
-      int num = (string.Equals(val2, "square") ? 1 : 3);
-      FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>> val3 = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, double, double, int, double, double>>("<pad type=\"2\" name=\"%s\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" hole=\"%.2f\" diameter=\"%.2f\"/>"));
-      string s = str;
-      double item4 = item3;
-      double item5 = item2;
-      int item6 = num;
-      double item7 = item;
-      double item8 = oD;
-      return new Tuple<string, Point>(FSharpFunc<string, double>.InvokeFast<double, int, double, FSharpFunc<double, string>>(val3, s, item4, item5, item6, item7).Invoke(item8), NoPoint);
+      int shape = (string.Equals(shape_name, "square") ? 1 : 3);
+      FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>> format = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<string, FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>>, Unit, string, string, Tuple<string, double, double, int, double, double>>("<pad type=\"2\" name=\"%s\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" hole=\"%.2f\" diameter=\"%.2f\"/>"));
+      return new Tuple<string, Point>(FSharpFunc<string, double>.InvokeFast<double, int, double, FSharpFunc<double, string>>(format, name, x, y, shape, drill).Invoke(od), NoPoint);
     }
 
     internal Tuple<string, Point> ConvertHole(XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
       ListCollector<double> listCollector = new ListCollector<double>();
-      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("drill", FSharpList<string>.Empty)))));
-      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      FSharpList<string> attrs = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", (FSharpList<string>.Cons("drill", FSharpList<string>.Empty)))));
+      for (FSharpList<string> tailOrNull = attrs.TailOrNull; tailOrNull != null; attrs = tailOrNull, tailOrNull = attrs.TailOrNull)
       {
-        string headOrDefault = fSharpList.HeadOrDefault;
-        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+        string attr = attrs.HeadOrDefault;
+        listCollector.Add(GetAttrDoubleNative(attr, elem));
       }
-      FSharpList<double> val = listCollector.Close();
-      Tuple<double, double, double> tuple = new Tuple<double, double, double>(val[0], -val[1], val[2]);
-      double item = tuple.Item3;
-      double item2 = tuple.Item2;
-      double item3 = tuple.Item1;
-      double oD = cEagleImporter.GetOD(item);
-      string text;
+      FSharpList<double> values = listCollector.Close();
+      double x = values[0];
+      double y = -values[1];
+      double drill = values[2];
+      double od = GetOD(drill);
+      string shape_name;
       try
       {
-        text = ((object)elem.Attribute(cEagleImporter.xns("shape")).Value).ToString();
+        shape_name = elem.Attribute(xns("shape")).Value;
       }
       catch (System.Exception)
       {
-        text = "";
+        shape_name = "";
       }
-      string val2 = text;
-      int num = (string.Equals(val2, "square") ? 1 : 3);
+      int shape = (string.Equals(shape_name, "square") ? 1 : 3);
       // Mounting holes carry the fixed pad name "M", and like pads their diameter comes from
       // GetOD.
-      FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>> val3 = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>, Unit, string, string, Tuple<double, double, int, double, double>>("<pad type=\"2\" name=\"M\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" hole=\"%.2f\" diameter=\"%.2f\"/>"));
-      return new Tuple<string, Point>(FSharpFunc<double, double>.InvokeFast<int, double, double, string>(val3, item3, item2, num, item, oD), NoPoint);
+      FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>> format = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<double, FSharpFunc<double, FSharpFunc<int, FSharpFunc<double, FSharpFunc<double, string>>>>>, Unit, string, string, Tuple<double, double, int, double, double>>("<pad type=\"2\" name=\"M\" x=\"%.2f\" y=\"%.2f\" shape=\"%d\" hole=\"%.2f\" diameter=\"%.2f\"/>"));
+      return new Tuple<string, Point>(FSharpFunc<double, double>.InvokeFast<int, double, double, string>(format, x, y, shape, drill, od), NoPoint);
     }
 
     internal Tuple<string, Point> ConvertText(XElement elem)
     {
-      CEagleImporter cEagleImporter = this;
-      Tuple<string, Point> tuple = new Tuple<string, Point>("", NoPoint);
+      Tuple<string, Point> no_anchor = new Tuple<string, Point>("", NoPoint);
       ListCollector<double> listCollector = new ListCollector<double>();
-      FSharpList<string> fSharpList = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", FSharpList<string>.Empty)));
-      for (FSharpList<string> tailOrNull = fSharpList.TailOrNull; tailOrNull != null; fSharpList = tailOrNull, tailOrNull = fSharpList.TailOrNull)
+      FSharpList<string> attrs = FSharpList<string>.Cons("x", (FSharpList<string>.Cons("y", FSharpList<string>.Empty)));
+      for (FSharpList<string> tailOrNull = attrs.TailOrNull; tailOrNull != null; attrs = tailOrNull, tailOrNull = attrs.TailOrNull)
       {
-        string headOrDefault = fSharpList.HeadOrDefault;
-        listCollector.Add(cEagleImporter.GetAttrDoubleNative(headOrDefault, elem));
+        string attr = attrs.HeadOrDefault;
+        listCollector.Add(GetAttrDoubleNative(attr, elem));
       }
-      FSharpList<double> val = listCollector.Close();
-      string value = ((object)elem.Value).ToString();
+      FSharpList<double> values = listCollector.Close();
+      string text = elem.Value;
       // Only texts containing NAME or AREF, matched case-insensitively, return an anchor point
       // with an empty string. All other texts return ("", NoPoint) and add nothing.
-      Match match = Regex.Match(value, "(?i)(NAME|AREF)");
-      if (((Group)match).Success)
+      Match match = Regex.Match(text, "(?i)(NAME|AREF)");
+      if (match.Success)
       {
-        string item = "";
-        CEagleImporter cEagleImporter2 = this;
-        double x = val[0];
+        double x = values[0];
         // The sign is flipped to match the pad conversion's y axis.
-        double y = -val[1];
-        return new Tuple<string, Point>(item, cEagleImporter2.POINT(x, y));
+        double y = -values[1];
+        return new Tuple<string, Point>("", POINT(x, y));
       }
-      return tuple;
+      return no_anchor;
     }
     /// <summary>
     /// The layer of the output that an Eagle layer number maps to, or "" for none.
