@@ -244,9 +244,9 @@ namespace FSHARP
     {
       // '&' is escaped first. Escaping it after '<' and '>' would turn the '&' of "&lt;" and
       // "&gt;" into "&amp;lt;" and "&amp;gt;".
-      string escaped = Regex.Replace(str, "[\\&]", "&amp;");
-      escaped = Regex.Replace(escaped, "[\\<]", "&lt;");
-      return Regex.Replace(escaped, "[\\>]", "&gt;");
+      string input = Regex.Replace(str, "[\\&]", "&amp;");
+      string input2 = Regex.Replace(input, "[\\<]", "&lt;");
+      return Regex.Replace(input2, "[\\>]", "&gt;");
     }
 
     internal string CleanupPadName(string str)
@@ -282,17 +282,17 @@ namespace FSHARP
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal int Str2Int(string str, int def)
     {
-      int result;
+      int @int;
       try
       {
         // Any parse failure, including null, empty or overflowing input, falls back to def.
-        result = int.Parse(str);
+        @int = int.Parse(str);
       }
       catch (System.Exception)
       {
-        result = def;
+        @int = def;
       }
-      return result;
+      return @int;
     }
 
     internal Tuple<string, string> GetFileDirAndName(string file_name)
@@ -300,9 +300,9 @@ namespace FSHARP
       // The greedy ".+" splits at the last backslash, so "C:\a\b.lbr" gives ("C:\a\", "b.lbr"). A
       // name without a backslash returns two empty strings.
       Match match = Regex.Match(file_name, "(.+\\\\)([^\\\\]+)");
-      if (match.Success)
+      if (((Group)match).Success)
       {
-        return new Tuple<string, string>(match.Groups[1].ToString(), match.Groups[2].ToString());
+        return new Tuple<string, string>(((object)match.Groups[1]).ToString(), ((object)match.Groups[2]).ToString());
       }
       return new Tuple<string, string>("", "");
     }
@@ -312,25 +312,25 @@ namespace FSHARP
       // The split is at the last dot, so "x.tar.gz" gives ("x.tar", "gz"). A name without a dot
       // returns two empty strings.
       Match match = Regex.Match(file_name, "(.+)\\.([^\\.]+)");
-      if (match.Success)
+      if (((Group)match).Success)
       {
-        return new Tuple<string, string>(match.Groups[1].ToString(), match.Groups[2].ToString());
+        return new Tuple<string, string>(((object)match.Groups[1]).ToString(), ((object)match.Groups[2]).ToString());
       }
       return new Tuple<string, string>("", "");
     }
 
     internal void SaveToFile(string file_name, string text)
     {
-      StreamWriter writer = new StreamWriter(file_name, append: false);
-      writer.Write(text);
-      writer.Close();
+      StreamWriter val = new StreamWriter(file_name, append: false);
+      ((TextWriter)val).Write(text);
+      ((TextWriter)val).Close();
     }
 
     internal void AppendToFile(string file_name, string text)
     {
-      StreamWriter writer = new StreamWriter(file_name, append: true);
-      writer.Write(text);
-      writer.Close();
+      StreamWriter val = new StreamWriter(file_name, append: true);
+      ((TextWriter)val).Write(text);
+      ((TextWriter)val).Close();
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -361,11 +361,11 @@ namespace FSHARP
       {
         return rect_a;
       }
-      double left = ((!(rect_a.left < rect_b.left)) ? rect_b.left : rect_a.left);
-      double right = ((!(rect_a.right > rect_b.right)) ? rect_b.right : rect_a.right);
-      double top = ((!(rect_a.top < rect_b.top)) ? rect_b.top : rect_a.top);
-      double bottom = ((!(rect_a.bottom > rect_b.bottom)) ? rect_b.bottom : rect_a.bottom);
-      return new Rect(left, right, top, bottom, true);
+      double num = ((!(rect_a.left < rect_b.left)) ? rect_b.left : rect_a.left);
+      double num2 = ((!(rect_a.right > rect_b.right)) ? rect_b.right : rect_a.right);
+      double num3 = ((!(rect_a.top < rect_b.top)) ? rect_b.top : rect_a.top);
+      double num4 = ((!(rect_a.bottom > rect_b.bottom)) ? rect_b.bottom : rect_a.bottom);
+      return new Rect(num, num2, num3, num4, true);
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1 })]
@@ -389,17 +389,17 @@ namespace FSHARP
       // The outer diameter comes from the ratio, and the copper ring width is then clamped into
       // [MIN, MAX]. For example, with a ratio of 1.6 and a hole of 100, the OD is 160 and the ring
       // is 30. If 30 is above the maximum, the OD becomes hole + 2 * MAX.
-      double od = hole * OD_2_HOLE_RATIO;
-      double ring = (od - hole) / 2.0;
-      if (ring > MAX_COPPER_RING_WIDTH)
+      double num = hole * OD_2_HOLE_RATIO;
+      double num2 = (num - hole) / 2.0;
+      if (num2 > MAX_COPPER_RING_WIDTH)
       {
         return hole + MAX_COPPER_RING_WIDTH * 2.0;
       }
-      if (ring < MIN_COPPER_RING_WIDTH)
+      if (num2 < MIN_COPPER_RING_WIDTH)
       {
         return hole + MIN_COPPER_RING_WIDTH * 2.0;
       }
-      return od;
+      return num;
     }
 
     internal string PrepareDescriptionItem(string item)

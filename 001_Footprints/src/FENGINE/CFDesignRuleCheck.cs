@@ -227,14 +227,14 @@ namespace FENGINE
         {
             // The silk objects and pad cells are filled by PrepareForOverlapChecks; if there are
             // no pad cells, this check is skipped.
-            CFEngineObject[] silk_objects = m_SilkObjects;
+            CFEngineObject[] attr_objects = m_SilkObjects;
             var report_added_error = new DrcChecks.ThickSilkOverlapReporter(this, nDRCCheckID);
             #region _1PADS
             // 0.01 inch, 25.4 units, the minimum intersection passed to the overlap sequence.
             var MIN_SILK_PAD_INTERSECTION = inch.to_native(0.01);
             if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(m_PadCells, new FSharpList<CFEngineObject>[0]))
             {
-                var ret_list = SeqModule.ToList(new DrcChecks.ThinLineOverlapSequence(this, silk_objects, MIN_SILK_PAD_INTERSECTION, null, null, null, null, 0, null));
+                var ret_list = SeqModule.ToList(new DrcChecks.ThinLineOverlapSequence(this, attr_objects, MIN_SILK_PAD_INTERSECTION, null, null, null, null, 0, null));
                 ListModule.Iterate(report_added_error, ret_list);
             }
             #endregion _1PADS
@@ -249,10 +249,10 @@ namespace FENGINE
         /// </summary>
         public void PrepareForOverlapChecks(CFEngineObject[] silk_objects, CFEngineObject[] copper_objects)
         {
-            CFEngineObject[] existing_silk_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(silk_objects, null));
-            m_SilkObjects = existing_silk_objects;
+            CFEngineObject[] attr_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsAtLayer(silk_objects, null));
+            m_SilkObjects = attr_objects;
             CFEngineObject[] pad_objects = SeqModule.ToArray(DrcChecks.FilterViaPads(copper_objects, null));
-            DivideScreenForSilkPadOverlapCheks(existing_silk_objects, pad_objects);
+            DivideScreenForSilkPadOverlapCheks(attr_objects, pad_objects);
 
             var text_objects = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsText(copper_objects, null));
             var copper_objects_prims = SeqModule.ToArray(DrcChecks.FilterBetweenEqualObjectsTextTrace(copper_objects, null));

@@ -176,12 +176,12 @@ namespace Footprints
     }
 
     [Serializable]
-    internal class MinAverageSplitter<TObject, TStart, TEnd> : FSharpFunc<Tuple<Tuple<TObject, TStart, TEnd>, double>, Tuple<FSharpList<TObject>, FSharpList<TObject>>>
+    internal class MinAverageSplitter<a, b, c> : FSharpFunc<Tuple<Tuple<a, b, c>, double>, Tuple<FSharpList<a>, FSharpList<a>>>
     {
       public double min_avg_dist;
-      public FSharpList<TObject> rem_segments;
-      public FSharpList<TObject> mn_segments;
-      internal MinAverageSplitter(double min_avg_dist, FSharpList<TObject> rem_segments, FSharpList<TObject> mn_segments)
+      public FSharpList<a> rem_segments;
+      public FSharpList<a> mn_segments;
+      internal MinAverageSplitter(double min_avg_dist, FSharpList<a> rem_segments, FSharpList<a> mn_segments)
       {
         this.min_avg_dist = min_avg_dist;
         this.rem_segments = rem_segments;
@@ -191,13 +191,13 @@ namespace Footprints
       /// Splits segments into (removed, kept) by comparing their average distance to the minimum
       /// average; both lists are built by prepending.
       /// </summary>
-      public override Tuple<FSharpList<TObject>, FSharpList<TObject>> Invoke(Tuple<Tuple<TObject, TStart, TEnd>, double> tupledArg)
+      public override Tuple<FSharpList<a>, FSharpList<a>> Invoke(Tuple<Tuple<a, b, c>, double> tupledArg)
       {
-        Tuple<TObject, TStart, TEnd> pair = tupledArg.Item1;
+        Tuple<a, b, c> pair = tupledArg.Item1;
         double dist = tupledArg.Item2;
-        TObject element = pair.Item1;
-        FSharpList<TObject> kept_segments = FSharpList<TObject>.Cons(element, this.mn_segments);
-        Tuple<FSharpList<TObject>, FSharpList<TObject>> element_kept = new Tuple<FSharpList<TObject>, FSharpList<TObject>>(this.rem_segments, kept_segments);
+        a element = pair.Item1;
+        FSharpList<a> kept_segments = FSharpList<a>.Cons(element, this.mn_segments);
+        Tuple<FSharpList<a>, FSharpList<a>> element_kept = new Tuple<FSharpList<a>, FSharpList<a>>(this.rem_segments, kept_segments);
         // A minimum average at or below 0.001 inch (2.54) counts as degenerate: every segment
         // then goes to the second list and none is removed, which also keeps the ratio below from
         // dividing by zero or by a tiny value.
@@ -207,13 +207,13 @@ namespace Footprints
         // than 30%; for example, with a minimum of 100, an average of 131 is removed and one of
         // 130 is kept.
         if (dist / this.min_avg_dist > 1.3)
-          return new Tuple<FSharpList<TObject>, FSharpList<TObject>>(FSharpList<TObject>.Cons(element, this.rem_segments), this.mn_segments);
+          return new Tuple<FSharpList<a>, FSharpList<a>>(FSharpList<a>.Cons(element, this.rem_segments), this.mn_segments);
         return element_kept;
       }
     }
 
     [Serializable]
-    internal class AverageDistanceFilter<TObject, TStart, TEnd> : FSharpFunc<Tuple<FSharpList<TObject>, FSharpList<TObject>>, FSharpFunc<Tuple<Tuple<TObject, TStart, TEnd>, double>, Tuple<FSharpList<TObject>, FSharpList<TObject>>>>
+    internal class AverageDistanceFilter<a, b, c> : FSharpFunc<Tuple<FSharpList<a>, FSharpList<a>>, FSharpFunc<Tuple<Tuple<a, b, c>, double>, Tuple<FSharpList<a>, FSharpList<a>>>>
     {
       public double min_avg_dist;
       internal AverageDistanceFilter(double min_avg_dist)
@@ -223,11 +223,11 @@ namespace Footprints
       /// <summary>
       /// Curried form that binds the current (removed, kept) lists for the next splitting step.
       /// </summary>
-      public override FSharpFunc<Tuple<Tuple<TObject, TStart, TEnd>, double>, Tuple<FSharpList<TObject>, FSharpList<TObject>>> Invoke(Tuple<FSharpList<TObject>, FSharpList<TObject>> tupledArg)
+      public override FSharpFunc<Tuple<Tuple<a, b, c>, double>, Tuple<FSharpList<a>, FSharpList<a>>> Invoke(Tuple<FSharpList<a>, FSharpList<a>> tupledArg)
       {
-        FSharpList<TObject> rem_segments = tupledArg.Item1;
-        FSharpList<TObject> mn_segments = tupledArg.Item2;
-        return new DrcChecks.MinAverageSplitter<TObject, TStart, TEnd>(min_avg_dist, rem_segments, mn_segments);
+        FSharpList<a> rem_segments = tupledArg.Item1;
+        FSharpList<a> mn_segments = tupledArg.Item2;
+        return new DrcChecks.MinAverageSplitter<a, b, c>(min_avg_dist, rem_segments, mn_segments);
       }
     }
 
@@ -407,14 +407,14 @@ namespace Footprints
       /// Type-function layers that let the generic orientation grouping be passed as a first-class
       /// F# value; each Specialize call fixes one type parameter.
       /// </summary>
-      public override object Specialize<TOrient>()
+      public override object Specialize<c>()
       {
-        return new DrcChecks.OrientationSearchLevel<TOrient>(this); 
+        return new DrcChecks.OrientationSearchLevel<c>(this); 
       }
     }
 
     [Serializable]
-    internal class OrientationSearchLevel<TOrient> : FSharpTypeFunc
+    internal class OrientationSearchLevel<c> : FSharpTypeFunc
     {
       public DrcChecks.OrientTypeFunc outerTypeFunc;
       [System.Diagnostics.DebuggerNonUserCode]
@@ -424,28 +424,28 @@ namespace Footprints
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override object Specialize<TFootprint>()
+      public override object Specialize<d>()
       {
-        return new DrcChecks.OrientationSearchStep<TOrient, TFootprint>(outerTypeFunc, this); 
+        return new DrcChecks.OrientationSearchStep<c, d>(outerTypeFunc, this); 
       }
     }
 
     [Serializable]
-    internal class OrientationSearchStep<TOrient, TFootprint> : OptimizedClosures.FSharpFunc<FSharpOption<TOrient>, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>>, FSharpList<TFootprint>, FSharpList<Tuple<FSharpOption<TOrient>, TFootprint>>, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>>>
+    internal class OrientationSearchStep<c, d> : OptimizedClosures.FSharpFunc<FSharpOption<c>, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>>, FSharpList<d>, FSharpList<Tuple<FSharpOption<c>, d>>, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>>>
     {
       public DrcChecks.OrientTypeFunc outerTypeFunc;
-      public DrcChecks.OrientationSearchLevel<TOrient> levelFunc;
+      public DrcChecks.OrientationSearchLevel<c> levelFunc;
       [System.Diagnostics.DebuggerNonUserCode]
-      internal OrientationSearchStep(DrcChecks.OrientTypeFunc outerTypeFunc, DrcChecks.OrientationSearchLevel<TOrient> levelFunc)
+      internal OrientationSearchStep(DrcChecks.OrientTypeFunc outerTypeFunc, DrcChecks.OrientationSearchLevel<c> levelFunc)
       {
         this.outerTypeFunc = outerTypeFunc;
         this.levelFunc = levelFunc;
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>> Invoke(FSharpOption<TOrient> last_orient, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>> result, FSharpList<TFootprint> footprints, FSharpList<Tuple<FSharpOption<TOrient>, TFootprint>> footprint_orients)
+      public override FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>> Invoke(FSharpOption<c> last_orient, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>> result, FSharpList<d> footprints, FSharpList<Tuple<FSharpOption<c>, d>> footprint_orients)
       {
-        return DrcChecks.GroupFootprintsByOrient<TOrient, TFootprint>(last_orient, result, footprints, footprint_orients);
+        return DrcChecks.GroupFootprintsByOrient<c, d>(last_orient, result, footprints, footprint_orients);
       }
     }
 
@@ -455,14 +455,14 @@ namespace Footprints
       internal FootprintTypeFunc()
       {
       }
-      public override object Specialize<TOrient>()
+      public override object Specialize<c>()
       {
-        return new DrcChecks.FootprintLevel<TOrient>(this); 
+        return new DrcChecks.FootprintLevel<c>(this); 
       }
     }
 
     [Serializable]
-    internal class FootprintLevel<TOrient> : FSharpTypeFunc
+    internal class FootprintLevel<c> : FSharpTypeFunc
     {
       public DrcChecks.FootprintTypeFunc outerTypeFunc;
       [System.Diagnostics.DebuggerNonUserCode]
@@ -472,33 +472,33 @@ namespace Footprints
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override object Specialize<TFootprint>()
+      public override object Specialize<d>()
       {
-        return new DrcChecks.FootprintStep<TOrient, TFootprint>(outerTypeFunc, this); 
+        return new DrcChecks.FootprintStep<c, d>(outerTypeFunc, this); 
       }
     }
 
     [Serializable]
-    internal class FootprintStep<TOrient, TFootprint> : OptimizedClosures.FSharpFunc<FSharpOption<TOrient>, FSharpList<TFootprint>, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>>, FSharpList<TFootprint>>
+    internal class FootprintStep<c, d> : OptimizedClosures.FSharpFunc<FSharpOption<c>, FSharpList<d>, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>>, FSharpList<d>>
     {
       public DrcChecks.FootprintTypeFunc outerTypeFunc;
-      public DrcChecks.FootprintLevel<TOrient> levelFunc;
+      public DrcChecks.FootprintLevel<c> levelFunc;
       [System.Diagnostics.DebuggerNonUserCode]
-      internal FootprintStep(DrcChecks.FootprintTypeFunc outerTypeFunc, DrcChecks.FootprintLevel<TOrient> levelFunc)
+      internal FootprintStep(DrcChecks.FootprintTypeFunc outerTypeFunc, DrcChecks.FootprintLevel<c> levelFunc)
       {
         this.outerTypeFunc = outerTypeFunc;
         this.levelFunc = levelFunc;
       }
 
       [System.Diagnostics.DebuggerNonUserCode]
-      public override FSharpList<TFootprint> Invoke(FSharpOption<TOrient> last_orient, FSharpList<TFootprint> result, FSharpList<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>> footprint_orients)
+      public override FSharpList<d> Invoke(FSharpOption<c> last_orient, FSharpList<d> result, FSharpList<Tuple<FSharpOption<c>, FSharpList<d>>> footprint_orients)
       {
-        return DrcChecks.ConcatenateByOrient<TOrient, TFootprint>(last_orient, result, footprint_orients);
+        return DrcChecks.ConcatenateByOrient<c, d>(last_orient, result, footprint_orients);
       }
     }
 
     [Serializable]
-    internal class FootprintCountComparer<TFootprint, TOrient> : FSharpFunc<Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>>, int>
+    internal class FootprintCountComparer<c, e> : FSharpFunc<Tuple<FSharpOption<e>, FSharpList<c>>, int>
     {
       internal FootprintCountComparer()
       {
@@ -507,9 +507,9 @@ namespace Footprints
       /// Returning the negated count lets an ascending sort put the orientation groups with the
       /// most footprints first.
       /// </summary>
-      public override int Invoke(Tuple<FSharpOption<TOrient>, FSharpList<TFootprint>> tupledArg)
+      public override int Invoke(Tuple<FSharpOption<e>, FSharpList<c>> tupledArg)
       {
-        FSharpList<TFootprint> list = tupledArg.Item2;
+        FSharpList<c> list = tupledArg.Item2;
         return -list.Length;
       }
     }
@@ -563,12 +563,12 @@ namespace Footprints
     }
 
     [Serializable]
-    internal class FirstOptionSelector<TFootprint, TOrient> : FSharpFunc<Tuple<FSharpOption<TOrient>, TFootprint>, FSharpOption<TOrient>>
+    internal class FirstOptionSelector<c, e> : FSharpFunc<Tuple<FSharpOption<e>, c>, FSharpOption<e>>
     {
       internal FirstOptionSelector()
       {
       }
-      public override FSharpOption<TOrient> Invoke(Tuple<FSharpOption<TOrient>, TFootprint> tupledArg)
+      public override FSharpOption<e> Invoke(Tuple<FSharpOption<e>, c> tupledArg)
       {
         return tupledArg.Item1;
       }

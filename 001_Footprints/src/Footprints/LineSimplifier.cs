@@ -298,12 +298,12 @@ var not_found=new Tuple<Tuple<int,int,int>,Boolean>(combo, false);
  if (this.found)  { 
  return new Tuple<Tuple<int,int,int>,Boolean>(this.curr_combo, true); }
 
-  var line_a=lines[a];
- var line_b=lines[b];
- var line_c=lines[c];
- double angleab=this.x.GetAngleBetweenLines(line_a,line_b,this.conn_point.position);
- double angleac=this.x.GetAngleBetweenLines(line_a,line_c,this.conn_point.position);
-double anglebc=this.x.GetAngleBetweenLines(line_b,line_c,this.conn_point.position);
+  var a1=lines[a];
+ var b1=lines[b];
+ var c1=lines[c];
+ double angleab=this.x.GetAngleBetweenLines(a1,b1,this.conn_point.position);
+ double angleac=this.x.GetAngleBetweenLines(a1,c1,this.conn_point.position);
+double anglebc=this.x.GetAngleBetweenLines(b1,c1,this.conn_point.position);
  // Only triples where a and b are nearly one straight line, within 0.5 degrees of 180, are tested.
  // Otherwise the step returns the current combo with false.
  if ((Math.Abs(angleab-180) < 0.5 ))  {
@@ -311,16 +311,16 @@ double anglebc=this.x.GetAngleBetweenLines(line_b,line_c,this.conn_point.positio
  // The line taken as hypotenuse is the one that makes an acute angle with c: a when angle ac is
  // under 90, else b with angle bc.
  if ((angleac < 90))  {
- hyp_angle=new Tuple<CFKernel1DLine,double>(line_a, angleac); }
+ hyp_angle=new Tuple<CFKernel1DLine,double>(a1, angleac); }
  else   {
- hyp_angle=new Tuple<CFKernel1DLine,double>(line_b, anglebc); }
+ hyp_angle=new Tuple<CFKernel1DLine,double>(b1, anglebc); }
 
 var hyp=hyp_angle.Item1;
 
  var angle=hyp_angle.Item2;
 // Projection of c onto the hypotenuse. For example, c.length 10 at 60 degrees gives 5, which
 // passes against a hypotenuse of length 8.
-var projection=(line_c.length*Math.Cos((angle*Math.PI)/180));
+var projection=(c1.length*Math.Cos((angle*Math.PI)/180));
 // A projection under 0.00001, such as c at right angles, never counts as a match.
 return  (  ((   ( Math.Abs(projection) < 0.00001) )?(false):(projection < hyp.length) )?new Tuple<Tuple<int,int,int>,Boolean>(combo, true):not_found);}
 

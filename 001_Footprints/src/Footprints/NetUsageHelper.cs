@@ -15,19 +15,19 @@ namespace Footprints
         {
          throw new ArgumentNullException("array");
         }
-       int count = Nets.Length;
-       int last;
-       int i = 0;
-       // With an empty array last is -1, the guard below fails and the loop never runs.
-       last = (count - 1);
-       if ( last >= i )
+       int a = Nets.Length;
+       int b;
+       int c = 0;
+       // With an empty array b is -1, the guard below fails and the loop never runs.
+       b = (a - 1);
+       if ( b >= c )
         {
          do
           {
-           (Nets[i]).Clear_usage_counter();
-           i = (i + 1);
+           (Nets[c]).Clear_usage_counter();
+           c = (c + 1);
           }
-         while ( i != last + 1 );
+         while ( c != b + 1 );
         }
        // The counters must be cleared first: the collector adds a net to the list only when its
        // counter reaches 1, so a stale count would drop that net or skew the tally.

@@ -23,9 +23,14 @@ namespace Footprints
             {
                 return 0.0;
             }
-            Tuple<double, double> first = pads[0].GetKernelObject.position;
-            Tuple<double, double> second = pads[1].GetKernelObject.position;
-            return FPOINTD.Distance(first.Item1, first.Item2, second.Item1, second.Item2);                        
+            Tuple<double, double> pp1 = pads[0].GetKernelObject.position;
+            Tuple<double, double> pp2 = pads[1].GetKernelObject.position;
+            
+            double x1 = pp1.Item1;
+            double y1 = pp1.Item2;
+            double x2 = pp2.Item1;
+            double y2 = pp2.Item2;
+            return FPOINTD.Distance(x1, y1, x2, y2);                        
         }
 
         internal static bool HasSilkCircleOutline(CFEngineFootprintPCB @this, Unit unitVar0)
@@ -188,9 +193,9 @@ namespace Footprints
             return null;
         }
 
-        internal static FSharpFunc<Tuple<double, double, TFirstPad>, FSharpFunc<Tuple<double, double, TSecondPad>, int>> CreateCoordinateComparer<TFirstPad, TSecondPad>()
+        internal static FSharpFunc<Tuple<double, double, a>, FSharpFunc<Tuple<double, double, b>, int>> CreateCoordinateComparer<a, b>()
         {
-            return new CoordinateComparerFactory<TFirstPad, TSecondPad>();
+            return new CoordinateComparerFactory<a, b>();
         }
 
         /// <summary>
@@ -198,44 +203,44 @@ namespace Footprints
         /// used for grouping; Item1 is ignored. Rows are prepended, and so are the pads within a
         /// row, so both come out in reverse input order.
         /// </summary>
-        internal static FSharpList<FSharpList<TPad>> BuildRows<TPad, TX>(FSharpList<TPad> row, FSharpList<FSharpList<TPad>> rows, FSharpList<Tuple<TX, double, TPad>> pad_coors, double prior_y)
+        internal static FSharpList<FSharpList<b>> BuildRows<b, a>(FSharpList<b> row, FSharpList<FSharpList<b>> rows, FSharpList<Tuple<a, double, b>> pad_coors, double prior_y)
         {
             while (true)
             {
-                if (pad_coors.Equals(FSharpList<Tuple<TX, double, TPad>>.Empty, LanguagePrimitives.GenericEqualityComparer))
+                if (pad_coors.Equals(FSharpList<Tuple<a, double, b>>.Empty, LanguagePrimitives.GenericEqualityComparer))
                 {
                     // Empty input returns a list holding one empty row, not an empty list.
-                    return FSharpList<FSharpList<TPad>>.Cons(row, rows);
+                    return FSharpList<FSharpList<b>>.Cons(row, rows);
                 }
-                Tuple<TX, double, TPad> pad_placed = pad_coors[0];
+                Tuple<a, double, b> pad_placed = pad_coors[0];
                 double cur_y = pad_placed.Item2;
-                TPad cur_pad = pad_placed.Item3;
+                b cur_pad = pad_placed.Item3;
                 // Equality uses the coordinate tolerance, and prior_y follows the latest pad. A
                 // slow drift in y can therefore keep adding pads to the same row.
                 if (NumUtils.IsCoorEqual(prior_y, cur_y))
                 {
-                    row = FSharpList<TPad>.Cons(cur_pad, row);
-                    pad_coors = ListModule.Tail<Tuple<TX, double, TPad>>(pad_coors);
+                    row = FSharpList<b>.Cons(cur_pad, row);
+                    pad_coors = ListModule.Tail<Tuple<a, double, b>>(pad_coors);
                     prior_y = cur_y;
                 }
                 else
                 {
                     // An empty row is never stored here. This matters for the start, where prior_y
                     // is 0.0 and the first pad is usually at another y.
-                    if (!row.Equals(FSharpList<TPad>.Empty, LanguagePrimitives.GenericEqualityComparer))
+                    if (!row.Equals(FSharpList<b>.Empty, LanguagePrimitives.GenericEqualityComparer))
                     {
-                        rows = FSharpList<FSharpList<TPad>>.Cons(row, rows);
+                        rows = FSharpList<FSharpList<b>>.Cons(row, rows);
                     }
                     prior_y = cur_y;
-                    row = FSharpList<TPad>.Empty;
+                    row = FSharpList<b>.Empty;
                 }
             }
         }
 
-        internal static FSharpList<FSharpList<TPad>> GroupIntoRows<TX, TPad>(FSharpList<Tuple<TX, double, TPad>> pad_coors)
+        internal static FSharpList<FSharpList<b>> GroupIntoRows<a, b>(FSharpList<Tuple<a, double, b>> pad_coors)
         {
             // Starts from prior_y 0.0, so a first pad at y 0 joins the initial row directly.
-            return BuildRows<TPad, TX>(FSharpList<TPad>.Empty, FSharpList<FSharpList<TPad>>.Empty, pad_coors, 0.0);
+            return BuildRows<b, a>(FSharpList<b>.Empty, FSharpList<FSharpList<b>>.Empty, pad_coors, 0.0);
         }
 
         /// <summary>
@@ -432,7 +437,7 @@ namespace Footprints
         }
 
         [Serializable]
-        internal class CoordinateComparer<TPad> : FSharpFunc<Tuple<double, double, TPad>, int>
+        internal class CoordinateComparer<b> : FSharpFunc<Tuple<double, double, b>, int>
         {
             public double x1;
 
@@ -449,7 +454,7 @@ namespace Footprints
             /// returns -1 when the captured point comes before the argument, 0 when both
             /// coordinates match within tolerance, and 1 otherwise.
             /// </summary>
-            public override int Invoke(Tuple<double, double, TPad> tupledArg)
+            public override int Invoke(Tuple<double, double, b> tupledArg)
             {
                 double x2 = tupledArg.Item1;
                 double y2 = tupledArg.Item2;
@@ -474,17 +479,17 @@ namespace Footprints
         }
 
         [Serializable]
-        internal class CoordinateComparerFactory<TFirstPad, TSecondPad> : FSharpFunc<Tuple<double, double, TFirstPad>, FSharpFunc<Tuple<double, double, TSecondPad>, int>>
+        internal class CoordinateComparerFactory<a, b> : FSharpFunc<Tuple<double, double, a>, FSharpFunc<Tuple<double, double, b>, int>>
         {
             internal CoordinateComparerFactory()
             {
             }
 
-            public override FSharpFunc<Tuple<double, double, TSecondPad>, int> Invoke(Tuple<double, double, TFirstPad> tupledArg)
+            public override FSharpFunc<Tuple<double, double, b>, int> Invoke(Tuple<double, double, a> tupledArg)
             {
                 double x1 = tupledArg.Item1;
                 double y1 = tupledArg.Item2;
-                return new CoordinateComparer<TSecondPad>(x1, y1);
+                return new CoordinateComparer<b>(x1, y1);
             }
         }
 
@@ -500,14 +505,14 @@ namespace Footprints
             {
             }
 
-            public override object Specialize<TX>()
+            public override object Specialize<a>()
             {
-                return new GroupingSpecialization<TX>(this);
+                return new GroupingSpecialization<a>(this);
             }
         }
 
         [Serializable]
-        internal class GroupingSpecialization<TX> : FSharpTypeFunc
+        internal class GroupingSpecialization<a> : FSharpTypeFunc
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public GroupingTypeFunc typeFunc;
@@ -519,32 +524,32 @@ namespace Footprints
             }
 
             [DebuggerNonUserCode]
-            public override object Specialize<TPad>()
+            public override object Specialize<b>()
             {
-                return new GroupingFunction<TX, TPad>(typeFunc, this);
+                return new GroupingFunction<a, b>(typeFunc, this);
             }
         }
 
         [Serializable]
-        internal class GroupingFunction<TX, TPad> : FSharpFunc<FSharpList<Tuple<TX, double, TPad>>, FSharpList<FSharpList<TPad>>>
+        internal class GroupingFunction<a, b> : FSharpFunc<FSharpList<Tuple<a, double, b>>, FSharpList<FSharpList<b>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public GroupingTypeFunc outerTypeFunc;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public GroupingSpecialization<TX> innerTypeFunc;
+            public GroupingSpecialization<a> innerTypeFunc;
 
             [DebuggerNonUserCode]
-            internal GroupingFunction(GroupingTypeFunc outerTypeFunc, GroupingSpecialization<TX> innerTypeFunc)
+            internal GroupingFunction(GroupingTypeFunc outerTypeFunc, GroupingSpecialization<a> innerTypeFunc)
             {
                 this.outerTypeFunc = outerTypeFunc;
                 this.innerTypeFunc = innerTypeFunc;
             }
 
             [DebuggerNonUserCode]
-            public override FSharpList<FSharpList<TPad>> Invoke(FSharpList<Tuple<TX, double, TPad>> pad_coors)
+            public override FSharpList<FSharpList<b>> Invoke(FSharpList<Tuple<a, double, b>> pad_coors)
             {
-                return GroupIntoRows<TX, TPad>(pad_coors);
+                return GroupIntoRows<a, b>(pad_coors);
             }
         }
 
@@ -711,10 +716,10 @@ namespace Footprints
             /// </summary>
             public override Tuple<double, double, CFEngineObject> Invoke(Tuple<double, double, CFEngineObject> tupledArg)
             {
-                double x = tupledArg.Item1;
-                double y = tupledArg.Item2;
-                CFEngineObject pad = tupledArg.Item3;
-                return new Tuple<double, double, CFEngineObject>(y, x, pad);
+                double num = tupledArg.Item1;
+                double num2 = tupledArg.Item2;
+                CFEngineObject item = tupledArg.Item3;
+                return new Tuple<double, double, CFEngineObject>(num2, num, item);
             }
         }
     }

@@ -44,17 +44,19 @@ namespace FGLOBAL {
 				double y1,
 				double x2,
 				double y2) {
-			double dx =
+			double a =
 				x1 -
 				x2;
-			double dy =
+			double b =
 				y1 -
 				y2;
+			double c =
+				(a *
+				a) +
+				(b *
+				b);
 			return global::System.Math.Sqrt(
-				(dx *
-				dx) +
-				(dy *
-				dy));
+				c);
 		}
 		/// <summary>
 		/// Pairs the point as (x, y) in a new tuple on each read.
@@ -182,9 +184,11 @@ namespace FGLOBAL {
 		/// </summary>
 		public double width {
 			get {
-				return global::System.Math.Abs(
+				double a =
 					right -
-					left);
+					left;
+				return global::System.Math.Abs(
+					a);
 			}
 		}
 		/// <summary>
@@ -192,9 +196,11 @@ namespace FGLOBAL {
 		/// </summary>
 		public double height {
 			get {
-				return global::System.Math.Abs(
+				double a =
 					bottom -
-					top);
+					top;
+				return global::System.Math.Abs(
+					a);
 			}
 		}
 		public global::System.Tuple<double,
@@ -248,13 +254,31 @@ namespace FGLOBAL {
 		/// </summary>
 		public double maxdim {
 			get {
-				if (width >
-					height)
+				double a =
+					right -
+					left;
+				double b =
+					global::System.Math.Abs(
+						a);
+				a =
+					bottom -
+					top;
+				if (b >
+					global::System.Math.Abs(
+						a))
 					{
-						return width;
+						a =
+							right -
+							left;
+						return global::System.Math.Abs(
+							a);
 					}
 				else {
-					return height;
+					a =
+						bottom -
+						top;
+					return global::System.Math.Abs(
+						a);
 				}
 			}
 		}
