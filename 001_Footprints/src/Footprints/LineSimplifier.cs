@@ -78,8 +78,8 @@ return true ;
 /// For example, with EPSILON_DIST 0.001 and position 0.0005 away from point_b, the result is endd.
 /// </summary>
 internal static Tuple<double, double> SelectFarEndpoint(CFLayoutImprover  @this, Tuple<double,double> point_b, CFKernel1DLine line) { 
- {      var len=GEOMCALC.GetDistanceBetweenPoints(line.position,    point_b);
-return ((!( len < @this.EPSILON_DIST))  ?line.position  :line.endd); }
+      var len=GEOMCALC.GetDistanceBetweenPoints(line.position,    point_b);
+return ((!( len < @this.EPSILON_DIST))  ?line.position  :line.endd);
 
  }
 
